@@ -1,0 +1,117 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+namespace PDFiumSharp.Native
+{
+    /// <summary>
+    /// Helper for exception safe management of FPDF_BITMAP resources.
+    /// </summary>
+    public unsafe class FPDFBitmapDeleter : IDisposable
+    {
+        public struct __Internal
+        {
+            [SuppressUnmanagedCodeSecurity]
+            [DllImport("pdfium", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl,
+            EntryPoint="??0FPDFBitmapDeleter@@QEAA@AEBU0@@Z")]
+            internal static extern global::System.IntPtr cctor(global::System.IntPtr __instance, global::System.IntPtr _0);
+        }
+        
+        public global::System.IntPtr __Instance { get; protected set; }
+        
+        internal static readonly global::System.Collections.Concurrent.ConcurrentDictionary<IntPtr, FPDFBitmapDeleter> NativeToManagedMap = new global::System.Collections.Concurrent.ConcurrentDictionary<IntPtr, FPDFBitmapDeleter>();
+        
+        protected bool __ownsNativeInstance;
+        
+        internal static FPDFBitmapDeleter __CreateInstance(global::System.IntPtr native, bool skipVTables = false)
+        {
+            return new FPDFBitmapDeleter((void*) native, skipVTables);
+        }
+        
+        /// <summary>
+        /// A zero pointer returns null; a mapped address returns its existing wrapper. New wrappers
+        /// do not own their memory and are mapped only when saveInstance is true.
+        /// </summary>
+        internal static FPDFBitmapDeleter __GetOrCreateInstance(global::System.IntPtr native, bool saveInstance = false, bool skipVTables = false)
+        {
+            if (native == global::System.IntPtr.Zero)
+                return null;
+            FPDFBitmapDeleter ret;
+            if (NativeToManagedMap.TryGetValue(native, out ret))
+                return ret;
+            var result0 = __CreateInstance(native, skipVTables);
+            if (saveInstance)
+                NativeToManagedMap[native] = result0;
+            return result0;
+        }
+        
+        internal static FPDFBitmapDeleter __CreateInstance(__Internal native, bool skipVTables = false)
+        {
+            return new FPDFBitmapDeleter(native, skipVTables);
+        }
+        
+        /// <summary>
+        /// The allocated copy is freed in Dispose by the constructor that takes ownership of it.
+        /// </summary>
+        private static void* __CopyValue(__Internal native)
+        {
+            var ret = Marshal.AllocHGlobal(sizeof(__Internal));
+            *(__Internal*) ret = native;
+            return ret.ToPointer();
+        }
+        
+        private FPDFBitmapDeleter(__Internal native, bool skipVTables = false)
+            : this(__CopyValue(native), skipVTables)
+        {
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+        }
+        
+        /// <summary>
+        /// Non-owning constructor; Dispose will not free memory that came through this path.
+        /// </summary>
+        protected FPDFBitmapDeleter(void* native, bool skipVTables = false)
+        {
+            if (native == null)
+                return;
+            __Instance = new global::System.IntPtr(native);
+        }
+        
+        public FPDFBitmapDeleter()
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(__Internal));
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+        }
+        
+        /// <summary>
+        /// The copy allocates its own block, so the copy and the source are disposed independently.
+        /// </summary>
+        public FPDFBitmapDeleter(PDFiumSharp.Native.FPDFBitmapDeleter _0)
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(__Internal));
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+            *(__Internal*) __Instance = *(__Internal*) _0.__Instance;
+        }
+        
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+        }
+        
+        /// <summary>
+        /// Only owned memory is freed. Zeroing __Instance guards against a double free on repeated
+        /// Dispose.
+        /// </summary>
+        public virtual void Dispose(bool disposing)
+        {
+            if (__Instance == IntPtr.Zero)
+                return;
+            PDFiumSharp.Native.FPDFBitmapDeleter __dummy;
+            NativeToManagedMap.TryRemove(__Instance, out __dummy);
+            if (__ownsNativeInstance)
+                Marshal.FreeHGlobal(__Instance);
+            __Instance = IntPtr.Zero;
+        }
+    }
+}
