@@ -128,28 +128,6 @@ namespace PdfEditor
             public string PageLabel { get; set; } = "";
         }
 
-        /// <summary>Writes the buffered words, ordered left to right, as one paragraph and clears the buffer.</summary>
-        private static void FlushLine(ref OcrDocState state, ref OcrLineBuffer line)
-        {
-            if (line.buf.Count == 0) return;
-
-            // Words are sorted by their left edge before joining, so the order they were buffered
-            // in does not matter. "world" at Left 120 and "Hello" at Left 10 give "Hello world".
-            string text = string.Join(" ", line.buf.OrderBy(w => w.BoundingBox.Left).Select(w => w.Text));
-            // A line of only whitespace adds no paragraph, but the buffer is still cleared below.
-            if (!string.IsNullOrWhiteSpace(text))
-            {
-                var paragraph = new Word.Paragraph();
-                var run = paragraph.AppendChild(new Word.Run());
-                // Preserve keeps leading, trailing and repeated spaces, which Word XML would
-                // otherwise collapse.
-                var textElement = new Word.Text(text) { Space = SpaceProcessingModeValues.Preserve };
-                run.AppendChild(textElement);
-                state.docBody.AppendChild(paragraph);
-            }
-            line.buf.Clear();
-        }
-
         /// <summary>
         /// The invariant culture keeps '.' as the separator with four decimals, so 0.5 always
         /// becomes "0.5000".

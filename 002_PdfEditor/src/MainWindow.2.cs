@@ -670,7 +670,7 @@ namespace PdfEditor
                 // Both converters run on the thread pool to keep the window and the loading
                 // overlay responsive. A false result falls back to plain text extraction into the
                 // same output path.
-                bool success = await Task.Run(() => ConvertWithMicrosoftWord(inputPath, outputPath));
+                bool success = await Task.Run(() => TryConvertViaWordInterop(inputPath, outputPath));
                 if (!success)
                 {
                     ShowLoadingOverlay("Word not available, using text extraction...");

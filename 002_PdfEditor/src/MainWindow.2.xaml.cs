@@ -18,7 +18,6 @@ using PdfEditor.AI;
 using PdfEditor.Commands;
 using PdfEditor.Engine;
 using PdfEditor.Models;
-using PdfEditor.UI;
 using WPFMessageBox    = System.Windows.MessageBox;
 using WPFMessageBoxBtn = System.Windows.MessageBoxButton;
 using WPFMessageBoxImg = System.Windows.MessageBoxImage;
@@ -46,9 +45,6 @@ namespace PdfEditor
         private readonly LocalLlmService _localLlm = new();
 
         private WpfBrush _selectedBrush = WpfBrushes.Red;
-
-        private readonly List<TextElement> _textElements = new();
-        private readonly List<ImageElement> _imageElements = new();
 
         /// <summary>
         /// Boxes here are fractions of the page size in the range 0 to 1 with a top-left origin, so
@@ -97,7 +93,7 @@ namespace PdfEditor
 
         private readonly List<ToggleButton> _topToolToggles = new();
 
-        private readonly List<(PdfEditor.Engine.Models.PdfTextBlock, string, string)> _engineEdits = new();
+        private readonly List<(PdfEditor.Engine.Models.PdfTextBlock block, string originalText, string newText)> _engineEdits = new();
         private readonly Dictionary<PdfEditor.Engine.Models.PdfTextBlock, Border> _engineEditMarkers = new();
         private readonly Dictionary<PdfEditor.Engine.Models.PdfTextBlock, SkiaLib.SKColor> _engineEditColors = new();
         private readonly Dictionary<PdfEditor.Engine.Models.PdfTextBlock, float> _engineEditFontSizes = new();

@@ -15,7 +15,7 @@ using Rectangle = System.Windows.Shapes.Rectangle;
 
 namespace PdfEditor;
 
-public partial class MainWindow : Window, System.Windows.Markup.IComponentConnector, System.Windows.Markup.IStyleConnector
+public partial class MainWindow : Window, System.Windows.Markup.IComponentConnector
 {
     // ═══════════════════════════════════════════════════════════════
     //  SELECTION & RESIZE OF ANNOTATIONS

@@ -15,12 +15,7 @@ using System.Windows.Media;
 using System.Windows.Shapes;
 using System.Windows.Threading;
 using PdfEditor.Dialogs;
-using PdfEditor.Editor;
-using PdfEditor.Editor.Operations;
-using PdfEditor.Editor.Overlay;
-using PdfEditor.Helpers;
 using PdfEditor.Models;
-using PdfEditor.Rendering;
 using PdfEditor.Services;
 using SkiaSharp;
 using Microsoft.Win32;
@@ -382,12 +377,12 @@ namespace PdfEditor
         private void AnnotCustomColor_ClickInternal()
         {
             // A new popup is built on each call. StaysOpen = false closes it on an outside click,
-            // and MouseAbsoluteCenter centres it on the cursor.
+            // and MousePoint opens it at the cursor.
             var popup = new Popup
             {
                 AllowsTransparency = true,
                 StaysOpen = false,
-                Placement = PlacementMode.MouseAbsoluteCenter
+                Placement = PlacementMode.MousePoint
             };
 
             var popupBorder = new Border

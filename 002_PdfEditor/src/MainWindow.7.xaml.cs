@@ -1,7 +1,6 @@
 using PdfEditor.Dialogs;
 using PdfEditor.Models;
 using PdfEditor.Services;
-using PdfEditor.Update;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using System;

@@ -426,14 +426,14 @@ namespace PdfEditor
                     case "highlight":
                         // The rect holds normalized page fractions, not PDF points.
                         sb.AppendLine($"    <highlight page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{mr(a.NormalizedStartPoint.X)},{mr(a.NormalizedStartPoint.Y)},{mr(a.NormalizedEndPoint.X)},{mr(a.NormalizedEndPoint.Y)}\" " +
+                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedEndPoint.X)},{FormatInvariant(a.NormalizedEndPoint.Y)}\" " +
                             $"date=\"{a.Created:yyyy-MM-ddTHH:mm:ss}\" />");
                         break;
                     case "rectangle":
                     // Ellipses are written as square annotations.
                     case "ellipse":
                         sb.AppendLine($"    <square page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{mr(a.NormalizedStartPoint.X)},{mr(a.NormalizedStartPoint.Y)},{mr(a.NormalizedEndPoint.X)},{mr(a.NormalizedEndPoint.Y)}\" " +
+                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedEndPoint.X)},{FormatInvariant(a.NormalizedEndPoint.Y)}\" " +
                             $"width=\"{a.StrokeThickness}\" date=\"{a.Created:yyyy-MM-ddTHH:mm:ss}\" />");
                         break;
                     case "freehand":
@@ -443,7 +443,7 @@ namespace PdfEditor
                         {
                             sb.Append($"    <ink page=\"{a.PageIndex}\" color=\"#{colorV}\" width=\"{a.StrokeThickness}\">");
                             sb.Append("<inklist><gesture>");
-                            sb.Append(string.Join(";", a.NormalizedFreehandPoints.Select(p => $"{mr(p.X)},{mr(p.Y)}")));
+                            sb.Append(string.Join(";", a.NormalizedFreehandPoints.Select(p => $"{FormatInvariant(p.X)},{FormatInvariant(p.Y)}")));
                             sb.Append("</gesture></inklist>");
                             sb.AppendLine("</ink>");
                         }
@@ -451,7 +451,7 @@ namespace PdfEditor
                     case "note":
                         // Notes get a fixed box of 0.02 by 0.02 from the start point.
                         sb.AppendLine($"    <text page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{mr(a.NormalizedStartPoint.X)},{mr(a.NormalizedStartPoint.Y)},{mr(a.NormalizedStartPoint.X + 0.02)},{mr(a.NormalizedStartPoint.Y + 0.02)}\">");
+                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedStartPoint.X + 0.02)},{FormatInvariant(a.NormalizedStartPoint.Y + 0.02)}\">");
                         if (a.HasComment)
                             sb.AppendLine($"      <contents>{SecurityElement.Escape(a.Comment ?? "")}</contents>");
                         sb.AppendLine($"    </text>");
@@ -459,7 +459,7 @@ namespace PdfEditor
                     case "stamp":
                         // A stamp is centred on its start point with a box of 0.10 by 0.04.
                         sb.AppendLine($"    <stamp page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{mr(a.NormalizedStartPoint.X - 0.05)},{mr(a.NormalizedStartPoint.Y - 0.02)},{mr(a.NormalizedStartPoint.X + 0.05)},{mr(a.NormalizedStartPoint.Y + 0.02)}\">");
+                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X - 0.05)},{FormatInvariant(a.NormalizedStartPoint.Y - 0.02)},{FormatInvariant(a.NormalizedStartPoint.X + 0.05)},{FormatInvariant(a.NormalizedStartPoint.Y + 0.02)}\">");
                         sb.AppendLine($"      <contents>{SecurityElement.Escape(a.Comment ?? "")}</contents>");
                         sb.AppendLine($"    </stamp>");
                         break;

@@ -29,6 +29,8 @@ public partial class MainWindow
         UpdateAnnotToolButtons();
 
         bool _focusInsideWidget = true;
+        // The colour chosen in this editor's popup, if any.
+        Brush? pickedBrush = null;
 
         var mainStack = new StackPanel { Orientation = Orientation.Vertical };
         var widgetCard = new Border
@@ -517,7 +519,138 @@ public partial class MainWindow
             if (ke.Key == Key.Escape)
                 CommitTextAnnotation(position, capturedBrush, ref committed);
         };
+        // The hex row's Apply takes the typed colour like a swatch does.
+        applyBtn.Click += (_, _) =>
+        {
+            ApplyColorFromHex("#" + hexInput.Text);
+            CloseColorPopup();
+        };
+
+        // ── Helpers of this editor; they act on its controls ──
+
+        // The text box takes the chosen font, size and styles; each style button shows its state.
+        void ApplyStyleToSelectedText()
+        {
+            if (fontCombo.SelectedItem is ComboBoxItem fontItem && fontItem.Content is string fontName)
+                textBox.FontFamily = GetFontFamily(fontName);
+            if (sizeCombo.SelectedItem is ComboBoxItem sizeItem && double.TryParse(sizeItem.Content?.ToString(), out double size))
+                textBox.FontSize = size;
+            textBox.FontWeight = boldBtn.IsChecked == true ? FontWeights.Bold : FontWeights.Normal;
+            textBox.FontStyle = italicBtn.IsChecked == true ? FontStyles.Italic : FontStyles.Normal;
+            textBox.TextDecorations = underlineBtn.IsChecked == true ? TextDecorations.Underline : null;
+            foreach (var btn in new[] { boldBtn, italicBtn, underlineBtn })
+            {
+                bool on = btn.IsChecked == true;
+                btn.Background = new SolidColorBrush(on ? Color.FromRgb(59, 130, 246) : Color.FromRgb(240, 240, 240));
+                btn.Foreground = on ? Brushes.White : new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
+            }
+            // Right-to-left text flows from the right.
+            ApplyRtlIfNeeded(textBox, textBox.Text ?? "");
+        }
+
+        // A toolbar control that takes focus keeps the entry open: the commit check queued when
+        // the text box lost focus runs later and sees the flag.
+        void MarkAnnotControlFocus()
+        {
+            _focusInsideWidget = true;
+        }
+
+        // Done and Escape place the text at once. Losing focus waits until ContextIdle, so a
+        // control of the editor (or its open dropdown or colour popup) can claim the focus first.
+        void CommitTextAnnotation(Point at, Brush brush, ref bool isCommitted)
+        {
+            if (isCommitted) return;
+            if (!textBox.IsKeyboardFocusWithin && !doneBtn.IsKeyboardFocusWithin)
+            {
+                _focusInsideWidget = false;
+                Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(() =>
+                {
+                    if (committed || _focusInsideWidget || _annotComboDropOpen || colorPopup.IsOpen) return;
+                    committed = true;
+                    PlaceText(at, brush);
+                }));
+                return;
+            }
+            isCommitted = true;
+            PlaceText(at, brush);
+        }
+
+        void PlaceText(Point at, Brush brush)
+        {
+            // Empty text removes the editor without creating an annotation.
+            string text = (textBox.Text ?? "").Trim();
+            string fontFamily = fontCombo.SelectedItem is ComboBoxItem item && item.Content is string name ? name : "Segoe UI";
+            bool bold = boldBtn.IsChecked.GetValueOrDefault();
+            bool italic = italicBtn.IsChecked.GetValueOrDefault();
+            AnnotationCanvas.Children.Remove(widgetCard);
+            if (string.IsNullOrEmpty(text)) return;
+
+            // A colour picked in this editor wins over the one captured when it opened.
+            CreateInteractiveTextAnnotation(text, at, pickedBrush ?? brush, textBox.FontSize, fontFamily, bold, italic);
+            MarkDirty();
+        }
+
+        void OpenColorPopup()
+        {
+            _focusInsideWidget = true;
+            hexInput.Text = GetCurrentAnnotationColorHex().TrimStart('#');
+            colorPopup.IsOpen = true;
+        }
+
+        void CloseColorPopup()
+        {
+            colorPopup.IsOpen = false;
+        }
+
+        // The editor's current colour (the bar under "A") as #RRGGBB.
+        string GetCurrentAnnotationColorHex()
+        {
+            var c = colorUnderline.Background is SolidColorBrush scb ? scb.Color : Colors.Black;
+            return $"#{c.R:X2}{c.G:X2}{c.B:X2}";
+        }
+
+        // The text, the bar under "A" and the hex preview take the colour; later annotations use
+        // it too. A string that is not a colour is ignored.
+        void ApplyColorFromHex(string hex)
+        {
+            Brush brush;
+            try { brush = (Brush)new BrushConverter().ConvertFromString(hex)!; }
+            catch { return; }
+            pickedBrush = brush;
+            textBox.Foreground = brush;
+            colorUnderline.Background = brush;
+            hexPreview.Background = brush;
+            _selectedBrush = brush;
+            _focusInsideWidget = true;
+        }
+
+        // Closing the popup can take focus off the text box; it is handed back, and the entry
+        // stays open.
+        void RestoreFocusAfterPopup()
+        {
+            _focusInsideWidget = true;
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(FocusActiveAnnotationTextBoxAndCaretEnd));
+        }
+
+        // After a dropdown closes, typing goes back to the text box.
+        void ResetAnnotationEditorInputGate()
+        {
+            _annotComboDropOpen = false;
+            _focusInsideWidget = true;
+            Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(FocusActiveAnnotationTextBoxAndCaretEnd));
+        }
+
+        void FocusActiveAnnotationTextBoxAndCaretEnd()
+        {
+            textBox.Focus();
+            Keyboard.Focus(textBox);
+            textBox.CaretIndex = textBox.Text?.Length ?? 0;
+        }
     }
+
+    /// <summary>Arabic block and Arabic presentation forms.</summary>
+    private static bool IsArabicChar(char c)
+        => (c >= 0x0600 && c <= 0x06FF) || (c >= 0xFB50 && c <= 0xFDFF) || (c >= 0xFE70 && c <= 0xFEFF);
 
     #endregion
 }

@@ -12,13 +12,9 @@ using SKSurface = SkiaSharp.SKSurface;
 using SKFontStyle = SkiaSharp.SKFontStyle;
 using SKTextAlign = SkiaSharp.SKTextAlign;
 using PdfEditor.AI;
-using PdfEditor.Agent;
 using PdfEditor.Engine;
-using PdfEditor.Engine.Repair;
 using PdfEditor.Models;
-using PdfEditor.Observability;
 using PdfEditor.Services;
-using OpenXmlHelper = PdfEditor.Services.OpenXmlHelper;
 
 namespace PdfEditor;
 
@@ -128,20 +124,20 @@ public partial class MainWindow
             var e = _engineEdits[k];
 
             // 1. Reference equality — fast path
-            if (ReferenceEquals(e.Block, block)) return k;
+            if (ReferenceEquals(e.block, block)) return k;
 
             // 2. Same page + same original + rough position match
             //    Catches the case where a block was cloned across
             //    highlight redraws but the content+position are identical.
-            if (e.Block != null
-                && e.Block.PageIndex == block.PageIndex
-                && string.Equals(e.Original ?? "", trueOriginalText ?? "", System.StringComparison.Ordinal))
+            if (e.block != null
+                && e.block.PageIndex == block.PageIndex
+                && string.Equals(e.originalText ?? "", trueOriginalText ?? "", System.StringComparison.Ordinal))
             {
                 // Centres are compared, not corners. NudgeEditingBlockWidth keeps X and changes
                 // only Width, so the centre moves by half the change. A width change of 8 pt or
                 // more on one copy moves it at least 4 pt (dist2 ≥ 16) and breaks this match.
-                float dx = e.Block.BoundingBox.X + e.Block.BoundingBox.Width /2f - (block.BoundingBox.X + block.BoundingBox.Width /2f);
-                float dy = e.Block.BoundingBox.Y + e.Block.BoundingBox.Height/2f - (block.BoundingBox.Y + block.BoundingBox.Height/2f);
+                float dx = e.block.BoundingBox.X + e.block.BoundingBox.Width /2f - (block.BoundingBox.X + block.BoundingBox.Width /2f);
+                float dy = e.block.BoundingBox.Y + e.block.BoundingBox.Height/2f - (block.BoundingBox.Y + block.BoundingBox.Height/2f);
                 float dist2 = dx*dx + dy*dy;
                 if (dist2 < 16f) return k; // within ~4 pt — same physical block
             }

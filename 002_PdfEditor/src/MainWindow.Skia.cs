@@ -297,7 +297,7 @@ public partial class MainWindow
                 if (idx >= 0)
                 {
                     var e = _engineEdits[idx];
-                    _engineEdits[idx] = (op.Original, e.OriginalText, snapNew);
+                    _engineEdits[idx] = (op.Original, e.originalText, snapNew);
                 }
                 else
                 {
@@ -750,7 +750,7 @@ public partial class MainWindow
                         if (idx >= 0)
                         {
                             var existing = _engineEdits[idx];
-                            _engineEdits[idx] = (blk, existing.OriginalText, "");
+                            _engineEdits[idx] = (blk, existing.originalText, "");
                         }
                         else
                         {

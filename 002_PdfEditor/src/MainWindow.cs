@@ -2,7 +2,6 @@ using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
 using PdfEditor.Dialogs;
 using PdfEditor.Models;
-using PdfEditor.Editor;
 using PdfEditor.AI;
 using System;
 using System.Collections.Concurrent;
@@ -100,7 +99,7 @@ namespace PdfEditor
                             // null block means there is no visible entry. The block's text is left
                             // alone because no text operation was undone.
                             if (match.block != null)
-                                ReconcileEngineEditAfterUndo(match.block, match.oldText ?? "", revertBlockText: false);
+                                ReconcileEngineEditAfterUndo(match.block, match.originalText ?? "", revertBlockText: false);
                         }
                         break;
                 }
@@ -137,12 +136,12 @@ namespace PdfEditor
             if (idx >= 0)
             {
                 // If the text is back to what the entry started from, the edit is no longer
-                // pending and its entry is removed. Otherwise the entry keeps its oldText and
+                // pending and its entry is removed. Otherwise the entry keeps its originalText and
                 // takes the reconstructed text as its new value.
-                if (string.Equals(reconstructed, _engineEdits[idx].oldText ?? "", StringComparison.Ordinal))
+                if (string.Equals(reconstructed, _engineEdits[idx].originalText ?? "", StringComparison.Ordinal))
                     _engineEdits.RemoveAt(idx);
                 else
-                    _engineEdits[idx] = (block, _engineEdits[idx].oldText, reconstructed);
+                    _engineEdits[idx] = (block, _engineEdits[idx].originalText, reconstructed);
             }
 
             // The old marker is always removed first, so a marker never shows text from before the

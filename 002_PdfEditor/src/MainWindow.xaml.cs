@@ -16,16 +16,13 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using PdfEditor.AI;
 using PdfEditor.Commands;
-using PdfEditor.Controls;
 using Microsoft.Web.WebView2.Core;
 using Microsoft.Web.WebView2.Wpf;
-using PdfEditor.Rendering;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.IO;
 using PdfSharpCore.Drawing;
 using SkiaSharp;
 using SkiaSharp.Views.Desktop;
-using PdfEditor.AI.OnlineAI;
 using System.Windows.Documents;
 using System.Windows.Threading;
 

@@ -426,10 +426,11 @@ namespace PdfEditor
         #region Annotation Hit-Testing / Moving / Resizing
 
         /// <summary>
-        /// Attaches drag/move behavior to a newly created annotation element.
-        /// Handles both Line elements (with hit-area) and Shape elements.
+        /// Makes a newly created annotation element selectable, draggable and deletable.
+        /// Handles both Line elements (with hit-area) and Shape elements. reevaluateTool
+        /// refreshes the tool buttons once the element is attached.
         /// </summary>
-        private void AttachAnnotationInteraction(Annotation annotation, bool skipDrag = false)
+        private void AttachAnnotationInteraction(Annotation annotation, bool skipDrag = false, bool reevaluateTool = false)
         {
             if (annotation.UIElement == null) return;
 
@@ -486,15 +487,16 @@ namespace PdfEditor
 
                 fe.MouseLeftButtonDown += (s, e) =>
                 {
-                    // Returning here leaves the event unhandled, so it keeps bubbling.
-                    if (skipDrag) return; // Disable any drag for image annotations
+                    // Marked handled so the canvas handler does not also start a new drawing, and
+                    // a press selects the annotation (outline and resize handle).
+                    e.Handled = true;
+                    SelectAnnotation(annotation);
+                    // With skipDrag (image annotations), a press selects but never starts a drag.
+                    if (skipDrag) return;
                     isDragging = true;
                     lastMousePos = e.GetPosition(AnnotationCanvas);
                     fe.Cursor = System.Windows.Input.Cursors.Hand;
                     ((UIElement)fe).CaptureMouse();
-                    // Marking the press handled stops it bubbling to the canvas handler, so
-                    // grabbing a mark does not also start a new drawing.
-                    e.Handled = true;
                 };
 
                 if (!skipDrag)
@@ -502,60 +504,123 @@ namespace PdfEditor
                     // Drag move handler
                     ((UIElement)fe).MouseMove += (s, e) =>
                     {
-                        if (!isDragging) return;
-                        var currentPos = e.GetPosition(AnnotationCanvas);
-                        // Movement is applied as the step since the last event, not the total
-                        // since the press.
-                        var delta = currentPos - lastMousePos;
-                        lastMousePos = currentPos;
+                        if (!isDragging || !fe.IsMouseCaptured) return;
 
-                        // Move annotation in real-time
+                        var pos = e.GetPosition(AnnotationCanvas);
+                        double dx = pos.X - lastMousePos.X;
+                        double dy = pos.Y - lastMousePos.Y;
+                        // lastMousePos is updated before the threshold check. A step under 0.5 px
+                        // on both axes is therefore discarded, not added to the next step.
+                        lastMousePos = pos;
+                        if (Math.Abs(dx) < 0.5 && Math.Abs(dy) < 0.5) return;
+
+                        // The branches are checked in this order: the annotation's own Line (with
+                        // its hit line and parts), then el as a Line, then a Polyline, and
+                        // otherwise an element placed by Canvas.Left and Top.
                         if (annotation.UIElement is System.Windows.Shapes.Line dragLine)
                         {
-                            dragLine.X1 += delta.X;
-                            dragLine.Y1 += delta.Y;
-                            dragLine.X2 += delta.X;
-                            dragLine.Y2 += delta.Y;
+                            dragLine.X1 += dx; dragLine.Y1 += dy;
+                            dragLine.X2 += dx; dragLine.Y2 += dy;
+                            annotation.StartPoint = new Point(dragLine.X1, dragLine.Y1);
+                            annotation.EndPoint   = new Point(dragLine.X2, dragLine.Y2);
+
                             // sync hit-area
                             if (dragLine.Tag is System.Windows.Shapes.Line hitArea)
                             {
-                                hitArea.X1 = dragLine.X1;
-                                hitArea.Y1 = dragLine.Y1;
-                                hitArea.X2 = dragLine.X2;
-                                hitArea.Y2 = dragLine.Y2;
+                                hitArea.X1 += dx; hitArea.Y1 += dy;
+                                hitArea.X2 += dx; hitArea.Y2 += dy;
                             }
+
+                            // Extra parts (divider handles) move only when there are at least two.
+                            // A part with an unset (NaN) Left or Top keeps that axis unchanged.
+                            if (annotation.Tag is UIElement[] parts && parts.Length >= 2)
+                            {
+                                foreach (var part in parts)
+                                {
+                                    double partLeft = Canvas.GetLeft(part);
+                                    double partTop  = Canvas.GetTop(part);
+                                    if (!double.IsNaN(partLeft)) Canvas.SetLeft(part, partLeft + dx);
+                                    if (!double.IsNaN(partTop))  Canvas.SetTop(part, partTop + dy);
+                                }
+                            }
+
+                            // The arrow head is rebuilt from the new end points, not shifted.
+                            if (annotation.ArrowHeadElement is Polygon head)
+                                UpdateArrowHead(head, annotation.StartPoint, annotation.EndPoint, annotation.StrokeThickness);
                         }
-                        else if (annotation.UIElement is Polyline posPoly)
+                        else if (el is System.Windows.Shapes.Line elLine)
                         {
-                            // The points are copied first because the collection is cleared and
-                            // refilled with shifted points.
-                            var points = new List<Point>(posPoly.Points);
-                            posPoly.Points.Clear();
-                            foreach (var pt in points)
-                                posPoly.Points.Add(new Point(pt.X + delta.X, pt.Y + delta.Y));
+                            elLine.X1 += dx; elLine.Y1 += dy;
+                            elLine.X2 += dx; elLine.Y2 += dy;
+                            annotation.StartPoint = new Point(elLine.X1, elLine.Y1);
+                            annotation.EndPoint   = new Point(elLine.X2, elLine.Y2);
+
+                            if (annotation.ArrowHeadElement is Polygon elHead)
+                                UpdateArrowHead(elHead, annotation.StartPoint, annotation.EndPoint, annotation.StrokeThickness);
+                        }
+                        else if (el is Polyline posPoly)
+                        {
+                            // A new collection is built and assigned as a whole. FreehandPoints,
+                            // StartPoint and EndPoint are shifted by the same delta so they stay
+                            // in step with the drawn line.
+                            var moved = new PointCollection();
+                            foreach (Point pt in posPoly.Points)
+                                moved.Add(new Point(pt.X + dx, pt.Y + dy));
+                            posPoly.Points = moved;
+
+                            if (annotation.FreehandPoints != null && annotation.FreehandPoints.Count > 0)
+                            {
+                                for (int i = 0; i < annotation.FreehandPoints.Count; i++)
+                                    annotation.FreehandPoints[i] = new Point(annotation.FreehandPoints[i].X + dx, annotation.FreehandPoints[i].Y + dy);
+                            }
+
+                            annotation.StartPoint = new Point(annotation.StartPoint.X + dx, annotation.StartPoint.Y + dy);
+                            annotation.EndPoint   = new Point(annotation.EndPoint.X + dx, annotation.EndPoint.Y + dy);
                         }
                         else
                         {
-                            double currentLeft = Canvas.GetLeft(annotation.UIElement);
-                            double currentTop = Canvas.GetTop(annotation.UIElement);
-                            Canvas.SetLeft(annotation.UIElement, currentLeft + delta.X);
-                            Canvas.SetTop(annotation.UIElement, currentTop + delta.Y);
+                            double left = Canvas.GetLeft(el);
+                            double top  = Canvas.GetTop(el);
+                            // An unset Canvas.Left or Top reads as NaN. StartPoint stands in for
+                            // it so the first move does not jump to the origin.
+                            if (double.IsNaN(left)) left = annotation.StartPoint.X;
+                            if (double.IsNaN(top))  top  = annotation.StartPoint.Y;
+                            Canvas.SetLeft(el, left + dx);
+                            Canvas.SetTop(el, top + dy);
+                            annotation.StartPoint = new Point(left + dx, top + dy);
+                            annotation.EndPoint   = new Point(annotation.EndPoint.X + dx, annotation.EndPoint.Y + dy);
                         }
 
-                        // A (0,0) point counts as unset and is left alone, so a point exactly at
-                        // the canvas origin does not follow the drag.
-                        if (annotation.StartPoint != default(System.Windows.Point))
-                            annotation.StartPoint = new System.Windows.Point(annotation.StartPoint.X + delta.X, annotation.StartPoint.Y + delta.Y);
-                        if (annotation.EndPoint != default(System.Windows.Point))
-                            annotation.EndPoint = new System.Windows.Point(annotation.EndPoint.X + delta.X, annotation.EndPoint.Y + delta.Y);
+                        // Keep the page-relative position in step with the move. PageX and PageY
+                        // are fractions of the page size; without a usable page rect they are
+                        // left unchanged.
+                        var pageRect = GetPageRectInCanvas(annotation.PageIndex);
+                        if (pageRect != Rect.Empty && pageRect.Width > 0 && pageRect.Height > 0)
+                        {
+                            annotation.PageX += dx / pageRect.Width;
+                            annotation.PageY += dy / pageRect.Height;
+                        }
 
-                        // Real-time: update page-relative fractions so the annotation
-                        // tracks the page correctly.
-                        SetPageRelativeCoords(annotation, Canvas.GetLeft(annotation.UIElement), Canvas.GetTop(annotation.UIElement), Math.Abs(((FrameworkElement)annotation.UIElement).ActualWidth),  Math.Abs(((FrameworkElement)annotation.UIElement).ActualHeight), annotation.PageIndex);
-
-                        // Arrow head follows the line endpoint
-                        if (_arrowHeadPreview != null && annotation.UIElement is System.Windows.Shapes.Line arrLine)
-                            UpdateArrowHead(_arrowHeadPreview, new System.Windows.Point(arrLine.X1, arrLine.Y1), new System.Windows.Point(arrLine.X2, arrLine.Y2), annotation.StrokeThickness);
+                        // Move selection visuals along with the annotation. An unset position
+                        // counts as 0 before the delta is added.
+                        if (_selectionBorder != null)
+                        {
+                            double selLeft = Canvas.GetLeft(_selectionBorder);
+                            double selTop  = Canvas.GetTop(_selectionBorder);
+                            if (double.IsNaN(selLeft)) selLeft = 0;
+                            if (double.IsNaN(selTop))  selTop  = 0;
+                            Canvas.SetLeft(_selectionBorder, selLeft + dx);
+                            Canvas.SetTop(_selectionBorder, selTop + dy);
+                        }
+                        if (_resizeHandle != null)
+                        {
+                            double handleLeft = Canvas.GetLeft(_resizeHandle);
+                            double handleTop  = Canvas.GetTop(_resizeHandle);
+                            if (double.IsNaN(handleLeft)) handleLeft = 0;
+                            if (double.IsNaN(handleTop))  handleTop  = 0;
+                            Canvas.SetLeft(_resizeHandle, handleLeft + dx);
+                            Canvas.SetTop(_resizeHandle, handleTop + dy);
+                        }
 
                         MarkDirty();
                         e.Handled = true;
@@ -564,16 +629,22 @@ namespace PdfEditor
                     // Handle mouse release
                     ((UIElement)fe).MouseLeftButtonUp += (s, e) =>
                     {
+                        // Only a drag started by this element's own press ends here.
                         if (!isDragging) return;
                         isDragging = false;
                         fe.Cursor = System.Windows.Input.Cursors.SizeAll;
-
-                        // Recompute page-relative fractions at the final position.
-                        SetPageRelativeCoords(annotation, Canvas.GetLeft(annotation.UIElement), Canvas.GetTop(annotation.UIElement), Math.Abs(((FrameworkElement)annotation.UIElement).ActualWidth),  Math.Abs(((FrameworkElement)annotation.UIElement).ActualHeight), annotation.PageIndex);
-
                         ((UIElement)fe).ReleaseMouseCapture();
-                        // The final fractions are written on release, so the stored position
-                        // matches where the drag ended.
+
+                        // Normalised points are recomputed once on release instead of on every
+                        // move.
+                        annotation.NormalizedStartPoint = NormalizePointToPage(annotation.StartPoint, annotation.PageIndex);
+                        annotation.NormalizedEndPoint   = NormalizePointToPage(annotation.EndPoint, annotation.PageIndex);
+                        if (annotation.FreehandPoints != null && annotation.FreehandPoints.Count > 0)
+                        {
+                            annotation.NormalizedFreehandPoints = annotation.FreehandPoints
+                                .Select(p => NormalizePointToPage(p, annotation.PageIndex))
+                                .ToList();
+                        }
                         MarkDirty();
                         e.Handled = true;
                     };
@@ -610,13 +681,24 @@ namespace PdfEditor
                         }
                         if (annotation.UIElement is System.Windows.Shapes.Line delLine && delLine.Tag is System.Windows.Shapes.Line delHit)
                             AnnotationCanvas.Children.Remove(delHit);
+                        // Extra parts (divider handles) are kept in annotation.Tag.
+                        if (annotation.Tag is UIElement[] extraParts)
+                        {
+                            foreach (var part in extraParts)
+                                AnnotationCanvas.Children.Remove(part);
+                        }
                         _annotations.Remove(annotation);
+                        // Deselecting last stops the selection visuals from referring to a
+                        // removed annotation.
+                        DeselectAnnotation();
                         MarkDirty();
                     };
                     ctx.Items.Add(delItem);
                     fe.ContextMenu = ctx;
                 }
             }
+
+            if (reevaluateTool) UpdateAnnotToolButtons();
         }
         #endregion
     }
