@@ -1,0 +1,133 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Security;
+
+namespace PDFiumSharp.Native
+{
+    /// <summary>
+    /// Four corner points of an annotation's attachment quadrilateral.
+    /// </summary>
+    public unsafe class FS_QUADPOINTSF : IDisposable
+    {
+        /// <summary>
+        /// Eight 4-byte floats give 32 bytes, x before y for each corner.
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Size = 32)]
+        public struct __Internal
+        {
+            internal float x1;
+
+            internal float y1;
+
+            internal float x2;
+
+            internal float y2;
+
+            internal float x3;
+
+            internal float y3;
+
+            internal float x4;
+
+            internal float y4;
+        }
+
+        public global::System.IntPtr __Instance { get; protected set; }
+
+        internal static readonly global::System.Collections.Concurrent.ConcurrentDictionary<IntPtr, FS_QUADPOINTSF> NativeToManagedMap = new global::System.Collections.Concurrent.ConcurrentDictionary<IntPtr, FS_QUADPOINTSF>();
+
+        protected bool __ownsNativeInstance;
+
+        internal static FS_QUADPOINTSF __CreateInstance(global::System.IntPtr native, bool skipVTables = false)
+        {
+            return new FS_QUADPOINTSF((void*) native, skipVTables);
+        }
+
+        /// <summary>
+        /// A zero pointer returns null; a mapped address returns its existing wrapper. New wrappers
+        /// do not own their memory and are mapped only when saveInstance is true.
+        /// </summary>
+        internal static FS_QUADPOINTSF __GetOrCreateInstance(global::System.IntPtr native, bool saveInstance = false, bool skipVTables = false)
+        {
+            if (native == global::System.IntPtr.Zero)
+                return null;
+            FS_QUADPOINTSF ret;
+            if (NativeToManagedMap.TryGetValue(native, out ret))
+                return ret;
+            var result0 = __CreateInstance(native, skipVTables);
+            if (saveInstance)
+                NativeToManagedMap[native] = result0;
+            return result0;
+        }
+
+        internal static FS_QUADPOINTSF __CreateInstance(__Internal native, bool skipVTables = false)
+        {
+            return new FS_QUADPOINTSF(native, skipVTables);
+        }
+
+        /// <summary>
+        /// The allocated copy is freed in Dispose by the constructor that takes ownership of it.
+        /// </summary>
+        private static void* __CopyValue(__Internal native)
+        {
+            var ret = Marshal.AllocHGlobal(sizeof(__Internal));
+            *(__Internal*) ret = native;
+            return ret.ToPointer();
+        }
+
+        private FS_QUADPOINTSF(__Internal native, bool skipVTables = false)
+            : this(__CopyValue(native), skipVTables)
+        {
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+        }
+
+        /// <summary>
+        /// Non-owning constructor; Dispose will not free memory that came through this path.
+        /// </summary>
+        protected FS_QUADPOINTSF(void* native, bool skipVTables = false)
+        {
+            if (native == null)
+                return;
+            __Instance = new global::System.IntPtr(native);
+        }
+
+        public FS_QUADPOINTSF()
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(__Internal));
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+        }
+
+        /// <summary>
+        /// The copy allocates its own block, so the copy and the source are disposed independently.
+        /// </summary>
+        public FS_QUADPOINTSF(global::PDFiumSharp.Native.FS_QUADPOINTSF _0)
+        {
+            __Instance = Marshal.AllocHGlobal(sizeof(__Internal));
+            __ownsNativeInstance = true;
+            NativeToManagedMap[__Instance] = this;
+            *(__Internal*) __Instance = *(__Internal*) _0.__Instance;
+        }
+
+        public void Dispose()
+        {
+            Dispose(disposing: true);
+        }
+
+        /// <summary>
+        /// Only owned memory is freed. Zeroing __Instance guards against a double free on repeated
+        /// Dispose.
+        /// </summary>
+        public virtual void Dispose(bool disposing)
+        {
+            if (__Instance == IntPtr.Zero)
+                return;
+            FS_QUADPOINTSF __dummy;
+            NativeToManagedMap.TryRemove(__Instance, out __dummy);
+            if (__ownsNativeInstance)
+                Marshal.FreeHGlobal(__Instance);
+            __Instance = IntPtr.Zero;
+        }
+    }
+}
