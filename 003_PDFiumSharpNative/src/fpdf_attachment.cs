@@ -249,13 +249,12 @@ namespace PDFiumSharp.Native
             // that many bytes and calls again.
             var __arg0 = attachment is null ? global::System.IntPtr.Zero : attachment.__Instance;
             var __arg1 = buffer;
-            // out_buflen is pinned so the native side can write the required size straight into
-            // the caller's variable.
-            fixed (uint* __out_buflen = &out_buflen)
-            {
-                var __ret = __Internal.FPDFAttachmentGetFile(__arg0, __arg1, buflen, __out_buflen);
-                return __ret;
-            }
+            // out_buflen is a C unsigned long, 8 bytes on Linux: the native side writes into a
+            // local of that size, which is copied back to the caller's variable.
+            var __out_buflen = new CULong(out_buflen);
+            var __ret = __Internal.FPDFAttachmentGetFile(__arg0, __arg1, new CULong(buflen), &__out_buflen);
+            out_buflen = (uint) __out_buflen.Value;
+            return __ret;
         }
         #endregion
 
@@ -322,7 +321,7 @@ namespace PDFiumSharp.Native
             [SuppressUnmanagedCodeSecurity]
             [DllImport("pdfium.dll", CallingConvention = global::System.Runtime.InteropServices.CallingConvention.Cdecl,
                 EntryPoint=@"FPDFAttachment_GetFile")]
-            internal static extern bool FPDFAttachmentGetFile(global::System.IntPtr attachment, global::System.IntPtr buffer, uint buflen, uint* out_buflen);
+            internal static extern bool FPDFAttachmentGetFile(global::System.IntPtr attachment, global::System.IntPtr buffer, CULong buflen, CULong* out_buflen);
         }
     }
 }

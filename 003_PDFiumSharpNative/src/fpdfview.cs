@@ -7,7 +7,9 @@ namespace PDFiumSharp.Native
     /// <summary>
     /// <para> Library, document, page, rendering and bitmap functions (fpdfview.h)</para>
     /// </summary>
+#pragma warning disable CS8981 // named after its header, as the other binding classes
     public unsafe class fpdfview
+#pragma warning restore CS8981
     {
         /// <summary>
         /// <para>Function: FPDF_InitLibrary</para>
