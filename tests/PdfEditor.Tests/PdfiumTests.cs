@@ -1,0 +1,87 @@
+using PdfEditor.Engine;
+using PdfSharpCore.Drawing;
+using Xunit;
+
+namespace PdfEditor.Tests
+{
+    /// <summary>
+    /// PdfRenderEngine over the PDFium bindings (003) and the native library.
+    /// </summary>
+    public class PdfiumTests : IDisposable
+    {
+        private readonly string _dir = Directory.CreateTempSubdirectory("pdfium-tests-").FullName;
+
+        public void Dispose() => Directory.Delete(_dir, true);
+
+        /// <summary>
+        /// Page 1: 300 x 400 pt with "HELLO" in the top-left corner; page 2: 300 x 400 pt with /Rotate 90.
+        /// </summary>
+        private string MakePdf(string name)
+        {
+            var path = Path.Combine(_dir, name);
+            using var doc = new PdfSharpCore.Pdf.PdfDocument();
+            var page = doc.AddPage();
+            page.Width = XUnit.FromPoint(300);
+            page.Height = XUnit.FromPoint(400);
+            using (var g = XGraphics.FromPdfPage(page))
+                g.DrawString("HELLO", new XFont("DejaVu Sans", 48), XBrushes.Black, new XPoint(20, 80));
+            var rotated = doc.AddPage();
+            rotated.Width = XUnit.FromPoint(300);
+            rotated.Height = XUnit.FromPoint(400);
+            rotated.Rotate = 90;
+            doc.Save(path);
+            return path;
+        }
+
+        [Fact]
+        public void LoadDocument_ReportsPagesAndSizes_AndRenderPageDrawsTheText()
+        {
+            using var engine = new PdfRenderEngine();
+            engine.LoadDocument(MakePdf("made.pdf"));
+
+            Assert.Equal(2, engine.PageCount);
+            Assert.Equal(new System.Drawing.SizeF(300, 400), engine.GetPageSize(0));
+            Assert.Equal(new System.Drawing.SizeF(400, 300), engine.GetPageSize(1));
+
+            var bmp = engine.RenderPage(0, 72);
+            Assert.Equal((300, 400), (bmp.Width, bmp.Height));
+            int dark = 0;
+            for (int y = 30; y < 90; y++)
+                for (int x = 15; x < 200; x++)
+                    if (bmp.GetPixel(x, y).Red < 100) dark++;
+            Assert.True(dark > 500, $"only {dark} dark pixels where the text is");
+            for (int y = 120; y < 400; y += 3)
+                for (int x = 0; x < 300; x += 3)
+                    Assert.Equal(SkiaSharp.SKColors.White, bmp.GetPixel(x, y));
+        }
+
+        [Fact]
+        public void LoadDocument_StagesANonAsciiPath()
+        {
+            using var engine = new PdfRenderEngine();
+            var path = MakePdf("Größe ü.pdf");
+            engine.LoadDocument(path);
+            Assert.Equal(2, engine.PageCount);
+            Assert.Equal(path, engine.FilePath);
+        }
+
+        [Fact]
+        public void LoadDocument_MissingFile_ThrowsFileNotFound()
+        {
+            using var engine = new PdfRenderEngine();
+            Assert.Throws<FileNotFoundException>(() => engine.LoadDocument(Path.Combine(_dir, "missing.pdf")));
+            Assert.Equal(0, engine.PageCount);
+        }
+
+        [Fact]
+        public void LoadDocument_NotAPdf_ThrowsOpenFailure()
+        {
+            var path = Path.Combine(_dir, "not.pdf");
+            File.WriteAllText(path, "this is not a PDF");
+            using var engine = new PdfRenderEngine();
+            var ex = Assert.Throws<InvalidOperationException>(() => engine.LoadDocument(path));
+            Assert.StartsWith("Failed to open PDF", ex.Message);
+            Assert.Equal(0, engine.PageCount);
+        }
+    }
+}
