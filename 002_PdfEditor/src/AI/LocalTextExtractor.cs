@@ -248,8 +248,8 @@ namespace PdfEditor.AI
                 Text = string.Join(" ", run.Select(w => w.Text)),
                 FontName = fontName,
                 FontSize = letter?.PointSize ?? 0,
-                IsBold = letter?.Font?.IsBold == true || (fontName?.Contains("Bold", StringComparison.OrdinalIgnoreCase) ?? false),
-                IsItalic = letter?.Font?.IsItalic == true
+                IsBold = letter?.FontDetails?.IsBold == true || (fontName?.Contains("Bold", StringComparison.OrdinalIgnoreCase) ?? false),
+                IsItalic = letter?.FontDetails?.IsItalic == true
                     || (fontName?.Contains("Italic", StringComparison.OrdinalIgnoreCase) ?? false)
                     || (fontName?.Contains("Oblique", StringComparison.OrdinalIgnoreCase) ?? false),
                 ColorR = r,
