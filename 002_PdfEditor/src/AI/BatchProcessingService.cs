@@ -1,8 +1,6 @@
 using System.Collections.Concurrent;
 using System.IO;
 using System.Runtime.CompilerServices;
-using PdfEditor.Exceptions;
-using PdfEditor.Localization;
 using PdfEditor.Services;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;

@@ -438,7 +438,7 @@ namespace PdfEditor.AI
                     {
                         // Pages are appended in input order, with their annotations copied.
                         foreach (var page in inputDocument.Pages)
-                            outputDocument.AddPage(page, AnnotationCopyingType.Copy);
+                            outputDocument.AddPage(page, AnnotationCopyingType.ShallowCopy);
                     }
                 }
                 outputDocument.Save(outputPath);
@@ -454,7 +454,7 @@ namespace PdfEditor.AI
                 {
                     using (var outputDocument = new PdfDocument())
                     {
-                        outputDocument.AddPage(inputDocument.Pages[i], AnnotationCopyingType.Copy);
+                        outputDocument.AddPage(inputDocument.Pages[i], AnnotationCopyingType.ShallowCopy);
                         // Output file names are numbered from 1, as in page_1.pdf, while the loop
                         // index starts at 0.
                         string outputPath = Path.Combine(outputDirectory, $"{fileNamePrefix}_{i + 1}.pdf");
@@ -472,7 +472,7 @@ namespace PdfEditor.AI
                 // Out-of-range indexes are dropped; duplicates are kept, so a page can appear more
                 // than once.
                 foreach (var index in pageIndexes.Where(i => i >= 0 && i < inputDocument.PageCount))
-                    outputDocument.AddPage(inputDocument.Pages[index], AnnotationCopyingType.Copy);
+                    outputDocument.AddPage(inputDocument.Pages[index], AnnotationCopyingType.ShallowCopy);
                 outputDocument.Save(outputPath);
             }
         }
@@ -502,7 +502,7 @@ namespace PdfEditor.AI
                     // An index outside the document matches no page, so every page is copied
                     // unchanged.
                     if (i != pageIndex)
-                        outputDocument.AddPage(inputDocument.Pages[i], AnnotationCopyingType.Copy);
+                        outputDocument.AddPage(inputDocument.Pages[i], AnnotationCopyingType.ShallowCopy);
                 }
                 outputDocument.Save(outputPath);
             }
@@ -516,7 +516,7 @@ namespace PdfEditor.AI
                 // Pages left out of newOrder are dropped and repeated indexes produce duplicate
                 // pages, so this can also remove or duplicate pages.
                 foreach (var index in newOrder.Where(i => i >= 0 && i < inputDocument.PageCount))
-                    outputDocument.AddPage(inputDocument.Pages[index], AnnotationCopyingType.Copy);
+                    outputDocument.AddPage(inputDocument.Pages[index], AnnotationCopyingType.ShallowCopy);
                 outputDocument.Save(outputPath);
             }
         }
