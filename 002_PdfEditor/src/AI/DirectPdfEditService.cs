@@ -174,9 +174,9 @@ public class DirectPdfEditService
                 writer.Flush();
 
                 var contentBytes = stream.ToArray();
-                // All of the page's content streams are merged into a single stream before the
+                // All of the page's content streams are replaced by a single stream before the
                 // rewritten bytes replace its value.
-                page.Contents.CreateSingleContent().Stream.Value = contentBytes;
+                page.Contents.ReplaceContent(content).Stream.Value = contentBytes;
                 
                 return true;
             }
@@ -377,7 +377,7 @@ public class DirectPdfEditService
                 writer.Write(cr.Value.ToString(System.Globalization.CultureInfo.InvariantCulture));
                 break;
             case CName cn:
-                writer.Write($"/{cn.Name}");
+                writer.Write(cn.Name);
                 break;
             case CArray ca:
                 writer.Write("[");

@@ -93,11 +93,11 @@ namespace PdfEditor.AI
                                 WriteContent(content, writer);
                                 writer.Flush();
 
-                                // CreateSingleContent merges the page's content into one stream,
+                                // ReplaceContent puts one stream in place of the page's content,
                                 // and that stream's bytes are then replaced with the rewritten
                                 // sequence. Any content the rewrite does not emit is dropped from
                                 // the page.
-                                var stream = page.Contents.CreateSingleContent();
+                                var stream = page.Contents.ReplaceContent(content);
                                 stream.Stream.Value = ms.ToArray();
                                 pagesProcessed++;
                             }
@@ -632,7 +632,7 @@ namespace PdfEditor.AI
             }
             else if (operand is CName nameVal)
             {
-                writer.Write($"/{nameVal.Name}");
+                writer.Write(nameVal.Name);
             }
             else if (operand is CArray arrVal)
             {
