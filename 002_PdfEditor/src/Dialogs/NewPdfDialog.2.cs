@@ -158,6 +158,17 @@ namespace PdfEditor.Dialogs
             SaveAndFinish(doc, "MeetingNotes");
         }
 
+        // Section heading of the meeting notes: the title in the accent colour, a rule across the
+        // usable width under it, and y moved below both for the section's rows.
+        private static void DrawSection(string title, ref double m, ref double rw, ref double y,
+            XGraphics g, XSolidBrush brush)
+        {
+            Text(g, title, Bold(10), brush, m, y);
+            y += MmToPt(6);
+            g.DrawLine(new XPen(brush.Color, 1), m, y, m + rw, y);
+            y += MmToPt(3);
+        }
+
         // ════════════════════════════════════════════════════════════════
         //  CONTRACT AGREEMENT
         // ════════════════════════════════════════════════════════════════

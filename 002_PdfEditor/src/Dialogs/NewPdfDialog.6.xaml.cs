@@ -221,11 +221,6 @@ public partial class NewPdfDialog
     }
 
     // ---- Shared constants --------------------------------------------------
-    private static readonly double A4W = MmToPt(210);
-    private static readonly double A4H = MmToPt(297);
-
-    private static readonly XBrush Black = XBrushes.Black;
-    private static readonly XBrush Gray  = new XSolidBrush(XColor.FromArgb(255, 100, 100, 100));
     private static readonly XBrush LGray = new XSolidBrush(XColor.FromArgb(255, 220, 220, 220));
     private static readonly XBrush DGray = new XSolidBrush(XColor.FromArgb(255, 50,  50,  50));
 

@@ -1,4 +1,3 @@
-using Emoji.Wpf;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 

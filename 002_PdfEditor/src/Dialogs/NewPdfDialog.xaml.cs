@@ -2,6 +2,7 @@ using Microsoft.Win32;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 using PdfEditor.Services;
+using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
