@@ -17,7 +17,6 @@ public partial class FindReplaceDialog : Window
     {
         InitializeComponent();
         _pdfPath = pdfPath;
-        FindBox.Focus();
     }
 
     private PdfFindReplaceService.Options CurrentOptions() => new()

@@ -38,7 +38,6 @@ public partial class FormFieldDialog : Window
         _pageCount = pageCount;
         PageLabel.Text = $"Page (1-{pageCount})";
         PageBox.Text = (currentPageIndex + 1).ToString(CultureInfo.InvariantCulture);
-        NameBox.Focus();
     }
 
     private static bool TryPercent(string text, out double value)
