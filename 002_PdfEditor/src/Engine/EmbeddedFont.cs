@@ -203,10 +203,12 @@ namespace PdfEditor.Engine
                     if (!fpdf_edit.FPDFPathSegmentGetPoint(seg, ref x, ref y)) continue;
                     bool closeRequested = fpdf_edit.FPDFPathSegmentGetClose(seg);
 
-                    // FPDF glyph path space is font-unit space with Y pointing UP. SKPath
+                    // FPDF glyph path space is em space (1 = one em) with Y pointing UP. Points
+                    // are scaled to the font size, like the widths and ascent. SKPath
                     // is Y-DOWN at the point we render, so every emitted point is negated
                     // to keep glyph outlines right-side-up in the baked overlay.
-                    var yFlip = -y;
+                    x *= fontSize;
+                    var yFlip = -y * fontSize;
 
                     // PDFium segment types:
                     //   moveto  -> MoveTo
