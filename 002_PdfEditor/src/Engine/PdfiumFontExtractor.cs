@@ -154,7 +154,7 @@ namespace PdfEditor.Engine
             {
                 // The native pointer identifies the same font across text objects; a hash of
                 // ToString is the fallback when it cannot be read.
-                var field = fontHandle.GetType().GetField("__Instance", BindingFlags.Instance | BindingFlags.NonPublic);
+                var field = fontHandle.GetType().GetProperty("__Instance", BindingFlags.Instance | BindingFlags.Public);
                 if (field != null)
                 {
                     var val = field.GetValue(fontHandle);
