@@ -65,8 +65,10 @@ namespace PdfEditor.Engine
                 var page = doc.Pages[pageOps.Key];
                 RewriteStrings(doc, page, pageOps.OfType<TextReplaceOperation>().ToList(), result);
 
+                var drawn = pageOps.Where(o => o is not TextReplaceOperation r || r.AppliedTier == AppliedEditTier.Overlay).ToList();
+                if (drawn.Count == 0) continue;
                 using var gfx = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append);
-                foreach (var op in pageOps)
+                foreach (var op in drawn)
                 {
                     try
                     {
@@ -79,7 +81,7 @@ namespace PdfEditor.Engine
                                 gfx.DrawString(a.Text, new XFont(Family(a.FontName), a.FontSize), Brush(a.Color),
                                     a.Position.X, a.Position.Y);
                                 break;
-                            case TextReplaceOperation r when r.AppliedTier == AppliedEditTier.Overlay:
+                            case TextReplaceOperation r:
                                 DrawOverlay(gfx, r);
                                 r.MutationSucceeded = true;
                                 result.OverlayFallbacks++;
@@ -128,10 +130,8 @@ namespace PdfEditor.Engine
 
             foreach (var op in replaces)
             {
-                op.AppliedTier = op.Original == null
-                    ? AppliedEditTier.Unset
-                    : Rewrite(op, shown, fonts, maps, edits, used);
                 if (op.Original == null) { Fail(op, result); continue; }
+                op.AppliedTier = Rewrite(op, shown, fonts, maps, edits, used);
                 if (op.AppliedTier == AppliedEditTier.CidAware) result.CidAwareReplacements++;
                 else if (op.AppliedTier == AppliedEditTier.Literal) result.LiteralReplacements++;
                 else { op.AppliedTier = AppliedEditTier.Overlay; continue; }
