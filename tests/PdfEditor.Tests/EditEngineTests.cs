@@ -107,6 +107,57 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void ApplyEdits_WritesOnlyTheLastReEditOfABlock()
+        {
+            var path = MakePdf();
+            var block = new PdfContentParser().ParsePage(path, 0).TextBlocks[1];
+            TextReplaceOperation Edit(string text) => new()
+            {
+                PageIndex = 0, Original = block, OriginalText = "Total 10", NewText = text,
+            };
+            var first = Edit("Total 01");
+            var second = Edit("Total 00");
+
+            var result = new PdfWriter().ApplyEdits(path, new List<EditOperation> { first, second }, path);
+
+            Assert.Equal((1, 0), (result.LiteralReplacements, result.OverlayFallbacks));
+            Assert.Equal(AppliedEditTier.Literal, first.AppliedTier);
+            Assert.Equal("HelloWorldTotal00Net5", ReadText(path).Replace(" ", ""));
+        }
+
+        [Fact]
+        public void ApplyEdits_RewritesTextShownByAKernedArrayWithEscapes()
+        {
+            var path = Path.Combine(_dir, "kerned.pdf");
+            using (var doc = new PdfDocument())
+            {
+                var page = doc.AddPage();
+                var font = new PdfDictionary(doc);
+                font.Elements["/Type"] = new PdfName("/Font");
+                font.Elements["/Subtype"] = new PdfName("/Type1");
+                font.Elements["/BaseFont"] = new PdfName("/Helvetica");
+                doc.Internals.AddObject(font);
+                var fonts = new PdfDictionary(doc);
+                fonts.Elements["/F1"] = font.Reference;
+                page.Resources.Elements["/Font"] = fonts;
+                page.Contents.AppendContent().CreateStream(System.Text.Encoding.ASCII.GetBytes(
+                    "BT /F1 12 Tf 40 700 Td [(Ker) -30 (ned \\(text\\))] TJ ET"));
+                doc.Save(path);
+            }
+            var block = new PdfContentParser().ParsePage(path, 0).TextBlocks.Single();
+            Assert.Equal("Kerned (text)", block.Text);
+            var op = new TextReplaceOperation
+            {
+                PageIndex = 0, Original = block, OriginalText = block.Text, NewText = "Fixed (text)",
+            };
+
+            new PdfWriter().ApplyEdits(path, new List<EditOperation> { op }, path);
+
+            Assert.Equal(AppliedEditTier.Literal, op.AppliedTier);
+            Assert.Equal("Fixed (text)", ReadText(path));
+        }
+
+        [Fact]
         public void DeletingASelectedBlockAndSaving_WhitesOutItsText()
         {
             var path = MakePdf();
