@@ -60,7 +60,7 @@ namespace PdfEditor.Tests
             var hello = content.TextBlocks[0].BoundingBox;
             Assert.InRange(hello.X, 39f, 41f);
             Assert.InRange(hello.Width, 70f, 100f);
-            Assert.True(hello.Top < 50f && hello.Bottom > 60f, $"box {hello} misses the baseline at y 60");
+            Assert.True(hello.Top is > 40f and < 50f && hello.Bottom is > 60f and < 66f, $"box {hello} does not hug the line at baseline 60");
             Assert.Equal(14f, content.TextBlocks[1].FontSize, 1);
 
             // Each block carries the embedded font PDFium reports for its own text object,

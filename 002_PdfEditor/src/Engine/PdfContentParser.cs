@@ -56,9 +56,11 @@ namespace PdfEditor.Engine
                     text.Append(' ');
                 text.Append(letter.Value);
                 var r = letter.GlyphRectangle;
+                lastRight = letter.EndBaseLine.X;
+                if (string.IsNullOrWhiteSpace(letter.Value)) continue;
                 top = Math.Max(top, r.Top);
                 bottom = Math.Min(bottom, r.Bottom);
-                lastRight = Math.Max(letter.EndBaseLine.X, r.Right);
+                lastRight = Math.Max(lastRight, r.Right);
             }
             Close(block, text, left, top, bottom, lastRight, pageH, content);
             AssignParagraphs(content.TextBlocks);
