@@ -88,7 +88,7 @@ namespace pdfeditor.Views
             {
                 try
                 {
-                    Process.Start(uri);
+                    Process.Start(new ProcessStartInfo(uri) { UseShellExecute = true });
                     result = true;
                 }
                 catch
