@@ -5,6 +5,7 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
+using PdfEditor.Commands;
 using PdfEditor.Engine;
 using PdfEditor.Licensing;
 using PdfEditor.Localization;
@@ -114,6 +115,45 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void UndoRedo_TwoTextEditsInOrder_NewEditClearsRedo_CapacityDropsOldest()
+        {
+            string text = "a";
+            var manager = new UndoRedoManager(50);
+            void Edit(string from, string to)
+            {
+                text = to;
+                manager.AddExecuted(new TextEditAction(t => text = t, from, to, 0));
+            }
+            Edit("a", "b");
+            Edit("b", "c");
+
+            manager.Undo();
+            Assert.Equal("b", text);
+            manager.Undo();
+            Assert.Equal("a", text);
+            Assert.False(manager.CanUndo);
+            manager.Redo();
+            Assert.Equal("b", text);
+            manager.Redo();
+            Assert.Equal("c", text);
+            Assert.False(manager.CanRedo);
+
+            manager.Undo();
+            Assert.True(manager.CanRedo);
+            Edit("b", "x");
+            Assert.False(manager.CanRedo);
+            manager.Undo();
+            Assert.Equal("b", text);
+
+            var small = new UndoRedoManager(1);
+            small.AddExecuted(new TextEditAction(t => text = t, "1", "2", 0));
+            small.AddExecuted(new TextEditAction(t => text = t, "2", "3", 0));
+            small.Undo();
+            Assert.Equal("2", text);
+            Assert.False(small.CanUndo);
+        }
+
+        [Fact]
         public void PdfA1b_WritesIdentificationAndSrgbOutputIntent()
         {
             var src = MakePdf("in.pdf");
@@ -191,42 +231,13 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
-        public void AcroFormService_FillsTextFieldAndCheckbox()
+        public void AcroFormService_FillsTextFieldAndCheckbox_OfAFormTheDesignerMade()
         {
             var src = MakePdf("form.pdf", (doc, page) =>
             {
-                PdfDictionary Widget(string name, string type)
-                {
-                    var w = new PdfDictionary(doc);
-                    w.Elements.SetName("/Type", "/Annot");
-                    w.Elements.SetName("/Subtype", "/Widget");
-                    w.Elements.SetName("/FT", type);
-                    w.Elements.SetString("/T", name);
-                    w.Elements["/Rect"] = new PdfArray(doc, new PdfInteger(72), new PdfInteger(600), new PdfInteger(272), new PdfInteger(620));
-                    w.Elements.SetReference("/P", page.Reference);
-                    doc.Internals.AddObject(w);
-                    return w;
-                }
-                var text = Widget("name", "/Tx");
-                var box = Widget("agree", "/Btn");
-                box.Elements.SetName("/V", "/Off");
-                box.Elements.SetName("/AS", "/Off");
-                var normal = new PdfDictionary(doc);
-                foreach (var state in new[] { "/Yes", "/Off" })
-                {
-                    var ap = new PdfDictionary(doc);
-                    ap.CreateStream(Array.Empty<byte>());
-                    doc.Internals.AddObject(ap);
-                    normal.Elements.SetReference(state, ap.Reference);
-                }
-                var aps = new PdfDictionary(doc);
-                aps.Elements["/N"] = normal;
-                box.Elements["/AP"] = aps;
-                page.Elements["/Annots"] = new PdfArray(doc, text.Reference, box.Reference);
-                var form = new PdfDictionary(doc);
-                form.Elements["/Fields"] = new PdfArray(doc, text.Reference, box.Reference);
-                doc.Internals.AddObject(form);
-                doc.Internals.Catalog.Elements["/AcroForm"] = form.Reference;
+                var designer = new FormDesignerService();
+                Assert.True(designer.WriteField(doc, new FormDesignerService.FieldDefinition { Name = "name", Kind = FormDesignerService.FieldKind.Text, X = 72, Y = 600, Width = 200, Height = 20 }));
+                Assert.True(designer.WriteField(doc, new FormDesignerService.FieldDefinition { Name = "agree", Kind = FormDesignerService.FieldKind.Checkbox, X = 72, Y = 560, Width = 14, Height = 14 }));
             });
 
             var dst = Path.Combine(_dir, "filled.pdf");
@@ -234,9 +245,8 @@ namespace PdfEditor.Tests
 
             using var filled = PdfReader.Open(dst, PdfDocumentOpenMode.Import);
             Assert.Equal("Ada Lovelace", ((PdfTextField)filled.AcroForm.Fields["name"]).Text);
-            var checkbox = (PdfCheckBoxField)filled.AcroForm.Fields["agree"];
-            Assert.True(checkbox.Checked);
-            Assert.Equal("/Yes", checkbox.Elements.GetName("/V"));
+            var checkbox = filled.AcroForm.Fields["agree"];
+            Assert.Equal(("/Yes", "/Yes"), (checkbox.Elements.GetName("/V"), checkbox.Elements.GetName("/AS")));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Pdf.AcroForms;
+using PdfSharpCore.Pdf.Advanced;
 using PdfSharpCore.Pdf.IO;
 
 namespace PdfEditor.Engine
@@ -39,7 +40,16 @@ namespace PdfEditor.Engine
                 switch (field)
                 {
                     case PdfCheckBoxField box:
-                        box.Checked = IsOn(value, box.CheckedName);
+                        // Set by hand: the check box need not have appearance streams (the form
+                        // designer writes none), and PdfSharpCore's Checked needs them.
+                        string onState = OnStateName(box);
+                        string state = IsOn(value, onState) ? onState : "/Off";
+                        box.Elements.SetName("/V", state);
+                        box.Elements.SetName("/AS", state);
+                        if (box.HasKids)
+                            foreach (var kid in box.Elements.GetArray("/Kids").Elements)
+                                if ((kid as PdfReference)?.Value is PdfDictionary widget)
+                                    widget.Elements.SetName("/AS", state);
                         break;
                     case PdfTextField text:
                         text.Text = value ?? "";
@@ -56,6 +66,19 @@ namespace PdfEditor.Engine
             // NeedAppearances makes viewers regenerate the fields' look from the new values.
             form.Elements.SetBoolean("/NeedAppearances", true);
             doc.Save(dstPath);
+        }
+
+        /// <summary>The name of the check box's "on" appearance, /Yes when it has none.</summary>
+        private static string OnStateName(PdfAcroField box)
+        {
+            PdfDictionary widget = box;
+            if (box.HasKids && (box.Elements.GetArray("/Kids").Elements[0] as PdfReference)?.Value is PdfDictionary kid)
+                widget = kid;
+            var normal = widget.Elements.GetDictionary("/AP")?.Elements.GetDictionary("/N");
+            if (normal != null)
+                foreach (var name in normal.Elements.Keys)
+                    if (name != "/Off") return name;
+            return "/Yes";
         }
 
         private static bool IsOn(string value, string onName)
