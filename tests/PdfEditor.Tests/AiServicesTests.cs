@@ -1,10 +1,144 @@
+using DocumentFormat.OpenXml.Packaging;
 using PdfEditor.AI;
+using PdfSharpCore.Drawing;
+using PdfSharpCore.Pdf;
+using SkiaSharp;
 using Xunit;
 
 namespace PdfEditor.Tests;
 
-public class AiServicesTests
+/// <summary>
+/// The AI panel's local services as the window calls them: text and OCR extraction, form-field
+/// detection, export to editable formats, smart edit and the local model's loading.
+/// </summary>
+public class AiServicesTests : IDisposable
 {
+    private readonly string _dir = Directory.CreateTempSubdirectory("ai-tests-").FullName;
+
+    public void Dispose() => Directory.Delete(_dir, true);
+
+    /// <summary>A4 pages, each with its lines in 14 pt text, 30 pt apart.</summary>
+    private static byte[] MakePdf(params string[][] pages)
+    {
+        using var doc = new PdfDocument();
+        var font = new XFont("DejaVu Sans", 14, XFontStyle.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
+        foreach (var lines in pages)
+        {
+            var page = doc.AddPage();
+            using var g = XGraphics.FromPdfPage(page);
+            for (int i = 0; i < lines.Length; i++)
+                g.DrawString(lines[i], font, XBrushes.Black, new XPoint(72, 100 + 30 * i));
+        }
+        using var ms = new MemoryStream();
+        doc.Save(ms, false);
+        return ms.ToArray();
+    }
+
+    /// <summary>A page holding only a picture of a word: no text layer at all.</summary>
+    private static byte[] MakeImageOnlyPdf(string word)
+    {
+        byte[] png;
+        using (var bitmap = new SKBitmap(900, 200))
+        using (var canvas = new SKCanvas(bitmap))
+        using (var font = new SKFont(SKTypeface.FromFamilyName("DejaVu Sans"), 96))
+        using (var paint = new SKPaint { Color = SKColors.Black, IsAntialias = true })
+        {
+            canvas.Clear(SKColors.White);
+            canvas.DrawText(word, 40, 140, font, paint);
+            using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
+            png = data.ToArray();
+        }
+
+        using var doc = new PdfDocument();
+        var page = doc.AddPage();
+        using (var g = XGraphics.FromPdfPage(page))
+        using (var image = XImage.FromStream(() => new MemoryStream(png)))
+            g.DrawImage(image, 72, 72, 450, 100);
+        using var ms = new MemoryStream();
+        doc.Save(ms, false);
+        return ms.ToArray();
+    }
+
+    [Fact]
+    public async Task Extract_GivesLinesPerPage_WithTopLeftBoxes()
+    {
+        var pdf = MakePdf(new[] { "Alpha line one", "Alpha line two" }, new[] { "Beta page" });
+
+        var result = await new LocalTextExtractor(null).ExtractAsync(pdf, null, CancellationToken.None);
+
+        Assert.Equal(2, result.Pages.Count);
+        Assert.Equal(new[] { "Alpha line one", "Alpha line two" }, result.Pages[0].Lines.Select(l => l.Text));
+        Assert.Equal("Beta page", Assert.Single(result.Pages[1].Lines).Text);
+        var first = result.Pages[0].Lines[0];
+        var second = result.Pages[0].Lines[1];
+        // The baseline is drawn 100 pt from the top of an A4 page (595 x 842 pt): the box sits just above it.
+        Assert.InRange(first.Y, 80, 100);
+        Assert.InRange(first.X, 71, 73);
+        Assert.True(first.Width > 50 && first.Height > 5);
+        Assert.InRange(second.Y - first.Y, 29, 31);
+        Assert.InRange(first.Ny, 80 / 842.0, 100 / 842.0);
+        Assert.Equal(first.X / 595, first.Nx, 3);
+    }
+
+    [Fact]
+    public async Task Extract_ReadsAnImageOnlyPageByOcr()
+    {
+        var pdf = MakeImageOnlyPdf("INVOICE");
+        var extractor = new LocalTextExtractor(null);
+
+        var result = await extractor.ExtractAsync(pdf, null, CancellationToken.None);
+        var line = Assert.Single(result.Pages[0].Lines);
+        Assert.Contains("INVOICE", line.Text);
+        // The picture covers x 72..522 and y 72..172 of the page (top-left origin).
+        Assert.InRange(line.X, 72, 200);
+        Assert.InRange(line.Y, 72, 172);
+        Assert.Contains(result.Pages[0].Words, w => w.Text.Contains("INVOICE"));
+
+        // The window's "extract current page" reads the same page through ReadPdfAsync.
+        var read = await extractor.ReadPdfAsync(pdf, "en-US", null, CancellationToken.None);
+        Assert.Contains(read.Pages[0].Words, w => w.Content!.Contains("INVOICE"));
+    }
+
+    [Fact]
+    public async Task DetectFormFields_FindsALabelledBlankLine()
+    {
+        var pdf = MakePdf(new[] { "Name: ____________________" });
+
+        var result = await new LocalTextExtractor(null).DetectFormFieldsAsync(pdf, CancellationToken.None);
+
+        var field = Assert.Single(result.Fields, f => f.FieldType == FormFieldType.Text);
+        Assert.Equal("Name", field.Label);
+        Assert.InRange(field.Ny, 80 / 842.0, 100 / 842.0);
+    }
+
+    [Theory]
+    [InlineData(ExportFormat.Docx)]
+    [InlineData(ExportFormat.Html)]
+    [InlineData(ExportFormat.Rtf)]
+    [InlineData(ExportFormat.Text)]
+    public async Task Export_WritesThePdfsWords(ExportFormat format)
+    {
+        var input = Path.Combine(_dir, "in.pdf");
+        File.WriteAllBytes(input, MakePdf(new[] { "Quarterly report", "Revenue grew {fast}" }, new[] { "Second page text" }));
+        var output = Path.Combine(_dir, "out" + PdfExportService.GetFileExtension(format));
+
+        await new PdfExportService(new LocalTextExtractor(null)).ExportAsync(input, output, format, true, null);
+
+        string text;
+        if (format == ExportFormat.Docx)
+        {
+            using var doc = WordprocessingDocument.Open(output, false);
+            text = string.Join("\n", doc.MainDocumentPart!.Document.Body!.Elements<DocumentFormat.OpenXml.Wordprocessing.Paragraph>().Select(p => p.InnerText));
+        }
+        else
+            text = File.ReadAllText(output);
+
+        var expected = format == ExportFormat.Rtf ? @"Revenue grew \{fast\}" : "Revenue grew {fast}";
+        Assert.Contains("Quarterly report", text);
+        Assert.Contains(expected, text);
+        Assert.True(text.IndexOf("Second page text") > text.IndexOf("Revenue grew"));
+    }
+
     [Fact]
     public async Task SmartEdit_CorrectsMistakes_AndLeavesCleanTextAlone()
     {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -7,21 +8,28 @@ using UglyToad.PdfPig;
 using UglyToad.PdfPig.Content;
 using UglyToad.PdfPig.DocumentLayoutAnalysis;
 using UglyToad.PdfPig.DocumentLayoutAnalysis.PageSegmenter;
+using PdfEditor.Engine;
+using SkiaSharp;
+using PdfRectangle = UglyToad.PdfPig.Core.PdfRectangle;
 
 namespace PdfEditor.AI
 {
     /// <summary>
     /// The on-device <see cref="IOcrService"/> (<see cref="OcrProvider.Local"/>). Text, words and
-    /// lines come from the PDF's own text layer with PdfPig; nothing leaves the machine.
+    /// lines come from the PDF's own text layer with PdfPig; a page without text is rendered and
+    /// recognised by <see cref="PaddleOcrService"/>. Nothing leaves the machine.
     /// Boxes in page units are measured from the page's top-left corner, like the 0..1 boxes.
     /// </summary>
     public class LocalTextExtractor : IOcrService
     {
         private readonly PaddleOcrService? _ocr;
 
+        // Pages are rendered for OCR at 300 dpi.
+        private const float OcrDpi = 300f;
+
         public LocalTextExtractor(PaddleOcrService? ocr = null)
         {
-            _ocr = ocr;
+            _ocr = ocr ?? new PaddleOcrService();
         }
 
         public string ProviderName => "Local";
@@ -35,20 +43,7 @@ namespace PdfEditor.AI
         /// </summary>
         public Task<LocalExtractionResult> ExtractAsync(byte[] pdfBytes, int[]? pageIndexes = null, CancellationToken ct = default)
         {
-            return Task.Run(() =>
-            {
-                var result = new LocalExtractionResult();
-                foreach (var page in ReadPages(pdfBytes, pageIndexes, ct))
-                {
-                    result.Pages.Add(new LocalPageResult
-                    {
-                        PageIndex = page.Index,
-                        Lines = page.Lines.Select(l => ToLocalLine(l.Text, l.BoundingBox, page)).ToList(),
-                        Words = page.Words.Select(w => ToLocalLine(w.Text, w.BoundingBox, page)).ToList()
-                    });
-                }
-                return result;
-            }, ct);
+            return Extract(pdfBytes, pageIndexes, false, ct);
         }
 
         /// <summary>
@@ -56,7 +51,27 @@ namespace PdfEditor.AI
         /// </summary>
         public Task<LocalExtractionResult> ExtractHandwritingAsync(byte[] pdfBytes, int[]? pageIndexes = null, CancellationToken ct = default)
         {
-            return ExtractAsync(pdfBytes, pageIndexes, ct);
+            return Extract(pdfBytes, pageIndexes, true, ct);
+        }
+
+        private Task<LocalExtractionResult> Extract(byte[] pdfBytes, int[]? pageIndexes, bool handwriting, CancellationToken ct)
+        {
+            return Task.Run(() =>
+            {
+                var result = new LocalExtractionResult();
+                foreach (var page in ReadPages(pdfBytes, pageIndexes, ct, handwriting))
+                {
+                    result.Pages.Add(new LocalPageResult
+                    {
+                        PageIndex = page.Index,
+                        Lines = page.Lines.Select(l => ToLocalLine(l.Text, l.BoundingBox, page))
+                            .Concat(page.OcrLines.Select(l => ToLocalLine(l.Text, l.Box, page))).ToList(),
+                        Words = page.Words.Select(w => ToLocalLine(w.Text, w.BoundingBox, page))
+                            .Concat(page.OcrLines.SelectMany(SplitWords).Select(w => ToLocalLine(w.Text, w.Box, page))).ToList()
+                    });
+                }
+                return result;
+            }, ct);
         }
 
         public Task<AzureOcrResult> ReadPdfAsync(byte[] pdfBytes, string? locale = null, int[]? pageIndexes = null, CancellationToken ct = default)
@@ -70,8 +85,10 @@ namespace PdfEditor.AI
                     {
                         Width = page.Width,
                         Height = page.Height,
-                        Words = page.Words.Select(w => new AzureOcrWord { Content = w.Text, Polygon = Polygon(w.BoundingBox, page.Height) }).ToList(),
-                        Lines = page.Lines.Select(l => new AzureOcrLine { Content = l.Text, Polygon = Polygon(l.BoundingBox, page.Height) }).ToList()
+                        Words = page.Words.Select(w => new AzureOcrWord { Content = w.Text, Polygon = Polygon(w.BoundingBox, page.Height) })
+                            .Concat(page.OcrLines.SelectMany(SplitWords).Select(w => new AzureOcrWord { Content = w.Text, Polygon = Polygon(w.Box, page.Height) })).ToList(),
+                        Lines = page.Lines.Select(l => new AzureOcrLine { Content = l.Text, Polygon = Polygon(l.BoundingBox, page.Height) })
+                            .Concat(page.OcrLines.Select(l => new AzureOcrLine { Content = l.Text, Polygon = Polygon(l.Box, page.Height) })).ToList()
                     });
                 }
                 return result;
@@ -146,12 +163,15 @@ namespace PdfEditor.AI
             public IReadOnlyList<Word> Words = Array.Empty<Word>();
             public List<TextBlock> Blocks = new();
             public List<TextLine> Lines = new();
+            // Lines recognised by OCR on a page without text, in PDF coordinates like PdfPig's.
+            public List<(string Text, PdfRectangle Box)> OcrLines = new();
         }
 
-        private static List<PageText> ReadPages(byte[] pdfBytes, int[]? pageIndexes, CancellationToken ct)
+        private List<PageText> ReadPages(byte[] pdfBytes, int[]? pageIndexes, CancellationToken ct, bool handwriting = false)
         {
             var pages = new List<PageText>();
             using var document = PdfDocument.Open(pdfBytes);
+            using var renderer = new PageRenderer(pdfBytes);
             var indexes = pageIndexes ?? Enumerable.Range(0, document.NumberOfPages).ToArray();
             foreach (var index in indexes)
             {
@@ -170,9 +190,90 @@ namespace PdfEditor.AI
                         .ToList();
                     text.Lines = text.Blocks.SelectMany(b => b.TextLines).ToList();
                 }
+                else
+                    text.OcrLines = Recognize(renderer, text, handwriting);
                 pages.Add(text);
             }
             return pages;
+        }
+
+        /// <summary>
+        /// Renders pages with PDFium. The engine reads a file, so the PDF is written to a temp file
+        /// on the first page rendered, and removed on Dispose.
+        /// </summary>
+        private sealed class PageRenderer : IDisposable
+        {
+            private readonly byte[] _pdfBytes;
+            private string? _path;
+            private PdfRenderEngine? _engine;
+
+            public PageRenderer(byte[] pdfBytes) => _pdfBytes = pdfBytes;
+
+            /// <summary>The engine keeps the bitmap in its cache and disposes it.</summary>
+            public SKBitmap Render(int pageIndex, float dpi)
+            {
+                if (_engine == null)
+                {
+                    _path = Path.Combine(Path.GetTempPath(), "ocr_" + Guid.NewGuid().ToString("N") + ".pdf");
+                    File.WriteAllBytes(_path, _pdfBytes);
+                    _engine = new PdfRenderEngine();
+                    _engine.LoadDocument(_path);
+                }
+                return _engine.RenderPage(pageIndex, dpi);
+            }
+
+            public void Dispose()
+            {
+                _engine?.Dispose();
+                if (_path != null) File.Delete(_path);
+            }
+        }
+
+        /// <summary>
+        /// Renders the page and reads it with the OCR engine (its handwriting engine when asked).
+        /// No engine, or a failed recognition, gives no lines.
+        /// </summary>
+        private List<(string Text, PdfRectangle Box)> Recognize(PageRenderer renderer, PageText page, bool handwriting)
+        {
+            var lines = new List<(string Text, PdfRectangle Box)>();
+            if (_ocr == null) return lines;
+
+            byte[] png;
+            using (var data = renderer.Render(page.Index, OcrDpi).Encode(SKEncodedImageFormat.Png, 100))
+                png = data.ToArray();
+
+            PaddleOcrResult? result;
+            if (handwriting)
+            {
+                using var ms = new MemoryStream(png);
+                using var bitmap = new System.Drawing.Bitmap(ms);
+                result = _ocr.RecognizeBitmap(bitmap, handwriting: true);
+            }
+            else
+                result = _ocr.RecognizeBytes(png);
+            if (result == null) return lines;
+
+            // The blocks' 0..1 boxes are measured from the image's top-left corner.
+            foreach (var block in result.TextBlocks)
+            {
+                double left = block.Nx * page.Width, top = page.Height - block.Ny * page.Height;
+                lines.Add((block.Text, new PdfRectangle(left, top - block.Nh * page.Height, left + block.Nw * page.Width, top)));
+            }
+            return lines;
+        }
+
+        /// <summary>Splits an OCR line into words, each given its share of the line's width by length.</summary>
+        private static IEnumerable<(string Text, PdfRectangle Box)> SplitWords((string Text, PdfRectangle Box) line)
+        {
+            double perChar = line.Box.Width / Math.Max(1, line.Text.Length);
+            int pos = 0;
+            foreach (var word in line.Text.Split(' '))
+            {
+                if (word.Length > 0)
+                    yield return (word, new PdfRectangle(line.Box.Left + pos * perChar, line.Box.Bottom,
+                        line.Box.Left + (pos + word.Length) * perChar, line.Box.Top));
+                pos += word.Length + 1;
+            }
         }
 
         private static LocalLine ToLocalLine(string text, UglyToad.PdfPig.Core.PdfRectangle box, PageText page)

@@ -252,9 +252,8 @@ namespace PdfEditor.AI
                     if (ocrResult == null) return null;
 
                     // Get image dimensions from bytes
-                    using var ms = new MemoryStream(imageBytes);
-                    using var bmp = new Bitmap(ms);
-                    return ConvertResult(ocrResult, bmp.Width, bmp.Height);
+                    var info = SkiaSharp.SKBitmap.DecodeBounds(imageBytes);
+                    return ConvertResult(ocrResult, info.Width, info.Height);
                 }
                 catch { return null; }
             }
