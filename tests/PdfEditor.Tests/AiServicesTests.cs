@@ -140,6 +140,27 @@ public class AiServicesTests : IDisposable
     }
 
     [Fact]
+    public async Task Batch_ConvertToWord_ExportsEachFile()
+    {
+        var inputs = new[] { "first", "second" }.Select(name =>
+        {
+            var path = Path.Combine(_dir, name + ".pdf");
+            File.WriteAllBytes(path, MakePdf(new[] { "Batch file " + name }));
+            return path;
+        }).ToList();
+
+        var result = await new BatchProcessingService().ProcessAsync(inputs, BatchOperation.ConvertToWord,
+            new BatchOptions { IncludeImages = true }, CancellationToken.None);
+
+        Assert.Equal(2, result.SuccessCount);
+        foreach (var name in new[] { "first", "second" })
+        {
+            using var doc = WordprocessingDocument.Open(Path.Combine(_dir, name + "_processed.docx"), false);
+            Assert.Equal("Batch file " + name, doc.MainDocumentPart!.Document.Body!.InnerText);
+        }
+    }
+
+    [Fact]
     public async Task SmartEdit_CorrectsMistakes_AndLeavesCleanTextAlone()
     {
         var service = new LocalSmartEditService();
