@@ -140,6 +140,27 @@ public class AiServicesTests : IDisposable
     }
 
     [Fact]
+    public async Task Export_WithImages_PutsThePagePictureInWordAndHtml()
+    {
+        var input = Path.Combine(_dir, "scan.pdf");
+        File.WriteAllBytes(input, MakeImageOnlyPdf("INVOICE"));
+        var service = new PdfExportService(new LocalTextExtractor(null));
+        var docx = Path.Combine(_dir, "scan.docx");
+        var html = Path.Combine(_dir, "scan.html");
+
+        await service.ExportAsync(input, docx, ExportFormat.Docx, true, null);
+        await service.ExportAsync(input, html, ExportFormat.Html, true, null);
+
+        using (var doc = WordprocessingDocument.Open(docx, false))
+        {
+            Assert.Single(doc.MainDocumentPart!.ImageParts);
+            Assert.Contains("INVOICE", doc.MainDocumentPart.Document.Body!.InnerText);
+            Assert.Empty(new DocumentFormat.OpenXml.Validation.OpenXmlValidator().Validate(doc));
+        }
+        Assert.Contains("<img src=\"data:image/png;base64,", File.ReadAllText(html));
+    }
+
+    [Fact]
     public async Task Batch_ConvertToWord_ExportsEachFile()
     {
         var inputs = new[] { "first", "second" }.Select(name =>
