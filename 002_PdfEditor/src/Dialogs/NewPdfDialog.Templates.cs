@@ -1,3 +1,4 @@
+using Emoji.Wpf;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
 
