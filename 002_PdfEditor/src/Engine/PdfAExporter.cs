@@ -232,20 +232,20 @@ namespace PdfEditor.Engine
             var noUnicode = new SortedSet<string>(StringComparer.Ordinal);
             foreach (var page in doc.Pages)
             {
-                var fonts = ResolveDict(ResolveDict(page.Elements["/Resources"])?.Elements["/Font"]);
+                var fonts = PdfUaExporter.ResolveDict(PdfUaExporter.ResolveDict(page.Elements["/Resources"])?.Elements["/Font"]);
                 if (fonts == null) continue;
                 foreach (var key in fonts.Elements.Keys)
                 {
-                    var font = ResolveDict(fonts.Elements[key]);
+                    var font = PdfUaExporter.ResolveDict(fonts.Elements[key]);
                     if (font == null) continue;
                     string name = font.Elements.GetName("/BaseFont");
                     if (string.IsNullOrEmpty(name)) name = key;
 
-                    var descriptor = ResolveDict(font.Elements["/FontDescriptor"]);
+                    var descriptor = PdfUaExporter.ResolveDict(font.Elements["/FontDescriptor"]);
                     var descendants = font.Elements["/DescendantFonts"] as PdfArray
                         ?? (font.Elements["/DescendantFonts"] as PdfReference)?.Value as PdfArray;
                     if (descriptor == null && descendants != null && descendants.Elements.Count > 0)
-                        descriptor = ResolveDict(ResolveDict(descendants.Elements[0])?.Elements["/FontDescriptor"]);
+                        descriptor = PdfUaExporter.ResolveDict(PdfUaExporter.ResolveDict(descendants.Elements[0])?.Elements["/FontDescriptor"]);
                     bool embedded = descriptor != null
                         && (descriptor.Elements.ContainsKey("/FontFile") || descriptor.Elements.ContainsKey("/FontFile2") || descriptor.Elements.ContainsKey("/FontFile3"));
                     if (!embedded && font.Elements.GetName("/Subtype") != "/Type3") notEmbedded.Add(name);
@@ -263,12 +263,12 @@ namespace PdfEditor.Engine
 
         private static void AddXmpMetadata(PdfDocument doc, int part, string conformance)
         {
-            string title = EscapeXml(doc.Info.Title ?? "");
-            string author = EscapeXml(doc.Info.Author ?? "");
-            string subject = EscapeXml(doc.Info.Subject ?? "");
-            string keywords = EscapeXml(doc.Info.Keywords ?? "");
-            string creator = EscapeXml(doc.Info.Creator ?? "");
-            string producer = EscapeXml(doc.Info.Producer ?? "");
+            string title = PdfUaExporter.EscapeXml(doc.Info.Title ?? "");
+            string author = PdfUaExporter.EscapeXml(doc.Info.Author ?? "");
+            string subject = PdfUaExporter.EscapeXml(doc.Info.Subject ?? "");
+            string keywords = PdfUaExporter.EscapeXml(doc.Info.Keywords ?? "");
+            string creator = PdfUaExporter.EscapeXml(doc.Info.Creator ?? "");
+            string producer = PdfUaExporter.EscapeXml(doc.Info.Producer ?? "");
             string created = XmpDate(doc.Info.CreationDate);
             string modified = XmpDate(doc.Info.ModificationDate);
 
@@ -319,21 +319,6 @@ namespace PdfEditor.Engine
             var offset = TimeZoneInfo.Local.GetUtcOffset(d);
             return d.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
                 + (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hh\\:mm", CultureInfo.InvariantCulture);
-        }
-
-        // ------------------------- helpers ------------------------------------
-
-        private static PdfDictionary ResolveDict(PdfItem item)
-        {
-            if (item is PdfDictionary d) return d;
-            if (item is PdfReference r && r.Value is PdfDictionary rd) return rd;
-            return null;
-        }
-
-        private static string EscapeXml(string s)
-        {
-            if (string.IsNullOrEmpty(s)) return "";
-            return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
     }
 }

@@ -303,7 +303,7 @@ namespace PdfEditor.Engine
 
         // ------------------------- helpers ------------------------------------
 
-        private static PdfDictionary ResolveDict(PdfItem item)
+        internal static PdfDictionary ResolveDict(PdfItem item)
         {
             if (item is PdfDictionary d) return d;
             if (item is PdfReference r && r.Value is PdfDictionary rd) return rd;
@@ -314,7 +314,7 @@ namespace PdfEditor.Engine
         /// All five XML special characters are escaped, because the values go into both element
         /// text and attribute contexts.
         /// </summary>
-        private static string EscapeXml(string s)
+        internal static string EscapeXml(string s)
         {
             if (string.IsNullOrEmpty(s)) return "";
             return s.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
