@@ -19,7 +19,6 @@ namespace PdfEditor
             public int LlmContextSize { get; set; } = 4096;
             public int LlmGpuLayers { get; set; }
             public string LicenseServiceUrl { get; set; } = "";
-            public string LicensePublicKeyPem { get; set; } = "";
             public string LicenseApiKey { get; set; } = "";
             public string? LicenseCode { get; set; }
             public string? LicenseToken { get; set; }
@@ -44,7 +43,6 @@ namespace PdfEditor
         /// <summary>Base address of the licence service; none is built in.</summary>
         public static string LicenseServiceUrl => _settings.LicenseServiceUrl ?? "";
         /// <summary>PEM of the public key that licence tokens are verified against; none is built in.</summary>
-        public static string LicensePublicKeyPem => _settings.LicensePublicKeyPem ?? "";
         public static string LicenseApiKey => _settings.LicenseApiKey ?? "";
         /// <summary>The activation code and the token the licence service returned for it.</summary>
         public static string? LicenseCode => _settings.LicenseCode;

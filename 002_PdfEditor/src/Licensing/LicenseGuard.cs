@@ -5,12 +5,18 @@ namespace PdfEditor.Licensing
 {
     /// <summary>
     /// Checks the licence stored in the settings: its token must verify against the licence
-    /// service's public key and the service must confirm the activation for this machine. The
-    /// service address, public key and API key are settings (AppConfig); none is built in, and
-    /// without them no licence is valid.
+    /// service's public key (compiled in) and the service must confirm the activation for this
+    /// machine. The service address and API key are settings (AppConfig); none is built in, and
+    /// without them and the key no licence is valid.
     /// </summary>
     public static class LicenseGuard
     {
+        /// <summary>
+        /// The public half of the licence service's signing key, compiled into the program so that
+        /// no setting can replace it. None ships with this source, so no licence validates.
+        /// </summary>
+        private const string EmbeddedPublicKeyPem = "";
+
         public static async Task<LicenseStatus> CheckAsync()
         {
             string? token = AppConfig.LicenseToken;
@@ -63,12 +69,12 @@ namespace PdfEditor.Licensing
             status = new LicenseStatus
             {
                 IsValid = false,
-                Error = "The licence service is not configured (LicenseServiceUrl and LicensePublicKeyPem in " + AppConfig.SettingsPath + ").",
+                Error = "The licence service is not configured (LicenseServiceUrl in " + AppConfig.SettingsPath + ", and the service's public key in the program).",
             };
-            return !string.IsNullOrWhiteSpace(AppConfig.LicenseServiceUrl) && !string.IsNullOrWhiteSpace(AppConfig.LicensePublicKeyPem);
+            return !string.IsNullOrWhiteSpace(AppConfig.LicenseServiceUrl) && !string.IsNullOrWhiteSpace(EmbeddedPublicKeyPem);
         }
 
         private static LicenseServiceClient CreateClient() =>
-            new LicenseServiceClient(AppConfig.LicenseServiceUrl, AppConfig.LicensePublicKeyPem, AppConfig.LicenseApiKey);
+            new LicenseServiceClient(AppConfig.LicenseServiceUrl, EmbeddedPublicKeyPem, AppConfig.LicenseApiKey);
     }
 }
