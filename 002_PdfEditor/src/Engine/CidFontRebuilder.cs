@@ -21,16 +21,16 @@ namespace PdfEditor.Engine
             Dictionary<int, char> existing, List<char> missing,
             Dictionary<char, int> extension, List<string> warnings)
         {
-            var descendants = Resolve(sourceFontDict.Elements["/DescendantFonts"]) as PdfArray;
+            var descendants = PdfWriter.Resolve(sourceFontDict.Elements["/DescendantFonts"]) as PdfArray;
             var cidFont = descendants != null && descendants.Elements.Count > 0
-                ? Resolve(descendants.Elements[0]) as PdfDictionary : null;
+                ? PdfWriter.Resolve(descendants.Elements[0]) as PdfDictionary : null;
             if (cidFont == null || cidFont.Elements.GetName("/Subtype") != "/CIDFontType2")
             {
                 warnings.Add("not a TrueType CID font (CIDFontType2)");
                 return false;
             }
-            var descriptor = Resolve(cidFont.Elements["/FontDescriptor"]) as PdfDictionary;
-            var fontFile = Resolve(descriptor?.Elements["/FontFile2"]) as PdfDictionary;
+            var descriptor = PdfWriter.Resolve(cidFont.Elements["/FontDescriptor"]) as PdfDictionary;
+            var fontFile = PdfWriter.Resolve(descriptor?.Elements["/FontFile2"]) as PdfDictionary;
             if (fontFile?.Stream == null)
             {
                 warnings.Add("no embedded FontFile2 to extend");
@@ -92,8 +92,6 @@ namespace PdfEditor.Engine
                 Encoding.ASCII.GetBytes(BuildToUnicode(cidToChar)));
             return true;
         }
-
-        private static PdfItem? Resolve(PdfItem? item) => item is PdfReference r ? r.Value : item;
 
         private static PdfReference NewStream(PdfDocument doc, byte[] bytes)
         {

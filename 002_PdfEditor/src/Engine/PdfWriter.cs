@@ -274,7 +274,7 @@ namespace PdfEditor.Engine
 
         private static string Squash(string? s) => Regex.Replace(s ?? "", @"\s+", "");
 
-        private static PdfItem? Resolve(PdfItem? item) => item is PdfReference r ? r.Value : item;
+        internal static PdfItem? Resolve(PdfItem? item) => item is PdfReference r ? r.Value : item;
 
         // ------------------------------------------------------------ content scan
 
