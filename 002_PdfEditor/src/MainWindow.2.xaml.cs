@@ -125,6 +125,7 @@ namespace PdfEditor
             SaveCommand = new RelayCommand(() => SaveAs_Click(this, new RoutedEventArgs()), () => !string.IsNullOrEmpty(_currentPdfPath));
             PrintCommand = new RelayCommand(() => Print_Click(this, new RoutedEventArgs()), () => !string.IsNullOrEmpty(_currentPdfPath));
             SearchCommand = new RelayCommand(ToggleSearchBar);
+            FindReplaceCommand = new RelayCommand(() => FindReplace_Click(this, new RoutedEventArgs()));
             ZoomInCommand = new RelayCommand(() => ZoomIn_Click(this, new RoutedEventArgs()));
             ZoomOutCommand = new RelayCommand(() => ZoomOut_Click(this, new RoutedEventArgs()));
             EscapeCommand = new RelayCommand(HandleEscapeKey);

@@ -164,18 +164,15 @@ namespace PdfEditor
                 var img = _pageImages[p];
                 string text = string.Format(format, p + 1, total);
 
-                // Canvas.GetTop/GetLeft return NaN when the attached property was never set, and
-                // NaN is treated as 0. ActualWidth/ActualHeight come from the last layout pass, so
-                // a page not yet laid out gives 0.
-                double imgTop = Canvas.GetTop(img);
-                if (double.IsNaN(imgTop)) imgTop = 0;
+                // The page's rectangle on the canvas (the pages stand in a StackPanel, so each has
+                // its own top).
+                var pageRect = GetPageRectInCanvas(p);
                 // Horizontal centre of the page image. For example, left 40 and width 600 give a
                 // centre of 340.
-                double centerX = Canvas.GetLeft(img) + img.ActualWidth / 2.0;
-                if (double.IsNaN(Canvas.GetLeft(img))) centerX = img.ActualWidth / 2.0;
+                double centerX = pageRect.Left + pageRect.Width / 2.0;
                 // The label's top sits 25 above the page image's bottom edge. Its box is taken as
                 // 16 high for 11pt text.
-                double y = imgTop + img.ActualHeight - 25;
+                double y = pageRect.Bottom - 25;
 
                 var tb = new TextBlock
                 {

@@ -488,9 +488,12 @@ namespace PdfEditor
                 if (r == MessageBoxResult.Cancel) return;
                 // Yes flattens into the current file and overwrites it without a Save As dialog.
                 if (r == MessageBoxResult.Yes) { FlattenAnnotationsToPdf(); return; }
+                // No writes a copy of the file as it stands; the annotations stay on the canvas.
+                var dlg = new SaveFileDialog { Filter = "PDF files (*.pdf)|*.pdf", Title = "Save PDF As", FileName = Path.GetFileNameWithoutExtension(_currentPdfPath) + "_copy.pdf" };
+                if (dlg.ShowDialog() == true) File.Copy(_currentPdfPath, dlg.FileName, overwrite: true);
+                return;
             }
-            // Choosing No, or having no annotations, goes to Save As, and annotations are not
-            // included.
+            // Having no annotations goes to Save As.
             SaveAs_Click(sender, e);
         }
 

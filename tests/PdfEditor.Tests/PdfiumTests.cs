@@ -83,5 +83,17 @@ namespace PdfEditor.Tests
             Assert.StartsWith("Failed to open PDF", ex.Message);
             Assert.Equal(0, engine.PageCount);
         }
+
+        [Fact]
+        public void RasterService_AFileThatCannotBeRead_LeavesTheOpenDocumentOpen()
+        {
+            var path = Path.Combine(_dir, "not.pdf");
+            File.WriteAllText(path, "this is not a PDF");
+            using var raster = new PdfEditor.AI.PdfRasterService();
+            raster.Open(MakePdf("made.pdf"));
+            Assert.ThrowsAny<IOException>(() => raster.Open(path));
+            Assert.Equal(2, raster.PageCount);
+            Assert.Equal((300.0, 400.0), raster.GetPageSizePoints(0));
+        }
     }
 }

@@ -51,20 +51,25 @@ namespace PdfEditor.AI
 
         public void Open(string path)
         {
-            Close();
-            _currentPath = path;
             string openPath = path;
+            string? tempCopyPath = null;
 
             if (HasNonAsciiChars(path))
             {
                 var ext = Path.GetExtension(path);
-                _tempCopyPath = Path.Combine(Path.GetTempPath(),
+                tempCopyPath = Path.Combine(Path.GetTempPath(),
                     $"Eagle_tmp_{Guid.NewGuid():N}{ext}");
-                File.Copy(path, _tempCopyPath, overwrite: true);
-                openPath = _tempCopyPath;
+                File.Copy(path, tempCopyPath, overwrite: true);
+                openPath = tempCopyPath;
             }
 
-            _pdfiumDoc = new PDFiumSharp.PdfDocument(openPath);
+            // The new document opens before the current one closes, so a file that cannot be
+            // read leaves the current one open.
+            var pdfiumDoc = new PDFiumSharp.PdfDocument(openPath);
+            Close();
+            _currentPath = path;
+            _tempCopyPath = tempCopyPath;
+            _pdfiumDoc = pdfiumDoc;
 
             // Also open with PdfPig for Skia rendering
             try
