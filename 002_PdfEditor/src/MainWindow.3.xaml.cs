@@ -13,6 +13,14 @@ namespace PdfEditor
                 return;
             }
 
+            // An open block edit is committed first, as Enter or a click elsewhere does, and the
+            // bookkeeping that EditCommitted queues is run, so the edit list below holds it.
+            if (_editorController.Overlay.IsEditing)
+            {
+                _editorController.Overlay.CommitEdit();
+                Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.Background);
+            }
+
             try
             {
                 // Counts are taken before the dialog and reused after the save to decide what to
