@@ -167,11 +167,13 @@ namespace PdfEditor.Tests
         [Fact]
         public void WatermarkRemovalService_RemovesTextWatermark_AndReportsWhenNoneIsFound()
         {
-            var src = MakePdf("marked.pdf", new[] { "Quarterly figures" }, new[] { "Appendix" });
+            var src = MakePdf("marked.pdf", new[] { "Quarterly figures", "Café menu" }, new[] { "Appendix" });
             // The watermark goes on top of each page in a content stream of its own, as
             // PdfEditService.AddWatermark puts it.
             using (var doc = PdfReader.Open(src, PdfDocumentOpenMode.Modify))
             {
+                // A line moved to by T*; with "Café" (é is a byte above 127) it must survive the rewrite.
+                doc.Pages[0].Contents.AppendContent().CreateStream("BT /F0 14 Tf 20 TL 72 600 Td (Opening) Tj T* (Closing) Tj ET"u8.ToArray());
                 var font = new XFont("DejaVu Sans", 48, XFontStyle.Bold, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
                 foreach (var page in doc.Pages)
                 {
@@ -193,6 +195,10 @@ namespace PdfEditor.Tests
                 var text = string.Join("|", pdf.GetPages().Select(p => p.Text));
                 Assert.DoesNotContain("CONFIDENTIAL", text);
                 Assert.Contains("Quarterly", text);
+                Assert.Contains("Café", text);
+                // T* puts the second line one leading (20) under the first.
+                var words = pdf.GetPage(1).GetWords().ToDictionary(w => w.Text, w => w.BoundingBox.Bottom);
+                Assert.Equal(words["Opening"] - 20, words["Closing"], 1);
                 Assert.Contains("Appendix", text);
             }
 

@@ -86,7 +86,7 @@ namespace PdfEditor.AI
                         {
                             // Write modified content back by setting the raw stream bytes
                             using (var ms = new MemoryStream())
-                            using (var writer = new StreamWriter(ms, Encoding.ASCII))
+                            using (var writer = new StreamWriter(ms, Encoding.Latin1))
                             {
                                 // Operands are written before their operator, one operator per
                                 // line, which rebuilds the postfix form of the content stream.
@@ -603,9 +603,9 @@ namespace PdfEditor.AI
                     writer.Write(" ");
                 }
             }
-            // The operator name is written exactly as the enum name, such as Tj or BT, followed by
+            // The operator is written by its own name, such as T* or ', followed by
             // a newline that separates it from the next operation.
-            writer.Write($"{op.OpCode.OpCodeName}\n");
+            writer.Write($"{op.Name}\n");
         }
 
         /// <summary>
