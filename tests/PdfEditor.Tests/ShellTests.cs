@@ -157,6 +157,12 @@ namespace PdfEditor.Tests
         public void PdfA1b_WritesIdentificationAndSrgbOutputIntent()
         {
             var src = MakePdf("in.pdf");
+            // As from another program: its own producer and no /Creator (same length, so the
+            // cross-reference offsets still hold).
+            var made = Encoding.Latin1.GetString(File.ReadAllBytes(src));
+            string producerEntry = Regex.Match(made, @"/Producer \(.*\)").Value, creatorEntry = Regex.Match(made, @"/Creator <[0-9A-F\s]*>").Value;
+            made = made.Replace(producerEntry, "/Producer (LibreOffice 7.6)".PadRight(producerEntry.Length)).Replace(creatorEntry, new string(' ', creatorEntry.Length));
+            File.WriteAllBytes(src, Encoding.Latin1.GetBytes(made));
             var dst = Path.Combine(_dir, "out.pdf");
             var result = new PdfAExporter().ExportAsPdfA1b(src, dst);
             Assert.True(result.Success, result.Error);
@@ -168,6 +174,9 @@ namespace PdfEditor.Tests
             Assert.StartsWith("%PDF-1.4", raw);
 
             using var doc = PdfReader.Open(dst, PdfDocumentOpenMode.Import);
+            Assert.Contains("LibreOffice 7.6", doc.Info.Producer);
+            Assert.Contains($"<pdf:Producer>{doc.Info.Producer}</pdf:Producer>", raw);
+            Assert.Contains($"<xmp:CreatorTool>{doc.Info.Creator}</xmp:CreatorTool>", raw);
             var intents = (PdfArray)doc.Internals.Catalog.Elements.GetObject("/OutputIntents");
             var intent = (PdfDictionary)((PdfReference)intents.Elements[0]).Value;
             Assert.Equal("/GTS_PDFA1", intent.Elements.GetName("/S"));

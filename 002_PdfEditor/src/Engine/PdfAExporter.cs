@@ -74,10 +74,15 @@ namespace PdfEditor.Engine
                     CheckFonts(doc, conformance == "U", result);
 
                     // The information dictionary and the XMP must agree, so both get the same
-                    // producer and dates here.
+                    // producer and dates here. Producer and creator are set as Save sets them
+                    // (PDFsharp, keeping another producer as "Original"), so Save keeps them.
                     var now = DateTime.Now;
                     if (doc.Info.CreationDate == default) doc.Info.CreationDate = now;
                     doc.Info.ModificationDate = now;
+                    string pdfsharp = PdfSharpCore.ProductVersionInfo.Producer, producer = doc.Info.Producer;
+                    if (doc.Info.Elements["/Creator"] == null) doc.Info.Creator = pdfsharp;
+                    if (!producer.StartsWith(PdfSharpCore.ProductVersionInfo.Title))
+                        doc.Info.Elements.SetString("/Producer", producer.Length == 0 ? pdfsharp : pdfsharp + " (Original: " + producer + ")");
                     AddXmpMetadata(doc, part, conformance);
 
                     doc.Save(dstPath);
