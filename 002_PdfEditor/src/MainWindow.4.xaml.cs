@@ -297,14 +297,14 @@ namespace PdfEditor
                     var th = stroke.DrawingAttributes.Width;
                     // Each stroke is written as "R,G,B|width|x,y;x,y;...||". A black stroke of
                     // width 2.5 starts "0,0,0|2.5|".
-                    sb.Append($"{c.R},{c.G},{c.B}|{th:F1}|");
+                    sb.Append(System.Globalization.CultureInfo.InvariantCulture, $"{c.R},{c.G},{c.B}|{th:F1}|");
                     for (int si = 0; si < stroke.StylusPoints.Count; si++)
                     {
                         var pt = stroke.StylusPoints[si];
                         // Points are divided by the canvas size, so they fall between 0 and 1 and
                         // do not depend on the dialog's pixel size. On a 442 by 180 canvas, the
                         // point (221, 90) becomes "0.5000,0.5000".
-                        sb.Append($"{pt.X / w:F4},{pt.Y / h:F4}");
+                        sb.Append(System.Globalization.CultureInfo.InvariantCulture, $"{pt.X / w:F4},{pt.Y / h:F4}");
                         if (si < stroke.StylusPoints.Count - 1) sb.Append(';');
                     }
                     sb.Append("||");

@@ -101,10 +101,10 @@ public partial class NewPdfDialog : Window
         }
         else
         {
-            // Parsing uses the current culture. The input filter only admits digits and a single
+            // Parsing is culture-invariant. The input filter only admits digits and a single
             // '.', so only text in that form reaches here.
-            if (!double.TryParse(CustomWidthBox.Text, out widthMm) ||
-                !double.TryParse(CustomHeightBox.Text, out heightMm))
+            if (!double.TryParse(CustomWidthBox.Text, System.Globalization.CultureInfo.InvariantCulture, out widthMm) ||
+                !double.TryParse(CustomHeightBox.Text, System.Globalization.CultureInfo.InvariantCulture, out heightMm))
             {
                 DarkMessageBox.Show("Enter valid numeric dimensions.", "Invalid Size",
                     MessageBoxButton.OK, MessageBoxImage.Warning);
