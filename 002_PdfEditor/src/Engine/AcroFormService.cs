@@ -55,7 +55,9 @@ namespace PdfEditor.Engine
                         text.Text = value ?? "";
                         break;
                     case PdfComboBoxField combo:
-                        combo.Value = new PdfString(value ?? "");
+                        // Set by hand: PdfSharpCore's Value setter also appends the value to the
+                        // widget's /Rect.
+                        combo.Elements.SetString("/V", value ?? "");
                         break;
                     default:
                         field.Value = new PdfString(value ?? "");
