@@ -261,6 +261,41 @@ namespace PdfEditor
         }
 
         /// <summary>
+        /// Places over each form field of the open PDF a control holding its value, for
+        /// CollectAcroFormValues to read on save. A PDF whose form cannot be read opens without.
+        /// </summary>
+        private void PlaceAcroFormControls()
+        {
+            List<AcroFormService.AcroFormField> fields;
+            try { fields = _acroFormService.ReadFields(_currentPdfPath); }
+            catch (Exception ex)
+            {
+                PdfEditor.Services.LoggingService.LogWarning("form fields: read failed (" + ex.Message + ").");
+                return;
+            }
+
+            foreach (var field in fields)
+            {
+                var pageRect = GetPageRectInCanvas(field.PageIndex);
+                if (pageRect.IsEmpty) continue;
+                double scale = pageRect.Width / _pageBaseSizes[field.PageIndex].Width;
+                FrameworkElement control = field.Kind switch
+                {
+                    FormDesignerService.FieldKind.Checkbox => new CheckBox { IsChecked = field.Value == "Yes" },
+                    FormDesignerService.FieldKind.ComboBox => new ComboBox { ItemsSource = field.Options, SelectedItem = field.Value },
+                    _ => new TextBox { Text = field.Value },
+                };
+                control.Width = field.Width * scale;
+                control.Height = field.Height * scale;
+                // PDF y runs up from the page's bottom edge.
+                Canvas.SetLeft(control, pageRect.X + field.X * scale);
+                Canvas.SetTop(control, pageRect.Bottom - (field.Y + field.Height) * scale);
+                AnnotationCanvas.Children.Add(control);
+                _acroFormControls.Add((field, control));
+            }
+        }
+
+        /// <summary>
         /// Any failure to read the page yields the lines gathered so far, or an empty list.
         /// </summary>
         private List<string> BuildLogicalLines(int pageIndex)

@@ -250,6 +250,39 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void AcroFormService_ReadsNameKindPageRectAndValue_OfTheFieldsTheDesignerMade()
+        {
+            var src = MakePdf("form-read.pdf", (doc, page) =>
+            {
+                doc.AddPage();
+                var designer = new FormDesignerService();
+                Assert.True(designer.WriteField(doc, new FormDesignerService.FieldDefinition { Name = "name", Kind = FormDesignerService.FieldKind.Text, X = 72, Y = 600, Width = 200, Height = 20, DefaultValue = "Ada" }));
+                Assert.True(designer.WriteField(doc, new FormDesignerService.FieldDefinition { Name = "agree", Kind = FormDesignerService.FieldKind.Checkbox, X = 72, Y = 560, Width = 14, Height = 14, DefaultValue = "Yes" }));
+                var colour = new FormDesignerService.FieldDefinition { PageIndex = 1, Name = "colour", Kind = FormDesignerService.FieldKind.ComboBox, X = 100, Y = 500, Width = 120, Height = 18, DefaultValue = "Green" };
+                colour.Options.AddRange(new[] { "Red", "Green" });
+                Assert.True(designer.WriteField(doc, colour));
+            });
+
+            var service = new AcroFormService();
+            var fields = service.ReadFields(src);
+
+            Assert.Equal(new[]
+            {
+                ("name", FormDesignerService.FieldKind.Text, 0, 72.0, 600.0, 200.0, 20.0, "Ada"),
+                ("agree", FormDesignerService.FieldKind.Checkbox, 0, 72.0, 560.0, 14.0, 14.0, "Yes"),
+                ("colour", FormDesignerService.FieldKind.ComboBox, 1, 100.0, 500.0, 120.0, 18.0, "Green"),
+            }, fields.Select(f => (f.Name, f.Kind, f.PageIndex, f.X, f.Y, f.Width, f.Height, f.Value)));
+            Assert.Equal(new[] { "Red", "Green" }, fields[2].Options);
+
+            // What Save As does with the controls' values: the copy holds them, the widgets stay put.
+            var dst = Path.Combine(_dir, "form-filled.pdf");
+            service.WriteValues(src, dst, new Dictionary<string, string> { ["name"] = "Bob", ["agree"] = "Off", ["colour"] = "Red" });
+            var reread = service.ReadFields(dst);
+            Assert.Equal(new[] { "Bob", "Off", "Red" }, reread.Select(f => f.Value));
+            Assert.Equal(fields.Select(f => (f.X, f.Y, f.Width, f.Height)), reread.Select(f => (f.X, f.Y, f.Width, f.Height)));
+        }
+
+        [Fact]
         public async Task LicenseCheck_NoStoredToken_IsNotValidAndSaysWhy_TokenWithoutServiceIsRefused()
         {
             AppConfig.Initialize();

@@ -18,6 +18,82 @@ namespace PdfEditor.Engine
         public sealed class AcroFormField
         {
             public string Name { get; set; } = "";
+            /// <summary>Text, Checkbox or ComboBox (a list box is read as a ComboBox).</summary>
+            public FormDesignerService.FieldKind Kind { get; set; }
+            public int PageIndex { get; set; }
+            /// <summary>The widget's lower-left corner and size in PDF points, y from the page's bottom.</summary>
+            public double X { get; set; }
+            public double Y { get; set; }
+            public double Width { get; set; }
+            public double Height { get; set; }
+            /// <summary>The text, the chosen option, or "Yes"/"Off" for a check box.</summary>
+            public string Value { get; set; } = "";
+            public List<string> Options { get; } = new();
+        }
+
+        /// <summary>
+        /// The text, check box and choice fields of <paramref name="path"/> that have a widget on
+        /// a page, in page order; a field with several widgets is read at its first one.
+        /// </summary>
+        public List<AcroFormField> ReadFields(string path)
+        {
+            var fields = new List<AcroFormField>();
+            using var doc = PdfReader.Open(path, PdfDocumentOpenMode.ReadOnly);
+            var form = doc.AcroForm;
+            if (form == null) return fields;
+
+            for (int i = 0; i < doc.PageCount; i++)
+            {
+                var annots = doc.Pages[i].Elements.GetArray("/Annots");
+                if (annots == null) continue;
+                foreach (var item in annots.Elements)
+                {
+                    if ((item as PdfReference)?.Value is not PdfDictionary widget
+                        || widget.Elements.GetName("/Subtype") != "/Widget") continue;
+                    string name = FullName(widget);
+                    if (fields.Exists(f => f.Name == name)) continue;
+
+                    var rect = widget.Elements.GetRectangle("/Rect");
+                    var field = new AcroFormField { Name = name, PageIndex = i, X = rect.X1, Y = rect.Y1, Width = rect.Width, Height = rect.Height };
+                    switch (form.Fields[name])
+                    {
+                        case PdfTextField text:
+                            field.Kind = FormDesignerService.FieldKind.Text;
+                            field.Value = text.Text;
+                            break;
+                        case PdfCheckBoxField box:
+                            field.Kind = FormDesignerService.FieldKind.Checkbox;
+                            string state = box.Elements.GetName("/V");
+                            field.Value = state != "" && state != "/Off" ? "Yes" : "Off";
+                            break;
+                        case PdfChoiceField choice:
+                            field.Kind = FormDesignerService.FieldKind.ComboBox;
+                            field.Value = choice.Elements.GetString("/V");
+                            // An option is a string, or an [export value, display text] pair.
+                            var options = choice.Elements.GetArray("/Opt");
+                            if (options != null)
+                                foreach (var opt in options.Elements)
+                                    field.Options.Add(opt is PdfArray pair ? pair.Elements.GetString(0) : ((PdfString)opt).Value);
+                            break;
+                        default:
+                            continue;
+                    }
+                    fields.Add(field);
+                }
+            }
+            return fields;
+        }
+
+        /// <summary>The field's full name: the /T of the widget and of its parents, joined by dots.</summary>
+        private static string FullName(PdfDictionary widget)
+        {
+            var parts = new List<string>();
+            for (var d = widget; d != null; d = d.Elements.GetDictionary("/Parent"))
+            {
+                string t = d.Elements.GetString("/T");
+                if (t != "") parts.Insert(0, t);
+            }
+            return string.Join(".", parts);
         }
 
         /// <summary>
