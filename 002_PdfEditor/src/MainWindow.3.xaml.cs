@@ -249,13 +249,7 @@ namespace PdfEditor
                 // (within the file dialog) the user's edits stay live so they can retry.
                 if (engineEditCount > 0)
                 {
-                    // All five tracked collections are keyed by block and are cleared together, so
-                    // no colour, size or style entry outlives its edit.
-                    _engineEdits.Clear();
-                    _engineEditColors.Clear();
-                    _engineEditFontSizes.Clear();
-                    _engineEditBold.Clear();
-                    _engineEditItalic.Clear();
+                    ClearEngineEditTracking();
                     ClearEngineEditOverlay();
                 }
 

@@ -673,6 +673,19 @@ public partial class MainWindow
         _engineEditMarkers.Clear();
     }
 
+    /// <summary>
+    /// Drops the tracked engine edits. All five tracked collections are keyed by block and are
+    /// cleared together, so no colour, size or style entry outlives its edit.
+    /// </summary>
+    private void ClearEngineEditTracking()
+    {
+        _engineEdits.Clear();
+        _engineEditColors.Clear();
+        _engineEditFontSizes.Clear();
+        _engineEditBold.Clear();
+        _engineEditItalic.Clear();
+    }
+
     private void ClearEngineEditHighlights()
     {
         // Remove only highlight elements, keep edit markers
