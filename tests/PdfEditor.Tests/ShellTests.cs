@@ -289,6 +289,40 @@ namespace PdfEditor.Tests
             var reread = service.ReadFields(dst);
             Assert.Equal(new[] { "Bob", "Off", "Red" }, reread.Select(f => f.Value));
             Assert.Equal(fields.Select(f => (f.X, f.Y, f.Width, f.Height)), reread.Select(f => (f.X, f.Y, f.Width, f.Height)));
+
+            // Shapes other programs make: a list with two of its options chosen, and a text field
+            // under a parent "person" shown on two pages through its widget kids.
+            var other = MakePdf("form-other.pdf", (doc, page) =>
+            {
+                var page2 = doc.AddPage();
+                PdfDictionary Indirect(params (string Key, PdfItem Value)[] entries)
+                {
+                    var d = new PdfDictionary(doc);
+                    foreach (var (key, value) in entries) d.Elements[key] = value;
+                    doc.Internals.AddObject(d);
+                    return d;
+                }
+                PdfDictionary Widget(double y) => Indirect(("/Type", new PdfName("/Annot")), ("/Subtype", new PdfName("/Widget")), ("/Rect", new PdfRectangle(new XRect(72, y, 200, 20))));
+                var person = Indirect(("/T", new PdfString("person")));
+                var name = Indirect(("/FT", new PdfName("/Tx")), ("/T", new PdfString("name")), ("/V", new PdfString("Ada")), ("/Parent", person));
+                var onPage1 = Widget(600);
+                var onPage2 = Widget(700);
+                onPage1.Elements["/Parent"] = name;
+                onPage2.Elements["/Parent"] = name;
+                name.Elements["/Kids"] = new PdfArray(doc, onPage1, onPage2);
+                person.Elements["/Kids"] = new PdfArray(doc, name);
+                var langs = Widget(500);
+                foreach (var (key, value) in new (string, PdfItem)[] { ("/FT", new PdfName("/Ch")), ("/T", new PdfString("langs")), ("/Ff", new PdfInteger(1 << 21)),
+                    ("/Opt", new PdfArray(doc, new PdfString("en"), new PdfString("fr"), new PdfString("de"))), ("/V", new PdfArray(doc, new PdfString("en"), new PdfString("fr"))) })
+                    langs.Elements[key] = value;
+                page.Elements["/Annots"] = new PdfArray(doc, onPage1, langs);
+                page2.Elements["/Annots"] = new PdfArray(doc, onPage2);
+                doc.Internals.Catalog.Elements["/AcroForm"] = Indirect(("/Fields", new PdfArray(doc, person, langs)));
+            });
+            Assert.Equal(new[] { ("person.name", "Ada"), ("langs", "en") }, service.ReadFields(other).Select(f => (f.Name, f.Value)));
+            var otherFilled = Path.Combine(_dir, "form-other-filled.pdf");
+            service.WriteValues(other, otherFilled, new Dictionary<string, string> { ["person.name"] = "Bob", ["langs"] = "fr" });
+            Assert.Equal(new[] { ("person.name", "Bob"), ("langs", "fr") }, service.ReadFields(otherFilled).Select(f => (f.Name, f.Value)));
         }
 
         [Fact]

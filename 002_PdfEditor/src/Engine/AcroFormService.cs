@@ -68,7 +68,10 @@ namespace PdfEditor.Engine
                             break;
                         case PdfChoiceField choice:
                             field.Kind = FormDesignerService.FieldKind.ComboBox;
-                            field.Value = choice.Elements.GetString("/V");
+                            // A list that allows several choices holds them in an array; its first is read.
+                            field.Value = choice.Elements["/V"] is PdfArray chosen
+                                ? (chosen.Elements.Count > 0 ? chosen.Elements.GetString(0) : "")
+                                : choice.Elements.GetString("/V");
                             // An option is a string, or an [export value, display text] pair.
                             var options = choice.Elements.GetArray("/Opt");
                             if (options != null)
@@ -128,7 +131,10 @@ namespace PdfEditor.Engine
                                     widget.Elements.SetName("/AS", state);
                         break;
                     case PdfTextField text:
-                        text.Text = value ?? "";
+                        // A field shown in several places has no /Rect of its own for the Text
+                        // setter to draw in; its value is set by hand.
+                        if (text.HasKids) text.Elements.SetString("/V", value ?? "");
+                        else text.Text = value ?? "";
                         break;
                     case PdfComboBoxField combo:
                         // Set by hand: PdfSharpCore's Value setter also appends the value to the
