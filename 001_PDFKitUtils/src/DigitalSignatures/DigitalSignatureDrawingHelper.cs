@@ -233,7 +233,7 @@ namespace PDFKit.Utils.DigitalSignatures
                 var pdfBitmap = ConvertBitmapSourceToPdfBitmap(AppIcon, AppIconOpacity);
                 var appIconX = (size.Width - appIconSize) / 2;
                 var appIconY = (size.Height - appIconSize) / 2;
-                graphics.DrawImage(pdfBitmap, new RectangleF((float)appIconX, (float)appIconY, (float)appIconSize, (float)appIconSize));
+                graphics.DrawImage(pdfBitmap, new RectangleF((float)appIconX + offset.X, (float)appIconY + offset.Y, (float)appIconSize, (float)appIconSize));
             }
 
             if (leftElement != null && !leftRect.IsEmpty)
@@ -280,7 +280,7 @@ namespace PDFKit.Utils.DigitalSignatures
                 if (leftElement.ElementType == DigitalSignatureDrawingLeftElementType.Text && string.IsNullOrEmpty(leftElement?.Text))
                     leftElement = null;
 
-                if (leftElement.ElementType == DigitalSignatureDrawingLeftElementType.Image && (leftElement?.Image == null || leftElement.Image.Length == 0))
+                else if (leftElement.ElementType == DigitalSignatureDrawingLeftElementType.Image && (leftElement?.Image == null || leftElement.Image.Length == 0))
                     leftElement = null;
             }
 
@@ -363,6 +363,7 @@ namespace PDFKit.Utils.DigitalSignatures
                 {
                     var image = new BitmapImage();
                     image.BeginInit();
+                    image.CacheOption = BitmapCacheOption.OnLoad;
                     image.StreamSource = stream;
                     image.EndInit();
 
@@ -375,7 +376,7 @@ namespace PDFKit.Utils.DigitalSignatures
                         h = image.Height / image.Width * rect.Width;
                     }
 
-                    targetRect = new Rect((rect.Width - w) / 2, (rect.Height - h) / 2, w, h);
+                    targetRect = new Rect(rect.Left + (rect.Width - w) / 2, rect.Top + (rect.Height - h) / 2, w, h);
 
                     return image;
                 }
