@@ -77,8 +77,19 @@ namespace PDFKit.Utils
                 throw CreatePdfiumException.Value(0u);
             }
 
-            new ManagedPageImporterCore(destinationDocument, sourceDocument)
-                .ImportPages(selectedPages, index);
+            try
+            {
+                new ManagedPageImporterCore(destinationDocument, sourceDocument)
+                    .ImportPages(selectedPages, index);
+            }
+            catch
+            {
+                // Pages inserted before the failure are removed again, so the native pages still
+                // line up with the managed list.
+                for (int added = Pdfium.FPDF_GetPageCount(destinationDocument.Handle) - oldCount; added > 0; added--)
+                    Pdfium.FPDFPage_Delete(destinationDocument.Handle, index);
+                throw;
+            }
 
             int addedCount = pages.Count - oldCount;
             // Every selected page must have added one native page; otherwise the managed list
@@ -843,8 +854,9 @@ namespace PDFKit.Utils
                 if (!UpdateReference(clone))
                 {
                     // When the clone's own references cannot be resolved, the new indirect object
-                    // is released. Its map entry stays, and later lookups reuse that number.
+                    // is released. Its map entry is removed, so later lookups do not reuse that number.
                     Pdfium.FPDFHOLDER_ReleaseIndirectObject(_destinationHolder, newNumber);
+                    _objectMap.Remove(oldNumber);
                     return 0;
                 }
 
