@@ -157,7 +157,15 @@ public class AccessibilityCheckerService
             if (words.Count < 2) continue;
 
             // Check if text appears to be in proper top-to-bottom, left-to-right order
-            var xPositions = words.Select(w => w.BoundingBox.Left).Distinct().OrderBy(x => x).ToList();
+            var xPositions = words.GroupBy(w => Math.Round(w.BoundingBox.Bottom / 5) * 5)
+                .SelectMany(row =>
+                {
+                    var ordered = row.OrderBy(w => w.BoundingBox.Left).ToList();
+                    return ordered
+                        .Where((w, i) => i == 0 || w.BoundingBox.Left - ordered[i - 1].BoundingBox.Right > Math.Max(w.Letters[0].PointSize, w.BoundingBox.Height))
+                        .Select(w => w.BoundingBox.Left);
+                })
+                .OrderBy(x => x).ToList();
 
             if (xPositions.Count > 10)
             {
@@ -165,7 +173,7 @@ public class AccessibilityCheckerService
                 var leftColumn = xPositions.Count(x => x < pageWidth / 2);
                 var rightColumn = xPositions.Count(x => x >= pageWidth / 2);
 
-                // A page is flagged only if both halves have more than 5 distinct start positions,
+                // A page is flagged only if both halves have more than 5 line starts,
                 // which takes more than 10 in total. Once the first page is flagged, the remaining
                 // pages are skipped.
                 if (leftColumn > 5 && rightColumn > 5)
