@@ -229,9 +229,11 @@ public class BatchProcessingService
                 case BatchOperation.RotatePages:
                     await Task.Run(() =>
                     {
+                        var tempPath = outputPath + ".tmp";
                         for (int i = 0; i < GetPageCount(inputPath); i++)
                         {
-                            _editService.RotatePage(inputPath, outputPath, i, options.RotationDegrees);
+                            _editService.RotatePage(i == 0 ? inputPath : outputPath, tempPath, i, options.RotationDegrees);
+                            File.Move(tempPath, outputPath, true);
                         }
                     }, ct);
                     break;
