@@ -318,6 +318,12 @@ namespace PdfEditor.AI
 
             var currentPoint = e.GetPosition(element.DisplayText);
             PositionCursorAtPoint(element, currentPoint);
+            if (element.EditBox != null)
+            {
+                var anchor = element.EditBox.Document.ContentStart.GetPositionAtOffset(_selectionStart);
+                if (anchor != null)
+                    element.EditBox.Selection.Select(anchor, element.EditBox.CaretPosition);
+            }
             _selectionEnd = GetCursorPosition(element);
 
             UpdateSelectionHighlight(element);
