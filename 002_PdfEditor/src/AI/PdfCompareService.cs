@@ -197,7 +197,9 @@ namespace PdfEditor.AI
             var lines2 = page2.Lines.Select(l => l.Text).ToList();
 
             // LCS 기반 줄 단위 diff
-            var lcs = ComputeLCS(lines1, lines2);
+            var lcs = ComputeLCS(
+                lines1.Select(l => NormalizeLine(l, options)).ToList(),
+                lines2.Select(l => NormalizeLine(l, options)).ToList());
             // Line text and line geometry go in side by side, so the same index gives the text and
             // its position.
             var (additions, deletions, modifications) = GenerateDiff(
@@ -225,8 +227,8 @@ namespace PdfEditor.AI
             {
                 for (int j = 1; j <= n; j++)
                 {
-                    // Lines match only on exact ordinal text, so a change in case or spacing alone
-                    // makes a line differ.
+                    // Lines arrive already normalized per the compare options and match on exact
+                    // ordinal text.
                     if (string.Equals(a[i - 1], b[j - 1], StringComparison.Ordinal))
                     {
                         lcs[i, j] = lcs[i - 1, j - 1] + 1;
@@ -239,6 +241,16 @@ namespace PdfEditor.AI
             }
 
             return lcs;
+        }
+
+        private static string NormalizeLine(string text, CompareOptions options)
+        {
+            text ??= "";
+            if (options.IgnoreWhitespace)
+                text = string.Concat(text.Where(c => !char.IsWhiteSpace(c)));
+            if (options.IgnoreCase)
+                text = text.ToUpperInvariant();
+            return text;
         }
 
         /// <summary>
@@ -269,7 +281,7 @@ namespace PdfEditor.AI
             {
                 // Equal lines are part of the common subsequence and are skipped without being
                 // recorded.
-                if (i > 0 && j > 0 && string.Equals(lines1[i - 1], lines2[j - 1], StringComparison.Ordinal))
+                if (i > 0 && j > 0 && string.Equals(NormalizeLine(lines1[i - 1], options), NormalizeLine(lines2[j - 1], options), StringComparison.Ordinal))
                 {
                     i--; j--;
                 }
