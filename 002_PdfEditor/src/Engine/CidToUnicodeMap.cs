@@ -76,7 +76,8 @@ public class CidToUnicodeMap
         {
             string entries = blk.Groups[1].Value;
             // form 1: <start> <end> <startUnicode-as-scalar>
-            foreach (Match m in Regex.Matches(entries, @"<([0-9A-Fa-f]+)>\s*<([0-9A-Fa-f]+)>\s*<([0-9A-Fa-f]+)>"))
+            string scalarEntries = Regex.Replace(entries, @"<([0-9A-Fa-f]+)>\s*<([0-9A-Fa-f]+)>\s*\[([^\]]*)\]", " ");
+            foreach (Match m in Regex.Matches(scalarEntries, @"<([0-9A-Fa-f]+)>\s*<([0-9A-Fa-f]+)>\s*<([0-9A-Fa-f]+)>"))
             {
                 if (!TryParseHexInt(m.Groups[1].Value, out int lo) ||
                     !TryParseHexInt(m.Groups[2].Value, out int hi) ||
