@@ -162,6 +162,36 @@ namespace PdfEditor.Engine
             // stored length once no filter remains.
             if (program.Kind == FontProgramKind.TrueType)
                 dict.Elements.SetInteger("/Length1", newBytes.Length);
+            else if (program.Kind == FontProgramKind.Type1)
+                SetType1Lengths(dict, newBytes);
+        }
+
+        private static void SetType1Lengths(PdfDictionary dict, byte[] data)
+        {
+            var text = new string(Array.ConvertAll(data, b => (char)b));
+            int e = text.IndexOf("eexec", StringComparison.Ordinal);
+            if (e < 0) return;
+            int len1 = e + 5;
+            while (len1 < text.Length && " \r\n\t".IndexOf(text[len1]) >= 0) len1++;
+            int start3 = text.Length;
+            int c = text.LastIndexOf("cleartomark", StringComparison.Ordinal);
+            if (c >= len1)
+            {
+                // The trailer is 512 zeros, with line breaks, before cleartomark. The walk stops at
+                // the 512th zero, so an encrypted byte that happens to be '0' or white space stays
+                // in Length2.
+                start3 = c;
+                int zeros = 0;
+                while (start3 > len1 && zeros < 512
+                       && (text[start3 - 1] == '0' || " \r\n\t".IndexOf(text[start3 - 1]) >= 0))
+                {
+                    if (text[start3 - 1] == '0') zeros++;
+                    start3--;
+                }
+            }
+            dict.Elements.SetInteger("/Length1", len1);
+            dict.Elements.SetInteger("/Length2", start3 - len1);
+            dict.Elements.SetInteger("/Length3", text.Length - start3);
         }
 
         private static PdfDictionary? ResolveDict(PdfItem? item)
