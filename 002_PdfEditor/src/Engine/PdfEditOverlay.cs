@@ -1126,7 +1126,10 @@ public class PdfEditOverlay
             }
             // Click outside the editing region — commit before re-hit-testing
             // so undo / redo see a settled state.
+            var editedBlock = _selectedBlock;
             CommitEdit();
+            if (addToSelection || extendRange)
+                _selectedBlock = editedBlock;
         }
 
         PdfTextBlock? hit = null;
@@ -1738,19 +1741,24 @@ public class PdfEditOverlay
     /// <summary>
     /// Removes the most recently queued pending operation and returns it
     /// so the caller can mirror it in a redo stack. For text replacements
-    /// the block's recorded height and original text are forgotten too.
+    /// the block's text is restored and its recorded height is forgotten too.
     /// </summary>
     public EditOperation? UndoLast()
     {
         if (_pendingOps.Count == 0) return null;
         var op = _pendingOps[^1];
         _pendingOps.RemoveAt(_pendingOps.Count - 1);
-        // Undo forgets the recorded height and original for the block even if earlier replace
-        // operations on the same block remain queued. It does not restore the block's Text.
+        // Undo forgets the recorded height for the block even if earlier replace operations on
+        // the same block remain queued. The original is forgotten only when none remain, and the
+        // block's Text goes back to the text before the undone operation.
         if (op is TextReplaceOperation tro && tro.Original != null)
         {
+            var prev = _pendingOps.OfType<TextReplaceOperation>()
+                .LastOrDefault(p => p.Original == tro.Original);
+            tro.Original.Text = prev != null ? prev.NewText : tro.OriginalText;
             _committedHeights.Remove(tro.Original);
-            _trueOriginalText.Remove(tro.Original);
+            if (prev == null)
+                _trueOriginalText.Remove(tro.Original);
         }
         InvalidateRequested?.Invoke();
         return op;
