@@ -129,6 +129,7 @@ public class PdfEditorController : IDisposable
         {
             foreach (var op in ops)
                 _overlay.AddOperation(op);
+            _operationsByPage.Remove(pageIndex);
         }
     }
 
@@ -184,6 +185,7 @@ public class PdfEditorController : IDisposable
         {
             foreach (var op in ops)
                 _overlay.AddOperation(op);
+            _operationsByPage.Remove(pageIndex);
         }
     }
 
