@@ -183,7 +183,9 @@ namespace PdfEditor.Engine
                         string escapedNew = EscapePdfStringForSearch(replacement);
 
                         int countInThisStream = 0;
-                        string replaced = searchRegex.Replace(txt, _ => { countInThisStream++; return escapedNew; });
+                        // Only literal string operands (...) are searched, so operators and names stay intact.
+                        string replaced = Regex.Replace(txt, @"\((?:\\[\s\S]|[^\\()]|\((?<d>)|\)(?<-d>))*(?(d)(?!))\)",
+                            lm => searchRegex.Replace(lm.Value, _ => { countInThisStream++; return escapedNew; }));
 
                         // Brak dopasowań literalnych: tekst bywa zapisany jako hex (<48656C6C6F>) - szukamy go w tej postaci.
                         if (countInThisStream == 0)
@@ -202,22 +204,27 @@ namespace PdfEditor.Engine
                             foreach (var hexCand in hexCandidates.Distinct())
                             {
                                 if (string.IsNullOrEmpty(hexCand)) continue;
-                                int searchFrom = 0;
-                                while (true)
+                                // Only the bodies of hex string operands <...> are searched.
+                                replaced = Regex.Replace(replaced, @"<([0-9A-Fa-f]*)>", hm =>
                                 {
-                                    // The hex search itself ignores case, since hex digits may be
-                                    // written in either case.
-                                    int idx = txt.IndexOf(hexCand, searchFrom, StringComparison.OrdinalIgnoreCase);
-                                    if (idx < 0) break;
-                                    // The search runs on txt, which is resynced to replaced after
-                                    // each edit, so idx stays valid for both strings.
-                                    replaced = replaced.Remove(idx, hexCand.Length).Insert(idx, hexReplStr);
-                                    txt = replaced;
-                                    countInThisStream++;
-                                    // Searching resumes after the inserted text so a replacement
-                                    // containing the search hex cannot loop forever.
-                                    searchFrom = idx + hexReplStr.Length;
-                                }
+                                    string body = hm.Groups[1].Value;
+                                    int searchFrom = 0;
+                                    while (true)
+                                    {
+                                        // The hex search itself ignores case, since hex digits may be
+                                        // written in either case.
+                                        int idx = body.IndexOf(hexCand, searchFrom, StringComparison.OrdinalIgnoreCase);
+                                        if (idx < 0) break;
+                                        // Matches must start on a byte boundary (an even digit offset).
+                                        if (idx % 2 != 0) { searchFrom = idx + 1; continue; }
+                                        body = body.Remove(idx, hexCand.Length).Insert(idx, hexReplStr);
+                                        countInThisStream++;
+                                        // Searching resumes after the inserted text so a replacement
+                                        // containing the search hex cannot loop forever.
+                                        searchFrom = idx + hexReplStr.Length;
+                                    }
+                                    return "<" + body + ">";
+                                });
                             }
                         }
 
@@ -265,8 +272,8 @@ namespace PdfEditor.Engine
             // The PDF escape comes first so the search matches the escaped bytes in the stream;
             // Regex.Escape then makes those backslashes literal.
             string pattern = Regex.Escape(EscapePdfStringForSearch(searchText));
-            // \b here works on the raw stream text, so word boundaries also fall on operator or
-            // escape characters.
+            // \b here works on the escaped text of each literal string, parentheses included, so
+            // word boundaries also fall on those parentheses or on escape characters.
             if (opts.WholeWord)
                 pattern = @"\b" + pattern + @"\b";
             var rOpts = RegexOptions.Compiled | RegexOptions.CultureInvariant;
