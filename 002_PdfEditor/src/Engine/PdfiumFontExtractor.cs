@@ -41,6 +41,7 @@ namespace PdfEditor.Engine
                 if (objCount <= 0) return;
 
                 var extractedFonts = new Dictionary<(nint, float), EmbeddedFont>();
+                var extractedCodes = new Dictionary<(nint, float), HashSet<uint>>();
 
                 for (int i = 0; i < objCount; i++)
                 {
@@ -83,15 +84,20 @@ namespace PdfEditor.Engine
                             // Fonts are cached per font handle and size rounded to 0.1, so 11.96
                             // and 12.04 share one 12.0 build.
                             var cacheKey = (fontKey, MathF.Round(resolvedSz, 1));
-                            if (!extractedFonts.TryGetValue(cacheKey, out var emf))
+                            // Precyzyjnie wyznaczamy zbiór charkodów do wyciągnięcia.
+                            // Zbiór pokrywa: ASCII printable (default 32..126) UNION glifów faktycznie występujących w bloku.
+                            if (!extractedCodes.TryGetValue(cacheKey, out var needed))
                             {
-                                // Precyzyjnie wyznaczamy zbiór charkodów do wyciągnięcia.
-                                // Zbiór pokrywa: ASCII printable (default 32..126) UNION glifów faktycznie występujących w bloku.
-                                var needed = new HashSet<uint>(DefaultCharcodes);
-                                var s = bestBlock.Text;
-                                // The block's own characters are added so glyphs outside ASCII get
-                                // outlines too.
-                                for (int k = 0; k < s.Length; k++) needed.Add((uint)s[k]);
+                                needed = new HashSet<uint>(DefaultCharcodes);
+                                extractedCodes[cacheKey] = needed;
+                            }
+                            var s = bestBlock.Text;
+                            // The block's own characters are added so glyphs outside ASCII get
+                            // outlines too.
+                            bool added = false;
+                            for (int k = 0; k < s.Length; k++) added |= needed.Add((uint)s[k]);
+                            if (added || !extractedFonts.TryGetValue(cacheKey, out var emf))
+                            {
                                 emf = EmbeddedFont.Build(fontHandle, resolvedSz, needed);
                                 extractedFonts[cacheKey] = emf;
                             }
