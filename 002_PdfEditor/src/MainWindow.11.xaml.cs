@@ -89,7 +89,7 @@ namespace PdfEditor
                             // Sorting by Bottom first puts words that share a baseline next to
                             // each other, so one pass can cut lines. ThenBy Left only orders words
                             // with equal Bottom.
-                            var lines = words.OrderBy(w => w.BoundingBox.Bottom)
+                            var lines = words.OrderByDescending(w => w.BoundingBox.Bottom)
                                              .ThenBy(w => w.BoundingBox.Left)
                                              .ToList();
                             
@@ -1101,6 +1101,13 @@ namespace PdfEditor
                 textBox.FontStyle = FontStyles.Italic;
                 italicBtn.Background = new SolidColorBrush(Color.FromRgb(59, 130, 246));
                 italicBtn.Foreground = Brushes.White;
+            };
+
+            italicBtn.Unchecked += (s, e) =>
+            {
+                textBox.FontStyle = FontStyles.Normal;
+                italicBtn.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
+                italicBtn.Foreground = new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
             };
         }
 
