@@ -102,6 +102,9 @@ namespace PdfEditor
                 // Cleared on every exit, including the early returns after the await, so a later
                 // page change can retarget again.
                 _retargetInFlight = false;
+                // A page change made while the parse ran is picked up here.
+                if (_engineEditMode && _currentPageIndex != target)
+                    RetargetEngineForPage();
             }
         }
     }
