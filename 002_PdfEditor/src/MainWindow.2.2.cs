@@ -25,10 +25,10 @@ namespace PdfEditor
                 // filePath must be absolute. A relative path throws here, which leads to the error
                 // message below, and no annotation is added.
                 bitmap.UriSource = new Uri(filePath, UriKind.Absolute);
-                // The bitmap is decoded at the initial size, with fractions truncated (100.7
-                // becomes 100). Later resizes scale this decoded bitmap, not the file.
+                // The bitmap is decoded at the initial width, keeping its aspect ratio, with
+                // fractions truncated (100.7 becomes 100). Later resizes scale this decoded
+                // bitmap, not the file.
                 bitmap.DecodePixelWidth = (int)width;
-                bitmap.DecodePixelHeight = (int)height;
                 bitmap.EndInit();
 
                 var image = new System.Windows.Controls.Image
@@ -54,6 +54,8 @@ namespace PdfEditor
                 var resizeHandle = new Border
                 {
                     Width = 14, Height = 14,
+                    HorizontalAlignment = HorizontalAlignment.Right,
+                    VerticalAlignment = VerticalAlignment.Bottom,
                     Background = new SolidColorBrush(Color.FromRgb(59, 130, 246)),
                     Visibility = Visibility.Collapsed,
                     Cursor = Cursors.SizeNWSE
