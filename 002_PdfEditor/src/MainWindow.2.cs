@@ -726,8 +726,13 @@ namespace PdfEditor
             // quote rather than reading the next character.
             int start = json.IndexOf('"', pos);
             if (start < 0) return string.Empty;
-            int end = json.IndexOf('"', start + 1);
-            if (end < 0) return string.Empty;
+            int end = start + 1;
+            while (end < json.Length && json[end] != '"')
+            {
+                if (json[end] == '\\') end++;
+                end++;
+            }
+            if (end >= json.Length) return string.Empty;
 
             // Both quotes are kept in the substring so JsonSerializer decodes escapes as a JSON
             // string literal. Example: for {"name":"A\nB"} and field "name", the slice is "A\nB",
