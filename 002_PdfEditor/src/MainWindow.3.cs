@@ -114,7 +114,7 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
                 ev.Handled = true;
                 _isResizingAnnotation = true;
                 resizeDragStart = ev.GetPosition(AnnotationCanvas);
-                // Each drag measures from the size captured when the annotation was selected.
+                // Each drag measures from the size the annotation had when the drag began.
                 origW = w; origH = h;
                 // Capture keeps move and release events coming to the handle after the pointer
                 // leaves its 12 px square.
@@ -135,6 +135,7 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
                 double newW = Math.Max(20, origW + dx);
                 double newH = Math.Max(10, origH + dy);
                 ResizeAnnotationElement(annot, newW, newH);
+                w = newW; h = newH;
                 // Only the outline's size changes; its top-left corner stays where it was, 3 px
                 // outside the annotation.
                 if (_selectionBorder != null) { _selectionBorder.Width = newW + 6; _selectionBorder.Height = newH + 6; }
@@ -318,6 +319,7 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
             }
             // The annotation leaves the list even when it has no visual.
             _annotations.Remove(_selectedAnnotation);
+            MarkDirty();
             DeselectAnnotation();
             e.Handled = true;
         }

@@ -67,7 +67,7 @@ public partial class MainWindow
         menu.Items.Add(editItem);
         var deleteItem = new System.Windows.Controls.MenuItem { Header = "Delete" };
         deleteItem.Icon = new System.Windows.Controls.TextBlock { Text = "\uE74D", FontFamily = (System.Windows.Media.FontFamily)FindResource("IconFont"), FontSize = 12 };
-        deleteItem.Click += (_, _) => { AnnotationCanvas.Children.Remove(displayBlock); _annotations.Remove(annotation); DeselectAnnotation(); };
+        deleteItem.Click += (_, _) => { AnnotationCanvas.Children.Remove(displayBlock); _annotations.Remove(annotation); MarkDirty(); DeselectAnnotation(); };
         menu.Items.Add(deleteItem);
         displayBlock.ContextMenu = menu;
 
@@ -146,6 +146,7 @@ public partial class MainWindow
                 {
                     AnnotationCanvas.Children.Remove(displayBlock);
                     _annotations.Remove(annotation);
+                    MarkDirty();
                     DeselectAnnotation();
                     ke.Handled = true;
                 }

@@ -417,6 +417,7 @@ namespace PdfEditor
                 {
                     AnnotationCanvas.Children.Remove(imgElement);
                     _annotations.Remove(annotation);
+                    MarkDirty();
                 };
                 sigContextMenu.Items.Add(deleteSigItem);
                 imgElement.ContextMenu = sigContextMenu;
@@ -440,6 +441,7 @@ namespace PdfEditor
                     {
                         AnnotationCanvas.Children.Remove(imgElement);
                         _annotations.Remove(annotation);
+                        MarkDirty();
                         ke.Handled = true;
                     }
                 };
