@@ -32,6 +32,8 @@ namespace PdfEditor
                 int annotCount = _annotations.Count;
                 int editCount  = editedRegions.Count;
                 int engineEditCount = _engineEdits.Count;
+                bool engineEditsFailed = false;
+                bool formValuesFailed = false;
 
                 var saveDlg = new Microsoft.Win32.SaveFileDialog
                 {
@@ -50,14 +52,17 @@ namespace PdfEditor
                 // AcroForm 值写入
                 try
                 {
-                    // A failure while writing form values is swallowed, and the save continues
-                    // without them.
+                    // A failure while writing form values (an owner-protected PDF cannot be opened
+                    // for modifying) is logged, and the save goes on without them and says so.
                     var formValues = CollectAcroFormValues();
                     if (formValues.Count > 0)
                         _acroFormService.WriteValues(saveDlg.FileName, saveDlg.FileName, formValues);
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    PdfEditor.Services.LoggingService.LogError(
+                        "Form values failed during save — none were written.", ex);
+                    formValuesFailed = true;
                 }
 
                 // ── Engine-level text edits ───────────────────────────────────────
@@ -141,6 +146,7 @@ namespace PdfEditor
                         // success while dropping all engine edits.
                         PdfEditor.Services.LoggingService.LogError(
                             "Engine edits failed wholesale during save — none were applied.", ex);
+                        engineEditsFailed = true;
                         // Marks the whole batch as failed using the tracked count, which includes
                         // no-op edits skipped above. For example, 3 tracked edits produce a report
                         // of 3 failed.
@@ -228,6 +234,10 @@ namespace PdfEditor
                     }
                 }
 
+                if (formValuesFailed)
+                    applyDetail += "\n\n⚠ The form field values could not be written and are " +
+                                   "missing from the saved file.";
+
                 PdfEditor.Dialogs.DarkMessageBox.Show(
                     $"PDF saved to:\n{saveDlg.FileName}\n\n{summary}{applyDetail}",
                     "Save Complete", System.Windows.MessageBoxButton.OK,
@@ -247,7 +257,7 @@ namespace PdfEditor
 
                 // Clear tracked engine edits ONLY after a successful save. On Cancel
                 // (within the file dialog) the user's edits stay live so they can retry.
-                if (engineEditCount > 0)
+                if (engineEditCount > 0 && !engineEditsFailed)
                 {
                     ClearEngineEditTracking();
                     ClearEngineEditOverlay();
