@@ -14,6 +14,9 @@ namespace PdfEditor
         /// </summary>
         private sealed partial class TextEntryWidgetState
         {
+            // Set by a swatch; a colour picked in the widget wins over the one captured when it opened.
+            internal Brush? pickedBrush;
+
             internal void ItalicButton_Unchecked(object sender, RoutedEventArgs e)
             {
                 textBox.FontStyle = FontStyles.Normal;
@@ -160,7 +163,7 @@ namespace PdfEditor
                 xy.AnnotationCanvas.Children.Remove(outerBorder);
                 if (string.IsNullOrEmpty(text)) return;
 
-                xy.CreateInteractiveTextAnnotation(text, position, capturedBrush, fontSize, fontFamily, bold, italic);
+                xy.CreateInteractiveTextAnnotation(text, position, pickedBrush ?? capturedBrush, fontSize, fontFamily, bold, italic);
             }
 
             internal void DoneButton_Click(object sender, RoutedEventArgs e)
@@ -209,6 +212,7 @@ namespace PdfEditor
                 // Anything else throws here.
                 var brush = (Brush)new BrushConverter().ConvertFromString(capturedHex);
                 widget.textBox.Foreground = brush;
+                widget.pickedBrush = brush;
                 widget.colorUnderline.Background = brush;
                 widget.xy._selectedBrush = brush;
                 widget.colorPopup.IsOpen = false;
