@@ -75,10 +75,9 @@ namespace PdfEditor
             _annotations.Add(annotation);
             SetPageRelativeCoords(annotation, startP.X, startP.Y, 180, 90, _currentPageIndex);
             AttachAnnotationInteraction(annotation, false);
-            // Placeholder or blank text never overwrites Comment. Clearing the box leaves Comment
-            // at the last non-blank text.
-            commentBox.TextChanged += (s, e) => { string text = commentBox.Text; if (text != "Type your note here..." && !string.IsNullOrWhiteSpace(text)) { annotation.Comment = text; } };
-            commentBox.LostFocus += (s2, e2) => { string text = commentBox.Text; if (text != "Type your note here..." && !string.IsNullOrWhiteSpace(text)) { annotation.Comment = text; } };
+            // Placeholder or blank text leaves Comment empty, as when the note was placed.
+            commentBox.TextChanged += (s, e) => { string text = commentBox.Text; if (text != "Type your note here..." && !string.IsNullOrWhiteSpace(text)) { annotation.Comment = text; } else { annotation.Comment = ""; } };
+            commentBox.LostFocus += (s2, e2) => { string text = commentBox.Text; if (text != "Type your note here..." && !string.IsNullOrWhiteSpace(text)) { annotation.Comment = text; } else { annotation.Comment = ""; } };
             // Focusing the box runs the GotFocus handler, which clears the placeholder so typing
             // starts on an empty box.
             commentBox.Focus();

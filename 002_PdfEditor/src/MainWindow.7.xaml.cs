@@ -390,6 +390,8 @@ namespace PdfEditor
                 string txt = tb.Text;
                 if (txt != "Type here..." && !string.IsNullOrWhiteSpace(txt))
                     annot.Comment = bulletChar + " " + txt;
+                else
+                    annot.Comment = bulletChar + " Type here...";
             };
             // Final sync on lost focus
             tb.LostFocus += (s, _) =>
