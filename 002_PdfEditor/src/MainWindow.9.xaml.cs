@@ -214,7 +214,7 @@ namespace PdfEditor
 
             double x, y;
             // Page coordinates take priority over the normalized start point. The drawn size
-            // always comes from PageW and PageH, so the bitmap is stretched to that box.
+            // comes from PageW and PageH when set, so the bitmap is stretched to that box.
             if (annot.HasPageCoords)
             {
                 x = annot.PageX * pw;
@@ -228,6 +228,13 @@ namespace PdfEditor
 
             double w = annot.PageW * pw;
             double h = annot.PageH * ph;
+            if (w <= 0 || h <= 0)
+            {
+                var rect = GetPageRectInCanvas(annot.PageIndex);
+                bool ok = rect != System.Windows.Rect.Empty && rect.Width > 0 && rect.Height > 0;
+                w = ok ? elemW * pw / rect.Width : elemW * 72.0 / 96.0;
+                h = ok ? elemH * ph / rect.Height : elemH * 72.0 / 96.0;
+            }
 
             var xImg = PdfSharpCore.Drawing.XImage.FromStream(() => new MemoryStream(pngBytes));
             gfx.DrawImage(xImg, x, y, w, h);
@@ -254,8 +261,15 @@ namespace PdfEditor
             int pxW = (int)Math.Ceiling(elemW * scale);
             int pxH = (int)Math.Ceiling(elemH * scale);
 
+            var visual = new DrawingVisual();
+            using (var dc = visual.RenderOpen())
+            {
+                var vb = new VisualBrush(element) { Stretch = Stretch.None, AlignmentX = AlignmentX.Left, AlignmentY = AlignmentY.Top };
+                dc.DrawRectangle(vb, null, new Rect(0, 0, elemW * scale, elemH * scale));
+            }
+
             var bmp = new RenderTargetBitmap(pxW, pxH, 96 * scale, 96 * scale, PixelFormats.Pbgra32);
-            bmp.Render(element);
+            bmp.Render(visual);
 
             var enc = new PngBitmapEncoder();
             enc.Frames.Add(BitmapFrame.Create(bmp));
