@@ -445,7 +445,10 @@ namespace PdfEditor
                     actions + "\n\nOpen the cleaned file now?",
                     title, MessageBoxButton.YesNo, icon);
                 if (openNow == MessageBoxResult.Yes)
+                {
                     LoadPdfToRaster(outputPath);
+                    RestoreAnnotations(savedAnnots);
+                }
             }
             else
             {
