@@ -118,6 +118,10 @@ public partial class MainWindow
 
     private void ExitEngineEditMode()
     {
+        // Deselect & deactivate engine overlay (preserves committed ops in Doc)
+        if (_editorController.Overlay.IsEditing)
+            _editorController.Overlay.CommitEdit();
+
         // With _enginePageContent null, PaintSurface draws nothing and the mouse handlers stop
         // before converting coordinates.
         _engineEditMode = false;
@@ -137,10 +141,6 @@ public partial class MainWindow
             if (EditItalicToggle != null) EditItalicToggle.IsChecked = false;
         }
         catch { }
-
-        // Deselect & deactivate engine overlay (preserves committed ops in Doc)
-        if (_editorController.Overlay.IsEditing)
-            _editorController.Overlay.CommitEdit();
 
         EditCanvasHost.Visibility = Visibility.Collapsed;
         EditCanvas.InvalidateVisual();
@@ -274,9 +274,8 @@ public partial class MainWindow
             EditCanvasHost.Cursor = Cursors.Arrow;
         };
 
-        // EditCommitted is handled later on the dispatcher, so text and page size are captured
-        // now. Once ExitEngineEditMode clears _enginePageContent, the page size reads 0 and the
-        // marker below is skipped.
+        // EditCommitted is handled later on the dispatcher, so text, page size and the pending
+        // formats are captured now, before ExitEngineEditMode (which commits first) clears them.
         _editorController.Overlay.EditCommitted += op =>
         {
             // Snapshot values before dispatching to the UI thread
@@ -284,6 +283,10 @@ public partial class MainWindow
             string snapNew = op.NewText ?? "";
             float pgWpts = _enginePageContent?.PageWidthPts ?? 0;
             float pgHpts = _enginePageContent?.PageHeightPts ?? 0;
+            var snapColor = _pendingEditColor;
+            var snapFontSize = _pendingEditFontSize;
+            var snapBold = _pendingEditBold;
+            var snapItalic = _pendingEditItalic;
 
             Dispatcher.BeginInvoke(() =>
             {
@@ -322,22 +325,22 @@ public partial class MainWindow
                 {
                     // Bold and italic are only ever set to true here. A pending false does not
                     // remove an earlier true for the same block.
-                    if (_pendingEditColor.HasValue)
+                    if (snapColor.HasValue)
                     {
-                        _engineEditColors[op.Original] = _pendingEditColor.Value;
-                        op.NewColor = _pendingEditColor.Value;
+                        _engineEditColors[op.Original] = snapColor.Value;
+                        op.NewColor = snapColor.Value;
                     }
-                    if (_pendingEditFontSize.HasValue)
+                    if (snapFontSize.HasValue)
                     {
-                        _engineEditFontSizes[op.Original] = _pendingEditFontSize.Value;
-                        op.NewFontSize = _pendingEditFontSize.Value;
+                        _engineEditFontSizes[op.Original] = snapFontSize.Value;
+                        op.NewFontSize = snapFontSize.Value;
                     }
-                    if (_pendingEditBold == true)
+                    if (snapBold == true)
                     {
                         _engineEditBold[op.Original] = true;
                         op.NewIsBold = true;
                     }
-                    if (_pendingEditItalic == true)
+                    if (snapItalic == true)
                     {
                         _engineEditItalic[op.Original] = true;
                         op.NewIsItalic = true;
