@@ -521,12 +521,12 @@ namespace PdfEditor
 
         #region UI Event Handlers
 
-        /// <summary>Detach `element` from its visual parent, whether that is a Panel,
-        /// a ContentControl or a Decorator.</summary>
+        /// <summary>Detach `element` from its parent (the logical one, else the visual one),
+        /// whether that is a Panel, a ContentControl or a Decorator.</summary>
         private void SafeRemoveUIElement(UIElement element)
         {
             // Does nothing when the element has no parent or the parent is of any other type.
-            var parent = System.Windows.Media.VisualTreeHelper.GetParent(element);
+            var parent = System.Windows.LogicalTreeHelper.GetParent(element) ?? System.Windows.Media.VisualTreeHelper.GetParent(element);
             if (parent is Panel p) { p.Children.Remove(element); return; }
             if (parent is ContentControl cc) { cc.Content = null; return; }
             if (parent is Decorator d) { d.Child = null; return; }
