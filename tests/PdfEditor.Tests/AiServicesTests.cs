@@ -2,6 +2,7 @@ using DocumentFormat.OpenXml.Packaging;
 using PdfEditor.AI;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.IO;
 using SkiaSharp;
 using Xunit;
 
@@ -179,6 +180,52 @@ public class AiServicesTests : IDisposable
             using var doc = WordprocessingDocument.Open(Path.Combine(_dir, name + "_processed.docx"), false);
             Assert.Equal("Batch file " + name, doc.MainDocumentPart!.Document.Body!.InnerText);
         }
+    }
+
+    [Fact]
+    public async Task Batch_Rotate_TurnsEveryPage()
+    {
+        var input = Path.Combine(_dir, "r.pdf");
+        File.WriteAllBytes(input, MakePdf(new[] { "one" }, new[] { "two" }, new[] { "three" }));
+
+        var result = await new BatchProcessingService().ProcessAsync(new List<string> { input }, BatchOperation.RotatePages,
+            new BatchOptions { RotationDegrees = 90 }, CancellationToken.None);
+
+        Assert.Equal(1, result.SuccessCount);
+        using var doc = PdfReader.Open(Path.Combine(_dir, "r_rotated.pdf"), PdfDocumentOpenMode.Import);
+        Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Equal(90, p.Rotate));
+    }
+
+    // Line starts count, not every word's left edge: plain running text (also with wide word
+    // gaps) is one column, two blocks of lines side by side are two.
+    [Fact]
+    public async Task Accessibility_FlagsReadingOrderOnlyForTwoColumns()
+    {
+        string[] plain = {
+            "The quick brown fox jumps over the lazy dog today",
+            "while many people quietly enjoy a sunny afternoon",
+            "by the river, reading books and sharing stories",
+            "about the long journey they took across the hills",
+            "and valleys of a faraway land where few have gone",
+            "before; nobody knows how long the road may run on",
+        };
+        var columns = Enumerable.Range(0, 12).Select(i => $"left {i} text here" + new string(' ', 30) + $"right {i} more words").ToArray();
+        var checker = new AccessibilityCheckerService();
+
+        foreach (var lines in new[] { plain, plain.Select(l => l.Replace(" ", "  ")).ToArray() })
+            Assert.DoesNotContain((await checker.CheckAccessibilityAsync(MakePdf(lines), "p.pdf")).Issues, i => i.CheckName == "Reading Order");
+        Assert.Contains((await checker.CheckAccessibilityAsync(MakePdf(columns), "c.pdf")).Issues, i => i.CheckName == "Reading Order");
+    }
+
+    [Fact]
+    public async Task Compare_IgnoreCase_MakesCaseOnlyChangesIdentical()
+    {
+        var svc = new PdfCompareService(new LocalTextExtractor(null));
+        var a = MakePdf(new[] { "Quarterly Report", "Revenue grew" });
+        var b = MakePdf(new[] { "QUARTERLY REPORT", "Revenue grew" });
+
+        Assert.False((await svc.CompareAsync(a, b)).IsIdentical);
+        Assert.True((await svc.CompareAsync(a, b, new CompareOptions { IgnoreCase = true })).IsIdentical);
     }
 
     [Fact]

@@ -109,6 +109,7 @@ public class DialogServicesTests : IDisposable
     [InlineData("fo", false, false, 2)]
     [InlineData("fo", false, true, 0)]
     [InlineData("fox", true, true, 2)]
+    [InlineData("f", false, false, 2)]   // not the /F1 name nor the Tf operator
     public void FindReplace_OptionsDecideWhatMatches(string search, bool matchCase, bool wholeWord, int expected)
     {
         string src = MakeTextPdf(Sentence);
@@ -120,6 +121,26 @@ public class DialogServicesTests : IDisposable
 
         Assert.Equal(expected, found.Matches.Count);
         Assert.Equal(expected, replaced.OccurrencesReplaced);
+    }
+
+    // Text shown as hex is matched on whole bytes of hex strings only, not in numbers.
+    [Fact]
+    public void FindReplace_HexTextLeavesNumbersAndOddOffsetsAlone()
+    {
+        string src = Path.Combine(_dir, "hex.pdf");
+        using (var doc = new PdfDocument())
+        {
+            var page = AddTextPage(doc, "");
+            SetContent(doc, page, "BT /F1 12 Tf 72 700 Td <48656C6C6F> Tj ET");
+            doc.Save(src);
+        }
+        var svc = new PdfFindReplaceService();
+        string dst = Path.Combine(_dir, "hex-out.pdf");
+
+        Assert.Equal(0, svc.ReplaceAll(src, dst, "p", "X").OccurrencesReplaced);   // 70 in "700"
+        Assert.Equal(0, svc.ReplaceAll(src, dst, "V", "X").OccurrencesReplaced);   // 56 across 65 6C
+        Assert.Equal(2, svc.ReplaceAll(src, dst, "l", "X").OccurrencesReplaced);
+        Assert.Equal("HeXXo", PageText(dst));
     }
 
     [Fact]

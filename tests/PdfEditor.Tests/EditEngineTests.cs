@@ -158,6 +158,34 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void ShiftOrCtrlClickWhileEditing_SelectsBothBlocks()
+        {
+            foreach (bool extendRange in new[] { true, false })
+            {
+                using var controller = new PdfEditorController();
+                controller.OpenForOverlayEditing(MakePdf());
+                controller.NavigateToPageOverlayOnly(0, 1);
+                controller.Overlay.OnMouseClick(new PointF(60, 55));
+                Assert.True(controller.Overlay.IsEditing);
+                controller.Overlay.OnMouseClick(new PointF(60, 115), addToSelection: !extendRange, extendRange: extendRange);
+                Assert.False(controller.Overlay.IsEditing);
+                Assert.Equal(new[] { "Hello World", "Total 10" }, controller.Overlay.AllSelectedBlocks.Select(b => b.Text));
+            }
+        }
+
+        [Fact]
+        public void NavigatingBackAndForth_KeepsEachEditOnce()
+        {
+            using var controller = new PdfEditorController();
+            controller.OpenForOverlayEditing(MakePdf());
+            controller.NavigateToPageOverlayOnly(0, 1);
+            controller.AddWhiteout(new RectangleF(10, 10, 20, 20));
+            controller.NavigateToPageOverlayOnly(0, 1);
+            controller.NavigateToPageOverlayOnly(0, 1);
+            Assert.Single(controller.GetAllOperations());
+        }
+
+        [Fact]
         public void DeletingASelectedBlockAndSaving_WhitesOutItsText()
         {
             var path = MakePdf();
