@@ -351,12 +351,12 @@ namespace PdfEditor
             int headingIndex = 0;   // for cycling heading colors
             System.Windows.Media.Color[] headingColors = lightTheme
                 ? new[] {
-                    System.Windows.Media.Color.FromRgb(MAX_CACHE_ENTRIES,  MAX_CACHE_ENTRIES,  212),
-                    System.Windows.Media.Color.FromRgb(22, ROTATION_RAD,  MAX_CACHE_ENTRIES),
+                    System.Windows.Media.Color.FromRgb(50,  50,  212),
+                    System.Windows.Media.Color.FromRgb(22, ROTATION_RAD,  50),
                     System.Windows.Media.Color.FromRgb(180,  83,   9),
                     System.Windows.Media.Color.FromRgb(194,  65,  12),
-                    System.Windows.Media.Color.FromRgb(MAX_CACHE_ENTRIES, 150,   0),
-                    System.Windows.Media.Color.FromRgb(15, MAX_CACHE_ENTRIES, 177),
+                    System.Windows.Media.Color.FromRgb(50, 150,   0),
+                    System.Windows.Media.Color.FromRgb(15, 50, 177),
                 }
                 : new[] {
                     System.Windows.Media.Color.FromRgb(96, 165, 250),
@@ -1093,7 +1093,7 @@ namespace PdfEditor
             {
                 textBox.FontWeight = FontWeights.Normal;
                 boldBtn.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
-                boldBtn.Foreground = new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
+                boldBtn.Foreground = new SolidColorBrush(Color.FromRgb(50, 50, 50));
             };
 
             italicBtn.Checked += (s, e) =>
@@ -1107,7 +1107,7 @@ namespace PdfEditor
             {
                 textBox.FontStyle = FontStyles.Normal;
                 italicBtn.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
-                italicBtn.Foreground = new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
+                italicBtn.Foreground = new SolidColorBrush(Color.FromRgb(50, 50, 50));
             };
         }
 

@@ -21,7 +21,7 @@ namespace PdfEditor
             {
                 textBox.FontStyle = FontStyles.Normal;
                 italicBtn.Background = new SolidColorBrush(Color.FromRgb(240, 240, 240));
-                italicBtn.Foreground = new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
+                italicBtn.Foreground = new SolidColorBrush(Color.FromRgb(50, 50, 50));
             }
 
             internal void UnderlineButton_Checked(object sender, RoutedEventArgs e)

@@ -542,7 +542,7 @@ public partial class MainWindow
             {
                 bool on = btn.IsChecked == true;
                 btn.Background = new SolidColorBrush(on ? Color.FromRgb(59, 130, 246) : Color.FromRgb(240, 240, 240));
-                btn.Foreground = on ? Brushes.White : new SolidColorBrush(Color.FromRgb((byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES, (byte)MAX_CACHE_ENTRIES));
+                btn.Foreground = on ? Brushes.White : new SolidColorBrush(Color.FromRgb(50, 50, 50));
             }
             // Right-to-left text flows from the right.
             ApplyRtlIfNeeded(textBox, textBox.Text ?? "");
