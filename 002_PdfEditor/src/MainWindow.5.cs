@@ -48,7 +48,7 @@ namespace PdfEditor
                 // text box lost focus does nothing. The refocus is queued at Input priority, which
                 // runs before that ContextIdle check.
                 _focusInsideWidget = true;
-                xy.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterFontChange));
+                owner.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterFontChange));
             }
 
             internal void RefocusAfterFontChange()
@@ -109,7 +109,7 @@ namespace PdfEditor
             internal void SizeCombo_DropDownClosed(object sender, EventArgs e)
             {
                 _focusInsideWidget = true;
-                xy.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterSizeChange));
+                owner.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterSizeChange));
             }
 
             internal void RefocusAfterSizeChange()
@@ -121,7 +121,7 @@ namespace PdfEditor
             internal void ColorPopup_Closed(object sender, EventArgs e)
             {
                 _focusInsideWidget = true;
-                xy.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterColorPopup));
+                owner.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(RefocusAfterColorPopup));
             }
 
             internal void RefocusAfterColorPopup()
@@ -160,10 +160,10 @@ namespace PdfEditor
                 bool bold = boldBtn.IsChecked.GetValueOrDefault();
                 bool italic = italicBtn.IsChecked.GetValueOrDefault();
 
-                xy.AnnotationCanvas.Children.Remove(outerBorder);
+                owner.AnnotationCanvas.Children.Remove(outerBorder);
                 if (string.IsNullOrEmpty(text)) return;
 
-                xy.CreateInteractiveTextAnnotation(text, position, pickedBrush ?? capturedBrush, fontSize, fontFamily, bold, italic);
+                owner.CreateInteractiveTextAnnotation(text, position, pickedBrush ?? capturedBrush, fontSize, fontFamily, bold, italic);
             }
 
             internal void DoneButton_Click(object sender, RoutedEventArgs e)
@@ -176,7 +176,7 @@ namespace PdfEditor
                 // The check waits until ContextIdle so a toolbar control that receives focus can
                 // set the flag back to true first.
                 _focusInsideWidget = false;
-                xy.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(CommitIfFocusLeftWidget));
+                owner.Dispatcher.BeginInvoke(DispatcherPriority.ContextIdle, new Action(CommitIfFocusLeftWidget));
             }
 
             internal void CommitIfFocusLeftWidget()
@@ -193,7 +193,7 @@ namespace PdfEditor
                     // Marking the entry as committed stops a queued focus check or the Done button
                     // from creating an annotation afterwards.
                     committed = true;
-                    xy.AnnotationCanvas.Children.Remove(outerBorder);
+                    owner.AnnotationCanvas.Children.Remove(outerBorder);
                 }
             }
         }
@@ -214,7 +214,7 @@ namespace PdfEditor
                 widget.textBox.Foreground = brush;
                 widget.pickedBrush = brush;
                 widget.colorUnderline.Background = brush;
-                widget.xy._selectedBrush = brush;
+                widget.owner._selectedBrush = brush;
                 widget.colorPopup.IsOpen = false;
                 // Marked handled so the click does not bubble on to the swatch's parents.
                 me.Handled = true;
@@ -222,7 +222,7 @@ namespace PdfEditor
                 // commit check from committing, and the refocus at Input priority runs ahead of
                 // that check.
                 widget._focusInsideWidget = true;
-                widget.xy.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
+                widget.owner.Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() =>
                 {
                     widget.textBox.Focus();
                     Keyboard.Focus(widget.textBox);

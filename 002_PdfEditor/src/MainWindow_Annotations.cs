@@ -391,20 +391,19 @@ namespace PdfEditor
         {
             double dX = end.X - start.X;
             double dY = end.Y - start.Y;
-            // This holds the segment length, not an angle. The length is used to make a unit
-            // direction vector.
-            double angle = Math.Sqrt(dX * dX + dY * dY);
+            // The length is used to make a unit direction vector.
+            double length = Math.Sqrt(dX * dX + dY * dY);
 
             // Under one unit the direction is unreliable, so the head keeps its previous points.
-            if (angle < 1) return; // Too small to draw arrow head
+            if (length < 1) return; // Too small to draw arrow head
 
             // The head grows with the stroke but has a floor. Thickness 2 gives length 12 and
             // half-width 8; thickness 4 gives 20 and 12.
             double headLength = Math.Max(12, thickness * 5);
             double headWidth = Math.Max(8, thickness * 3);
 
-            double nx = dX / angle;
-            double ny = dY / angle;
+            double nx = dX / length;
+            double ny = dY / length;
 
             // Perpendicular vector for wings
             double px = -ny;

@@ -29,8 +29,8 @@ namespace PDFKit.Utils.DigitalSignatures
                 // so the Parent entry is never read in that case.
                 if (annot.Dictionary.ContainsKey("FT") && annot.Dictionary["FT"].Is<PdfTypeName>())
                 {
-                    var ftam = annot.Dictionary["FT"].As<PdfTypeName>(true).Value;
-                    return (ftam == "Sig");
+                    var ft = annot.Dictionary["FT"].As<PdfTypeName>(true).Value;
+                    return (ft == "Sig");
                 }
                 else if (annot.Dictionary.ContainsKey("Parent") && annot.Dictionary["Parent"].Is<PdfTypeDictionary>())
                 {

@@ -169,13 +169,12 @@ public partial class NewPdfDialog
 
         // --- Goods condition ---
         Text(g, "GOODS CONDITION:", Bold(7), darkBlue, m, y);
-        // The checkboxes start 32mm past the left margin, which leaves room for the label. This is
-        // an x position even though it is named like a y.
-        double cy2 = m + MmToPt(32);
+        // The checkboxes start 32mm past the left margin, which leaves room for the label.
+        double condX = m + MmToPt(32);
         var conds = new[] { "Good", "Damaged", "Partial", "Refused" };
         // These brushes are matched to conds by index, so both arrays must keep the same order and
         // length.
-        var cols2 = new XBrush[] {
+        var condBrushes = new XBrush[] {
             new XSolidBrush(XColor.FromArgb(255, 34,  197, 94)),
             new XSolidBrush(XColor.FromArgb(255, 239, 68,  68)),
             new XSolidBrush(XColor.FromArgb(255, 234, 179, 8)),
@@ -183,12 +182,12 @@ public partial class NewPdfDialog
         };
         for (int i = 0; i < conds.Length; i++)
         {
-            g.DrawEllipse(cols2[i], cy2, y + 1, 5, 5);
+            g.DrawEllipse(condBrushes[i], condX, y + 1, 5, 5);
             g.DrawRectangle(new XPen(XColor.FromArgb(255,150,150,150), 0.5),
-                cy2 + 8, y - 1, MmToPt(3), MmToPt(3));
-            Text(g, conds[i], Reg(7), Black, cy2 + 8 + MmToPt(4), y);
+                condX + 8, y - 1, MmToPt(3), MmToPt(3));
+            Text(g, conds[i], Reg(7), Black, condX + 8 + MmToPt(4), y);
             // Each option takes 22mm, so the four options span 88mm after the 32mm offset.
-            cy2 += MmToPt(22);
+            condX += MmToPt(22);
         }
 
         // --- Footer ---

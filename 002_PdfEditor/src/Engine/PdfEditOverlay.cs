@@ -1783,13 +1783,13 @@ public class PdfEditOverlay
     /// </summary>
     private static SKTypeface ResolveTypeface(string fontName, bool bold, bool italic)
     {
-        string lower = fontName;
+        string baseName = fontName;
         // Strip subset prefix: "ABCDEF+Arial" → "Arial"
-        if (lower.Length > 7 && lower[6] == '+')
-            lower = lower.Substring(7);
+        if (baseName.Length > 7 && baseName[6] == '+')
+            baseName = baseName.Substring(7);
 
         // Normalize for comparison
-        string normalized = lower.ToLowerInvariant().Replace("-", "").Replace(" ", "");
+        string normalized = baseName.ToLowerInvariant().Replace("-", "").Replace(" ", "");
 
         string family;
         // Order matters because matching is by substring; the first family that matches wins.
