@@ -16,7 +16,6 @@ using WpfRect = System.Windows.Rect;
 using WpfCursor = System.Windows.Input.Cursor;
 using WpfCursors = System.Windows.Input.Cursors;
 using WpfMouse = System.Windows.Input.Mouse;
-using WpfRelayCommand = System.Windows.Input.ICommand;
 using WpfPoint = System.Windows.Point;
 using WpfColor = System.Windows.Media.Color;
 using WpfSize = System.Windows.Size;

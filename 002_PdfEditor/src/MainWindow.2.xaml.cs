@@ -22,7 +22,6 @@ using WPFMessageBox    = System.Windows.MessageBox;
 using WPFMessageBoxBtn = System.Windows.MessageBoxButton;
 using WPFMessageBoxImg = System.Windows.MessageBoxImage;
 using SkiaLib          = SkiaSharp;
-using SkiaEngine       = PdfEditor.Engine;
 using WpfPoint         = System.Windows.Point;
 using WpfRect          = System.Windows.Rect;
 using WpfRectangle     = System.Windows.Shapes.Rectangle;

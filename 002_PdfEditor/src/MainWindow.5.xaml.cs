@@ -33,7 +33,6 @@ using OxmlDrawingMain = DocumentFormat.OpenXml.Drawing;
 using OxmlPic = DocumentFormat.OpenXml.Drawing.Pictures;
 using OxmlWord = DocumentFormat.OpenXml.Wordprocessing;
 using OXml = DocumentFormat.OpenXml.Wordprocessing;
-using PdfSk = UglyToad.PdfPig;
 using OxmlDraw = DocumentFormat.OpenXml.Drawing;
 using OxmlP = DocumentFormat.OpenXml.Presentation;
 using PdfColors = PdfSharpCore.Drawing.XColor;

@@ -7,7 +7,6 @@ using SkiaSharp.Views.Desktop;
 using SkiaSharp.Views.WPF;
 using SwSkSize = SkiaSharp.SKSize;
 using SwPointF = System.Drawing.PointF;
-using SwIContent = SkiaSharp.SKColor;
 using SwMouseEventArgs = System.Windows.Input.MouseEventArgs;
 using SwMouseButtonEventArgs = System.Windows.Input.MouseButtonEventArgs;
 using SwKeyEventArgs = System.Windows.Input.KeyEventArgs;
