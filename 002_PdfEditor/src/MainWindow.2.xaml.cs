@@ -635,8 +635,8 @@ namespace PdfEditor
                     if (azureResult != null && pageIndex >= 0 && pageIndex < azureResult.Pages.Count)
                     {
                         var azurePage = azureResult.Pages[pageIndex];
-                        var azureW = (double)azurePage.Width;
-                        var azureH = (double)azurePage.Height;
+                        var azureW = azurePage.Width;
+                        var azureH = azurePage.Height;
 
                         if (azureW <= 0 || azureH <= 0) return words;
 

@@ -468,7 +468,7 @@ public partial class MainWindow
                 previewItalic ? System.Windows.FontStyles.Italic : System.Windows.FontStyles.Normal,
                 previewBold ? System.Windows.FontWeights.Bold : System.Windows.FontWeights.Normal,
                 System.Windows.FontStretches.Normal),
-            (double)fontSize, System.Windows.Media.Brushes.Black,
+            fontSize, System.Windows.Media.Brushes.Black,
             System.Windows.Media.VisualTreeHelper.GetDpi(this).PixelsPerDip).Width + 12;
         // The estimate counts characters of the block's original text at about 0.65 em each, not
         // the new text. For example, 20 characters at 16 px gives 208 px. The frame is therefore

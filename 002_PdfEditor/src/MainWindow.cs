@@ -774,14 +774,14 @@ namespace PdfEditor
 
             // Convert from PDF points to canvas pixels:
             //   canvasRect = pageRect + (pdfRect / baseSize) * pageRect.Size
-            double left = o.X + (double)bb.Left / baseW * o.Width;
-            double width = (double)bb.Width / baseW * o.Width;
+            double left = o.X + bb.Left / baseW * o.Width;
+            double width = bb.Width / baseW * o.Width;
             // PDF space has its origin at the bottom left with y pointing up, while the canvas has
             // y pointing down. So the top edge is measured from the page top as baseH - bb.Top.
             // For example, with a 612×792 pt page shown at (0,0) as 816×1056 and bb Left 72, Top
             // 720, 100×50, the result is left 96, top (792-720)/792*1056 = 96, size ≈ 133.3×66.7.
-            double top = o.Y + (double)(baseH - bb.Top) / baseH * o.Height;
-            double height = (double)bb.Height / baseH * o.Height;
+            double top = o.Y + (baseH - bb.Top) / baseH * o.Height;
+            double height = bb.Height / baseH * o.Height;
             return new Rect(left, top, width, height);
         }
         #endregion

@@ -346,8 +346,7 @@ namespace PDFKit.Utils.DigitalSignatures
                 formattedText.Trimming = TextTrimming.None;
                 formattedText.TextAlignment = leftElement.TextAlignment;
 
-                var geometry = GetFormattedTextGeometry(formattedText, rect, HorizontalAlignment.Center, VerticalAlignment.Center);
-                return geometry;
+                return GetFormattedTextGeometry(formattedText, rect, HorizontalAlignment.Center, VerticalAlignment.Center);
             }
 
             return null;
@@ -446,8 +445,7 @@ namespace PDFKit.Utils.DigitalSignatures
             formattedText.Trimming = TextTrimming.None;
             formattedText.TextAlignment = TextAlignment.Left;
 
-            var geometry = GetFormattedTextGeometry(formattedText, rect, HorizontalAlignment.Left, VerticalAlignment.Center);
-            return geometry;
+            return GetFormattedTextGeometry(formattedText, rect, HorizontalAlignment.Left, VerticalAlignment.Center);
         }
 
         private string GetString(string key, string defaultValue)

@@ -368,8 +368,7 @@ namespace PdfEditor.AI
         {
             // Indented output is for readability; ImportFormDataFromJson reads it back the same
             // way.
-            var json = JsonSerializer.Serialize(fieldValues, new JsonSerializerOptions { WriteIndented = true });
-            return json;
+            return JsonSerializer.Serialize(fieldValues, new JsonSerializerOptions { WriteIndented = true });
         }
         
         /// <summary>

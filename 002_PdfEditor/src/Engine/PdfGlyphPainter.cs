@@ -68,7 +68,7 @@ namespace PdfEditor.Engine
                     float w = font.GetGlyphWidth(ch);
                     // A missing or zero width falls back to half the font size, e.g. 5 units at
                     // size 10, so glyphs never pile up.
-                    if (w <= 0) w = (float)font.FontSize * 0.5f;
+                    if (w <= 0) w = font.FontSize * 0.5f;
                     currentX += w;
                 }
 

@@ -140,7 +140,7 @@ namespace PdfEditor.Engine
                             // width, never less than half an inch. For a US Letter page, 612
                             // points is 8.5 inches, so images are assumed to be shown 7.5 inches
                             // wide.
-                            var displayInches = Math.Max(AssumedPageMarginInches, pageWidthInches - (2 * 0.5));
+                            var displayInches = Math.Max(AssumedPageMarginInches, pageWidthInches - (2 * AssumedPageMarginInches));
 
                             foreach (var obj in EnumerateImageXObjects(page))
                             {
