@@ -1,7 +1,7 @@
 // Stand-in for CppSharp.Runtime.UTF8Marshaller, the custom marshaller of the CppSharp runtime
 // (CppSharp is served by no registry). The generated PDFium bindings marshal FPDF_BYTESTRING
 // parameters through it; ten of them name it by a string, which the runtime looks up in the
-// bindings' own assembly, so this file is compiled into 003 (PDFiumSharp).
+// bindings' own assembly, so this file is compiled into PDFiumSharp.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

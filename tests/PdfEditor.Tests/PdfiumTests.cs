@@ -5,7 +5,7 @@ using Xunit;
 namespace PdfEditor.Tests
 {
     /// <summary>
-    /// PdfRenderEngine over the PDFium bindings (003) and the native library.
+    /// PdfRenderEngine over the PDFium bindings (PDFiumSharp) and the native library.
     /// </summary>
     public class PdfiumTests : IDisposable
     {

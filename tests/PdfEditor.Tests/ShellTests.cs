@@ -87,7 +87,7 @@ namespace PdfEditor.Tests
         {
             var src = new DirectoryInfo(AppContext.BaseDirectory);
             while (!File.Exists(Path.Combine(src.FullName, "PdfEditor.sln"))) src = src.Parent!;
-            var srcDir = Path.Combine(src.FullName, "002_PdfEditor", "src");
+            var srcDir = Path.Combine(src.FullName, "PdfEditor", "src");
 
             var keys = new SortedSet<string>();
             foreach (var file in Directory.EnumerateFiles(srcDir, "*.cs", SearchOption.AllDirectories))
