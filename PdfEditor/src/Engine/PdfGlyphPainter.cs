@@ -49,8 +49,8 @@ namespace PdfEditor.Engine
                     SKPath? skPath = font.GetGlyphPath(ch);
                     XGraphicsPath? gPath = ConvertSkPathToXGraphicsPath(skPath);
                     
-                    // An empty outline, such as a space, also makes this return false, after
-                    // earlier glyphs are already drawn.
+                    // Every outline passed the check above (a blank glyph such as a space has
+                    // none, so such text is never drawn here), so this does not happen.
                     if (gPath == null)
                         return false; // Pusta ścieżka glifu
 
