@@ -133,11 +133,10 @@ public partial class MainWindow
                 && e.block.PageIndex == block.PageIndex
                 && string.Equals(e.originalText ?? "", trueOriginalText ?? "", System.StringComparison.Ordinal))
             {
-                // Centres are compared, not corners. NudgeEditingBlockWidth keeps X and changes
-                // only Width, so the centre moves by half the change. A width change of 8 pt or
-                // more on one copy moves it at least 4 pt (dist2 ≥ 16) and breaks this match.
-                float dx = e.block.BoundingBox.X + e.block.BoundingBox.Width /2f - (block.BoundingBox.X + block.BoundingBox.Width /2f);
-                float dy = e.block.BoundingBox.Y + e.block.BoundingBox.Height/2f - (block.BoundingBox.Y + block.BoundingBox.Height/2f);
+                // Top-left corners are compared, not centres: NudgeEditingBlockWidth keeps X and Y
+                // and changes only Width, so a widened copy still matches.
+                float dx = e.block.BoundingBox.X - block.BoundingBox.X;
+                float dy = e.block.BoundingBox.Y - block.BoundingBox.Y;
                 float dist2 = dx*dx + dy*dy;
                 if (dist2 < 16f) return k; // within ~4 pt — same physical block
             }
@@ -495,7 +494,9 @@ public partial class MainWindow
 
         // Predict tier tint for the preview border — corrected by
         // UpdateMarkerForTier when the actual apply runs.
-        var predictedTier = PredictAppliedTier(block, newText);
+        // block.Text already holds the new text, so the tracked entry's original is compared.
+        int trackedIdx = _engineEdits.FindIndex(e => ReferenceEquals(e.block, block));
+        var predictedTier = PredictAppliedTier(block, trackedIdx >= 0 ? _engineEdits[trackedIdx].originalText : block.Text, newText);
         System.Windows.Media.Color tierColor = predictedTier switch
         {
             PdfEditor.Engine.Models.AppliedEditTier.CidAware =>
@@ -612,7 +613,7 @@ public partial class MainWindow
     /// Best-effort prediction of which tier the apply path will pick.
     /// </summary>
     private PdfEditor.Engine.Models.AppliedEditTier PredictAppliedTier(
-        PdfEditor.Engine.Models.PdfTextBlock block, string newText)
+        PdfEditor.Engine.Models.PdfTextBlock block, string originalText, string newText)
     {
         // Explicit user format override → overlay path, which supports colour/size/bold/italic.
         if (block != null)
@@ -627,11 +628,10 @@ public partial class MainWindow
                 return PdfEditor.Engine.Models.AppliedEditTier.Overlay;
             }
         }
-        // Empty new text needs no new glyphs, so it is predicted CidAware. A null block with no
-        // overrides lands here or below, with an empty original.
+        // Empty new text needs no new glyphs, so it is predicted CidAware.
         if (string.IsNullOrEmpty(newText)) return PdfEditor.Engine.Models.AppliedEditTier.CidAware;
 
-        var originalText = block?.Text ?? "";
+        originalText ??= "";
         // The test is membership only, not counts. "Total 10" → "Total 01" reuses existing
         // characters and predicts CidAware. "Total 12" adds '2', so it falls through to the ASCII
         // check and predicts Literal.

@@ -289,11 +289,6 @@ public partial class MainWindow
 
             Dispatcher.BeginInvoke(() =>
             {
-                // Edits that end with the text unchanged are never recorded, marked dirty or
-                // autosaved.
-                if (string.Equals(snapNew, snapOrig, StringComparison.Ordinal))
-                    return;
-
                 // Update or insert edit (reference equality with _engineEdits)
                 int idx = FindEngineEditIndex(op.Original, snapOrig);
                 if (idx >= 0)
