@@ -52,14 +52,7 @@ namespace PdfEditor
             // a message.
             if (string.IsNullOrWhiteSpace(input) || !int.TryParse(input, out int page)) return;
             if (page < 1 || page > _pdf.PageCount) { DarkMessageBox.Show($"Invalid page number. Must be 1-{_pdf.PageCount}.", "Invalid Input", MessageBoxButton.OK, MessageBoxImage.Warning); return; }
-            // Guards against a page image not being in the list yet. In that case nothing scrolls
-            // and the current index stays as it was.
-            if (page - 1 < _pageImages.Count)
-            {
-                _pageImages[page - 1].BringIntoView();
-                _currentPageIndex = page - 1;
-                UpdateStatus();
-            }
+            GoToPageIndex(page - 1);
         }
 
         // ----- ZOOM -----
@@ -153,15 +146,7 @@ namespace PdfEditor
         {
             if (_pdf.PageCount == 0) return;
             if (_currentPageIndex > 0)
-            {
-                _currentPageIndex--;
-                if (_currentPageIndex < _pageImages.Count)
-                {
-                    _pageImages[_currentPageIndex].BringIntoView();
-                    UpdateStatus();
-                    UpdatePageNavText();
-                }
-            }
+                GoToPageIndex(_currentPageIndex - 1);
         }
 
         private void NextPage_Click(object sender, RoutedEventArgs e)
@@ -169,15 +154,7 @@ namespace PdfEditor
             if (_pdf.PageCount == 0) return;
             // PageCount - 1 is the last zero-based index, so Next stops on the final page.
             if (_currentPageIndex < _pdf.PageCount - 1)
-            {
-                _currentPageIndex++;
-                if (_currentPageIndex < _pageImages.Count)
-                {
-                    _pageImages[_currentPageIndex].BringIntoView();
-                    UpdateStatus();
-                    UpdatePageNavText();
-                }
-            }
+                GoToPageIndex(_currentPageIndex + 1);
         }
 
         private void UpdatePageNavText()
