@@ -174,6 +174,27 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void WhileEditing_ShiftClickSelectsFromTheCaret_AndADragBoxEndsTheEditFirst()
+        {
+            using var controller = new PdfEditorController();
+            controller.OpenForOverlayEditing(MakePdf());
+            controller.NavigateToPageOverlayOnly(0, 1);
+            var overlay = controller.Overlay;
+            overlay.OnMouseClick(new PointF(41, 55));                      // caret before "Hello World"
+            overlay.OnMouseClick(new PointF(103, 55), extendRange: true);  // Shift+click after "Hello Wo"
+            Assert.Equal((0, 8), overlay.GetTextSelection());
+
+            // A box dragged over the other two lines selects them and leaves no edit open whose
+            // buffer ("Hello World") the next commit (Enter, leaving edit mode) would write there.
+            overlay.BeginRectSelect(new PointF(30, 105));
+            overlay.EndRectSelect(new PointF(200, 140));
+            Assert.False(overlay.IsEditing);
+            Assert.Equal(new[] { "Total 10", "Net 5" }, overlay.AllSelectedBlocks.Select(b => b.Text));
+            overlay.CommitEdit();
+            Assert.Empty(overlay.GetPendingOperations());
+        }
+
+        [Fact]
         public void NavigatingBackAndForth_KeepsEachEditOnce()
         {
             using var controller = new PdfEditorController();

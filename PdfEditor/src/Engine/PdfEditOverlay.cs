@@ -1117,9 +1117,11 @@ public class PdfEditOverlay
                     editLayout,
                     baselineX, baselineYPts, editLineHeight,
                     _selectedBlock);
-                _cursorPos = Math.Clamp(idx, 0, _editingText.Length);
                 // A shift-click keeps the existing anchor, so the selection runs from it to the
-                // new caret. An anchor of -1 stays -1, which leaves no selection.
+                // new caret. With no anchor yet, the caret before the click becomes the anchor.
+                if (extendRange && _selectionAnchor < 0)
+                    _selectionAnchor = _cursorPos;
+                _cursorPos = Math.Clamp(idx, 0, _editingText.Length);
                 _selectionAnchor = extendRange ? _selectionAnchor : -1;
                 InvalidateRequested?.Invoke();
                 return true;
@@ -1253,6 +1255,15 @@ public class PdfEditOverlay
         if (!_isMarqueeing) return;
         _marqueeEndPts = endPdfPts;
         _isMarqueeing = false;
+        // An open edit is committed first, as a click elsewhere does, so the typed text stays
+        // with its block; an additive drag keeps that block selected.
+        if (_isEditing)
+        {
+            var editedBlock = _selectedBlock;
+            CommitEdit();
+            if (addToSelection)
+                _selectedBlock = editedBlock;
+        }
 
         if (_pageContent == null)
         {
