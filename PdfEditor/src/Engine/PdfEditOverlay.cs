@@ -343,8 +343,8 @@ public class PdfEditOverlay
             float editGrownH = Math.Max(bb.Height, editVisibleHeight) + 2f;
 
             // Push siblings below the editing block down by the amount
-            // the block grows while editing.
-            float editDeltaCommitted = editGrownH - bb.Height;
+            // the block grows while editing: its extra wrapped rows.
+            float editDeltaCommitted = editVisibleHeight - editLineHeight;
             // Changes under half a point are ignored to avoid redrawing siblings for rounding
             // noise. Blocks with a negative ParagraphId have no siblings.
             if (editDeltaCommitted > 0.5f && _selectedBlock.ParagraphId >= 0)
@@ -390,8 +390,7 @@ public class PdfEditOverlay
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill
             };
-            // The +2 px offset applies only while editing; committed previews draw at the bbox x.
-            float editDrawX = bb.X * scale + 2f;
+            float editDrawX = bb.X * scale;
             float editFirstBaselineY = ComputeBaselineY(_selectedBlock, scale);
             // The highlight is drawn before the text so the glyphs stay readable on top of it.
             if (HasTextSelection)
@@ -450,19 +449,12 @@ public class PdfEditOverlay
             {
                 uint code = c;
                 var path = origFont.GetGlyphPath(code);
-                // A glyph missing from the font advances half an em, the same fallback
-                // MeasureTextRun and GetCharWidthPts use, so the caret and highlight stay aligned
-                // with the drawn text.
-                if (path == null)
-                {
-                    // Glyph not in embedded font — fall back to a half-em advance
-                    // (monospace assumption). This keeps the caret moving so the
-                    // text doesn't collapse to the same position.
-                    advance += origFont.FontSize * 0.5f;
-                    canvas.Translate(origFont.FontSize * 0.5f, 0f);
-                    continue;
-                }
-                canvas.DrawPath(path, paint);
+                // A glyph without an outline (a space, or one missing from the font) draws nothing
+                // but still advances by the font's width, falling back to half an em, the same as
+                // MeasureTextRun and GetCharWidthPts, so the caret and highlight stay aligned with
+                // the drawn text.
+                if (path != null)
+                    canvas.DrawPath(path, paint);
                 {
                     float gw = origFont.GetGlyphWidth(code);
                     if (gw <= 0f)
@@ -1095,9 +1087,7 @@ public class PdfEditOverlay
                     Math.Max(_selectedBlock.BoundingBox.Width, 8f),
                     _selectedBlock);
                 float editLineHeight = ComputeLineHeight(_selectedBlock);
-                // These are unscaled PDF points; the drawing path adds 2 px to the x position, but
-                // the hit test does not, so clicks can land up to that offset from the drawn
-                // glyphs.
+                // These are unscaled PDF points.
                 float baselineX = _selectedBlock.BoundingBox.X;
                 float baselineYPts;
                 if (_selectedBlock.Font != null
