@@ -334,7 +334,7 @@ public partial class NewPdfDialog : Window
         // Week number badge
         int weekNum = System.Globalization.CultureInfo.CurrentCulture.Calendar.GetWeekOfYear(
             DateTime.Today, System.Globalization.CalendarWeekRule.FirstFourDayWeek, DayOfWeek.Monday);
-        double badgeX = pw - MmToPt(40);
+        double badgeX = pw - MmToPt(60);
         g.DrawRectangle(new XSolidBrush(XColor.FromArgb(255, 60, 52, 200)), badgeX, MmToPt(4), MmToPt(12), MmToPt(7));
         g.DrawString($"W{weekNum}", Bold(8), XBrushes.White,
             new XRect(badgeX, MmToPt(4), MmToPt(12), MmToPt(7)), XStringFormats.Center);

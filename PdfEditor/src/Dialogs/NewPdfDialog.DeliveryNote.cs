@@ -211,12 +211,8 @@ public partial class NewPdfDialog
         // wrapped text is not clipped by the formatter's box.
         double rectH = Math.Ceiling(g.MeasureString(text, font).Width / maxWidth + 1) * lineH + lineH * 2;
         fmt.DrawString(text, font, brush, new XRect(x, y, maxWidth, rectH));
-        // estimate lines
-        double charsPerLine = maxWidth / g.MeasureString("M", font).Width;
-        int lines = (int)Math.Ceiling(text.Length / charsPerLine);
-        // finalY comes from that character estimate, not from the laid-out text. It can differ
-        // from where the formatter actually stopped drawing.
-        finalY = y + lines * lineH;
+        // The formatter's own layout gives the wrapped lines times the font's line height.
+        finalY = y + fmt.GetLayout(text, font, brush, new XRect(x, y, maxWidth, rectH)).Height;
     }
 
     // ---- Shared constants --------------------------------------------------

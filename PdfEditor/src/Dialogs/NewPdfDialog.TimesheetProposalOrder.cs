@@ -227,8 +227,8 @@ public partial class NewPdfDialog : Window
         var indigoLight = XColor.FromArgb(255, 238, 236, 255);
         var cyanText    = XColor.FromArgb(255, 0, 188, 212);
         var lightGray   = XColor.FromArgb(255, 200, 200, 220);
-        // Alpha 40 makes the hatching lines faint over the indigo background.
-        var dotColor    = XColor.FromArgb(40, 55, 48, 163);
+        // White at alpha 40 makes the hatching lines faint over the indigo background.
+        var dotColor    = XColor.FromArgb(40, 255, 255, 255);
 
         // These brush names do not match page order. bPage2 holds the lighter indigo used for the
         // cover fill and the page-two accents, and bPage1 holds the darker one used for section
@@ -519,10 +519,11 @@ public partial class NewPdfDialog : Window
             var rowBg = (row++ % 2 == 0) ? bAlt : XBrushes.White;
             gfx.DrawRectangle(rowBg, CL, ty, CW, rh);
             hx = CL;
-            for (int c = 0; c < cols.Length; c++)
+            for (int c = 0; c <= cols.Length; c++)
             {
                 gfx.DrawLine(pBorder, hx, ty, hx, ty + rh);
-                hx += w[c];
+                if (c < cols.Length)
+                    hx += w[c];
             }
             gfx.DrawLine(pBorder, CL, ty + rh, CL + CW, ty + rh);
 

@@ -97,9 +97,8 @@ public partial class NewPdfDialog : Window
         Text(g, "Your Name",          Bold(11), navy, lm, y); y += MmToPt(5);
         Text(g, "Your Title, Department", Reg(9), Gray, lm, y); y += MmToPt(5);
         Text(g, "your.name@company.com", Reg(8), new XSolidBrush(amber), lm, y);
-        // The phone number is right-aligned to the end of the 55 mm signature rule, so it ends
-        // where the rule ends.
-        TextRight(g, "+1 (555) 000-0000", Reg(8), Gray, lm+MmToPt(55), y);
+        // The phone number is right-aligned to the text margin, clear of the e-mail on its left.
+        TextRight(g, "+1 (555) 000-0000", Reg(8), Gray, rm, y);
 
         double fh = MmToPt(14), fy = A4H - fh;
         g.DrawRectangle(navy, 0, fy, A4W, fh);
