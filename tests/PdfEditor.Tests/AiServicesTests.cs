@@ -228,6 +228,48 @@ public class AiServicesTests : IDisposable
         Assert.True((await svc.CompareAsync(a, b, new CompareOptions { IgnoreCase = true })).IsIdentical);
     }
 
+    // Compared from files, the result keeps both paths, lists each page's deletions and additions
+    // top to bottom, and the report's word diff shows a spacing change the options do not ignore.
+    [Fact]
+    public async Task Compare_FromFiles_KeepsPaths_ListsInPageOrder_AndReportFollowsOptions()
+    {
+        var a = Path.Combine(_dir, "a.pdf");
+        var b = Path.Combine(_dir, "b.pdf");
+        File.WriteAllBytes(a, MakePdf(new[] { "Kept heading", "First old line", "Kept middle", "Second old line", "Payment is due in thirty days, net" }));
+        File.WriteAllBytes(b, MakePdf(new[] { "Kept heading", "Kept middle", "Added entry one", "Payment is due in thirty days ,net", "Added entry two" }));
+        var svc = new PdfCompareService(new LocalTextExtractor(null));
+        var options = new CompareOptions();
+
+        var result = await svc.CompareAsync(a, b, options);
+
+        Assert.Equal((a, b), (result.OriginalPath, result.ModifiedPath));
+        var page = Assert.Single(result.PageDifferences);
+        Assert.Equal(new[] { "First old line", "Second old line" }, page.Deletions.Select(d => d.Text));
+        Assert.Equal(new[] { "Added entry one", "Added entry two" }, page.Additions.Select(d => d.Text));
+        Assert.Contains("<span class='word-del'>, </span>", svc.GenerateHtmlReport(result, options));
+    }
+
+    // T* and ' are written back by their own names, so the lines after them still move down.
+    [Fact]
+    public void DirectEdit_WritesOperatorsByTheirPdfNames()
+    {
+        using var doc = new PdfDocument();
+        var page = doc.AddPage();
+        using (var g = XGraphics.FromPdfPage(page))
+            g.DrawString("Hello", new XFont("DejaVu Sans", 14, XFontStyle.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi)), XBrushes.Black, new XPoint(72, 100));
+        var font = page.Resources.Elements.GetDictionary("/Font")!.Elements.Keys.Single();
+        page.Contents.AppendContent().CreateStream(System.Text.Encoding.ASCII.GetBytes($"BT {font} 14 Tf 20 TL 72 600 Td T* (second) Tj (third) ' ET"));
+        using var ms = new MemoryStream();
+        doc.Save(ms, false);
+
+        var edited = new DirectPdfEditService().ApplyEditsToBytes(ms.ToArray(),
+            new[] { new TextEdit { PageIndex = 0, OriginalText = "Hello", NewText = "Howdy" } }, DirectPdfEditService.EditMode.Direct);
+
+        using var pdf = UglyToad.PdfPig.PdfDocument.Open(edited);
+        Assert.Equal(new[] { ("Howdy", 742.0), ("second", 580.0), ("third", 560.0) },
+            pdf.GetPage(1).GetWords().Select(w => (w.Text, Math.Round(w.Letters[0].StartBaseLine.Y))));
+    }
+
     [Fact]
     public async Task SmartEdit_CorrectsMistakes_AndLeavesCleanTextAlone()
     {

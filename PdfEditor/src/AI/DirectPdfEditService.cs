@@ -354,8 +354,8 @@ public class DirectPdfEditService
             }
         }
 
-        // 使用 OpCodeName 枚举转换为字符串
-        writer.Write($"{op.OpCode.OpCodeName}\n");
+        // 写入操作符本身的名字（如 T*、'、f*）
+        writer.Write($"{op.OpCode.Name}\n");
     }
 
     /// <summary>

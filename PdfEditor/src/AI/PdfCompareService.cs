@@ -50,9 +50,11 @@ namespace PdfEditor.AI
                 var bytes1 = await File.ReadAllBytesAsync(pdf1Path, ct);
                 var bytes2 = await File.ReadAllBytesAsync(pdf2Path, ct);
 
-                // The result returned here is the one from the byte overload, so the paths set
-                // above are not on it.
-                return await CompareAsync(bytes1, bytes2, options, ct);
+                // The byte overload compares; the paths are put on its result.
+                var compared = await CompareAsync(bytes1, bytes2, options, ct);
+                compared.OriginalPath = pdf1Path;
+                compared.ModifiedPath = pdf2Path;
+                return compared;
             }
             catch (Exception ex)
             {
@@ -273,8 +275,8 @@ namespace PdfEditor.AI
             var i = lines1.Count;
             var j = lines2.Count;
 
-            // Entries are collected from the end of the page backward, so both result lists end up
-            // in reverse line order.
+            // Entries are collected from the end of the page backward, then reversed into page
+            // order.
             var backtrack = new List<(int idx2, string text, bool isAdd)>();
 
             while (i > 0 || j > 0)
@@ -301,6 +303,8 @@ namespace PdfEditor.AI
                     }
                 }
             }
+
+            backtrack.Reverse();
 
             // For an addition, idx points into the modified page. For a deletion, it points into
             // the original page.
@@ -466,12 +470,11 @@ namespace PdfEditor.AI
         /// OLD 줄: 구식 단어만 취소선 빨간색 강조
         /// NEW 줄: 신식 단어만 녹색 강조
         /// </summary>
-        private static string BuildInlineWordDiffHtml(string oldLine, string newLine)
+        private static string BuildInlineWordDiffHtml(string oldLine, string newLine, CompareOptions options)
         {
             var sb = new System.Text.StringBuilder();
-            // Whitespace is ignored at word level here, no matter what the CompareOptions say, so
-            // spacing-only changes show as unchanged.
-            var diff = InlineDiffBuilder.Diff(oldLine, newLine, ignoreWhiteSpace: true, ignoreCase: false, new WordChunker());
+            // Whitespace and case count at word level as the CompareOptions say.
+            var diff = InlineDiffBuilder.Diff(oldLine, newLine, options.IgnoreWhitespace, options.IgnoreCase, new WordChunker());
 
             // OLD 줄
             sb.Append("<div class='diff-line diff-old'><span class='diff-label'>OLD:</span> ");
@@ -506,8 +509,9 @@ namespace PdfEditor.AI
         /// <summary>
         /// 비교 결과 HTML 리포트 생성
         /// </summary>
-        public string GenerateHtmlReport(CompareResult result)
+        public string GenerateHtmlReport(CompareResult result, CompareOptions? options = null)
         {
+            options ??= new CompareOptions();
             var sb = new System.Text.StringBuilder();
             sb.AppendLine("<!DOCTYPE html>");
             sb.AppendLine("<html><head>");
@@ -584,7 +588,7 @@ namespace PdfEditor.AI
                     sb.AppendLine("<div class='modification'>");
                     // A missing original text is replaced with an empty string, so the whole new
                     // line then shows as inserted.
-                    sb.AppendLine(BuildInlineWordDiffHtml(mod.OriginalText ?? "", mod.Text));
+                    sb.AppendLine(BuildInlineWordDiffHtml(mod.OriginalText ?? "", mod.Text, options));
                     sb.AppendLine("</div>");
                 }
 
