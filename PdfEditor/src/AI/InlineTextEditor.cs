@@ -451,14 +451,13 @@ namespace PdfEditor.AI
         {
             if (e.Key == Key.Escape)
             {
-                // Restore original text
+                // Drop what was typed since the box opened
                 if (element.EditBox != null)
                 {
-                    // Escape writes OriginalText back into the box before deactivating.
-                    // DeactivateElement then compares it with CurrentText and raises TextChanged
-                    // only if the two differ, so an escape after an earlier confirmed edit reports
-                    // a change back to the original.
-                    SetRichTextBoxText(element.EditBox, element.OriginalText);
+                    // Escape writes CurrentText, the last confirmed text, back into the box before
+                    // deactivating, so DeactivateElement sees no change and an earlier confirmed
+                    // edit stays.
+                    SetRichTextBoxText(element.EditBox, element.CurrentText);
                 }
                 DeactivateElement(element);
                 e.Handled = true;
