@@ -282,14 +282,15 @@ namespace PdfEditor
             popup.IsOpen = true;
         }
 
-        private void PlaceSingleBullet(string bulletChar)
+        private void PlaceSingleBullet(string bulletChar, Point? at = null)
         {
             var sv = PdfScrollViewer;
-            // Shifting left by 100, half the 200-wide text box, puts the row roughly centred in
-            // the view.
+            // Without a clicked point, shifting left by 100, half the 200-wide text box, puts the
+            // row roughly centred in the view.
             double cx = sv.HorizontalOffset + sv.ViewportWidth / 2.0 - 100;
             double cy = sv.VerticalOffset + sv.ViewportHeight / 2.0;
-            var point = new Point(cx, cy);
+            var point = at ?? new Point(cx, cy);
+            int page = PageIndexAt(point);
 
             double fontSize = 13;
 
@@ -361,7 +362,7 @@ namespace PdfEditor
             // Start and end are the same point here, and the real width and height come from the
             // Measure step below. Comment starts as the bullet plus the placeholder until the user
             // types.
-            var normStart = NormalizePointToPage(point, _currentPageIndex);
+            var normStart = NormalizePointToPage(point, page);
             var annot = new Models.Annotation
             {
                 Type = "text",
@@ -369,7 +370,7 @@ namespace PdfEditor
                 EndPoint = point,
                 NormalizedStartPoint = normStart,
                 NormalizedEndPoint = normStart,
-                PageIndex = _currentPageIndex,
+                PageIndex = page,
                 UIElement = rowPanel,
                 Comment = bulletChar + " Type here...",
                 Color = _selectedBrush,
@@ -381,7 +382,7 @@ namespace PdfEditor
             rowPanel.Measure(new System.Windows.Size(500, 100));
             double w = rowPanel.DesiredSize.Width > 0 ? rowPanel.DesiredSize.Width : 220;
             double h = rowPanel.DesiredSize.Height > 0 ? rowPanel.DesiredSize.Height : 20;
-            SetPageRelativeCoords(annot, point.X, point.Y, w, h, _currentPageIndex);
+            SetPageRelativeCoords(annot, point.X, point.Y, w, h, page);
             AttachAnnotationInteraction(annot, reevaluateTool: false);
 
             // Sync bullet+text to Comment on every keystroke
@@ -407,7 +408,7 @@ namespace PdfEditor
         }
 
         // Keep old method name so nothing else breaks
-        private void PlaceBulletList(string bulletChar) => PlaceSingleBullet(bulletChar);
+        private void PlaceBulletList(string bulletChar, Point position) => PlaceSingleBullet(bulletChar, position);
 
         // ── Insert Emoji ──────────────────────────────────────────────────
 
@@ -542,7 +543,7 @@ namespace PdfEditor
 
         // ── Misc annotation helpers ──────────────────
 
-        private void AddBulletListAnnotation(Point position) => PlaceBulletList("•");
+        private void AddBulletListAnnotation(Point position) => PlaceBulletList("•", position);
 
         // ── Thumbnail panel toggle ────────────────────
         private void ThumbnailToggle_Checked(object sender, RoutedEventArgs e)

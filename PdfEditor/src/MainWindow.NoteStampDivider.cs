@@ -68,12 +68,13 @@ namespace PdfEditor
             Panel.SetZIndex(noteStack, 5000);
             AnnotationCanvas.Children.Add(noteStack);
             Point startP = new Point(left, top);
-            Point normStart = NormalizePointToPage(startP, _currentPageIndex);
+            int page = PageIndexAt(position);
+            Point normStart = NormalizePointToPage(startP, page);
             // EndPoint equals StartPoint here. The 180 × 90 extent is recorded only through
             // SetPageRelativeCoords.
-            var annotation = new Annotation { Type = "note", StartPoint = startP, EndPoint = startP, NormalizedStartPoint = normStart, NormalizedEndPoint = normStart, PageIndex = _currentPageIndex, UIElement = noteStack, Comment = "" };
+            var annotation = new Annotation { Type = "note", StartPoint = startP, EndPoint = startP, NormalizedStartPoint = normStart, NormalizedEndPoint = normStart, PageIndex = page, UIElement = noteStack, Comment = "" };
             _annotations.Add(annotation);
-            SetPageRelativeCoords(annotation, startP.X, startP.Y, 180, 90, _currentPageIndex);
+            SetPageRelativeCoords(annotation, startP.X, startP.Y, 180, 90, page);
             AttachAnnotationInteraction(annotation, false);
             // Placeholder or blank text leaves Comment empty, as when the note was placed.
             commentBox.TextChanged += (s, e) => { string text = commentBox.Text; if (text != "Type your note here..." && !string.IsNullOrWhiteSpace(text)) { annotation.Comment = text; } else { annotation.Comment = ""; } };
@@ -138,33 +139,35 @@ namespace PdfEditor
             Panel.SetZIndex(stampBorder, 4000);
             AnnotationCanvas.Children.Add(stampBorder);
             var start = new Point(left, top);
+            int page = PageIndexAt(position);
             var end = new Point(left + stampW, top + stampH);
             // Comment holds the stamp text, and StrokeThickness matches the border's 3 px.
-            var stampAnnot = new Annotation { Type = "stamp", StartPoint = start, EndPoint = end, NormalizedStartPoint = NormalizePointToPage(start, _currentPageIndex), NormalizedEndPoint = NormalizePointToPage(end, _currentPageIndex), PageIndex = _currentPageIndex, UIElement = stampBorder, Comment = text, Color = new SolidColorBrush(stampColor), StrokeThickness = 3 };
+            var stampAnnot = new Annotation { Type = "stamp", StartPoint = start, EndPoint = end, NormalizedStartPoint = NormalizePointToPage(start, page), NormalizedEndPoint = NormalizePointToPage(end, page), PageIndex = page, UIElement = stampBorder, Comment = text, Color = new SolidColorBrush(stampColor), StrokeThickness = 3 };
             _annotations.Add(stampAnnot);
-            SetPageRelativeCoords(stampAnnot, left, top, stampW, stampH, _currentPageIndex);
+            SetPageRelativeCoords(stampAnnot, left, top, stampW, stampH, page);
             AttachAnnotationInteraction(stampAnnot, false);
         }
 
         private void AddDividerAnnotation(Point position)
         {
-            // The default width of 500 is used only when the current page index has no page image.
-            // Otherwise the width is 85% of the rendered page width. For example, an 800 px page
+            // The default width of 500 is used only when the clicked page has no page image.
+            // Otherwise the width is 85% of its rendered width. For example, an 800 px page
             // gives 680, so a click at x = 400 spans 60 to 740.
             double dividerWidth = 500;
-            if (_currentPageIndex >= 0 && _currentPageIndex < _pageImages.Count)
-                dividerWidth = _pageImages[_currentPageIndex].ActualWidth * 0.85;
+            int page = PageIndexAt(position);
+            if (page >= 0 && page < _pageImages.Count)
+                dividerWidth = _pageImages[page].ActualWidth * 0.85;
             double x1 = position.X - dividerWidth / 2;
             double x2 = position.X + dividerWidth / 2;
             var divider = new System.Windows.Shapes.Line { X1 = x1, Y1 = position.Y, X2 = x2, Y2 = position.Y, Stroke = _selectedBrush, StrokeThickness = _annotStrokeThickness, StrokeStartLineCap = PenLineCap.Round, StrokeEndLineCap = PenLineCap.Round, Cursor = Cursors.SizeAll };
             AnnotationCanvas.Children.Add(divider);
-            Point normStart = NormalizePointToPage(new Point(x1, position.Y), _currentPageIndex);
-            Point normEnd = NormalizePointToPage(new Point(x2, position.Y), _currentPageIndex);
-            var annotation = new Annotation { Type = "line", StartPoint = new Point(x1, position.Y), EndPoint = new Point(x2, position.Y), NormalizedStartPoint = normStart, NormalizedEndPoint = normEnd, PageIndex = _currentPageIndex, UIElement = divider, Color = _selectedBrush, StrokeThickness = _annotStrokeThickness };
+            Point normStart = NormalizePointToPage(new Point(x1, position.Y), page);
+            Point normEnd = NormalizePointToPage(new Point(x2, position.Y), page);
+            var annotation = new Annotation { Type = "line", StartPoint = new Point(x1, position.Y), EndPoint = new Point(x2, position.Y), NormalizedStartPoint = normStart, NormalizedEndPoint = normEnd, PageIndex = page, UIElement = divider, Color = _selectedBrush, StrokeThickness = _annotStrokeThickness };
             _annotations.Add(annotation);
             // The divider is recorded with a nominal height of 2 so its page-relative box is not
             // flat.
-            SetPageRelativeCoords(annotation, x1, position.Y, dividerWidth, 2, _currentPageIndex);
+            SetPageRelativeCoords(annotation, x1, position.Y, dividerWidth, 2, page);
             AttachAnnotationInteraction(annotation, false);
             AttachDividerResizeHandles(annotation, divider);
         }
@@ -311,10 +314,11 @@ namespace PdfEditor
             Panel.SetZIndex(formBox, 4000);
             AnnotationCanvas.Children.Add(formBox);
             Point start = new Point(left, top);
-            Point normStart = NormalizePointToPage(start, _currentPageIndex);
-            var annotation = new Annotation { Type = "checkbox", StartPoint = start, EndPoint = new Point(left + size, top + size), NormalizedStartPoint = normStart, NormalizedEndPoint = NormalizePointToPage(new Point(left + size, top + size), _currentPageIndex), PageIndex = _currentPageIndex, UIElement = formBox, Comment = "", Color = _selectedBrush, StrokeThickness = 2 };
+            int page = PageIndexAt(position);
+            Point normStart = NormalizePointToPage(start, page);
+            var annotation = new Annotation { Type = "checkbox", StartPoint = start, EndPoint = new Point(left + size, top + size), NormalizedStartPoint = normStart, NormalizedEndPoint = NormalizePointToPage(new Point(left + size, top + size), page), PageIndex = page, UIElement = formBox, Comment = "", Color = _selectedBrush, StrokeThickness = 2 };
             _annotations.Add(annotation);
-            SetPageRelativeCoords(annotation, left, top, size, size, _currentPageIndex);
+            SetPageRelativeCoords(annotation, left, top, size, size, page);
             AttachAnnotationInteraction(annotation, false);
             // Each click flips the state, writes it to both the glyph and Comment, and selects the
             // annotation.

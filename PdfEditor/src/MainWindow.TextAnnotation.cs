@@ -34,7 +34,8 @@ public partial class MainWindow
         System.Windows.Controls.Panel.SetZIndex(displayBlock, 1500);
         AnnotationCanvas.Children.Add(displayBlock);
 
-        var normalized = NormalizePointToPage(position, _currentPageIndex);
+        int page = PageIndexAt(position);
+        var normalized = NormalizePointToPage(position, page);
         var annotation = new Annotation
         {
             Type = "text",
@@ -44,7 +45,8 @@ public partial class MainWindow
             NormalizedEndPoint = normalized,
             Color = color,
             StrokeThickness = fontSize,
-            PageIndex = _currentPageIndex,
+            FontSize = fontSize,
+            PageIndex = page,
             Comment = text,
             FontFamilyName = fontName,
             IsBold = isBold,
@@ -53,7 +55,7 @@ public partial class MainWindow
         };
         _annotations.Add(annotation);
         // Set PdfX/PdfY for persistence
-        SetPageRelativeCoords(annotation, position.X, position.Y, displayBlock.ActualWidth > 0 ? displayBlock.ActualWidth : 100, displayBlock.ActualHeight > 0 ? displayBlock.ActualHeight : 20, _currentPageIndex);
+        SetPageRelativeCoords(annotation, position.X, position.Y, displayBlock.ActualWidth > 0 ? displayBlock.ActualWidth : 100, displayBlock.ActualHeight > 0 ? displayBlock.ActualHeight : 20, page);
 
         // Apply RTL if needed
         ApplyRtlIfNeeded(displayBlock, text);

@@ -418,6 +418,16 @@ namespace PdfEditor
         }
 
         /// <summary>
+        /// The page under a canvas point, for a mark placed with the pointer; the current page
+        /// when the point lies on no page (in the gap between two pages).
+        /// </summary>
+        private int PageIndexAt(Point canvasPoint)
+        {
+            int hit = HitTestPageAtCanvasPoint(canvasPoint).pageIndex;
+            return hit >= 0 ? hit : _currentPageIndex;
+        }
+
+        /// <summary>
         /// Returns the point as fractions of the page size, where 0 to 1 means inside the page. For
         /// example, a page at X=100 and 400 wide maps X=300 to 0.5. Points outside the page are not
         /// clamped.

@@ -271,9 +271,11 @@ namespace PdfEditor
             AnnotationCanvas.ReleaseMouseCapture();
 
             var pos = e.GetPosition(AnnotationCanvas);
-            // Normalize start and end points relative to the current page
-            var normalizedStart = NormalizePointToPage(_annotDrawStart, _currentPageIndex);
-            var normalizedEnd = NormalizePointToPage(pos, _currentPageIndex);
+            // The mark belongs to the page under the point where it was started, which need not
+            // be the topmost page in view.
+            int page = PageIndexAt(_annotDrawStart);
+            var normalizedStart = NormalizePointToPage(_annotDrawStart, page);
+            var normalizedEnd = NormalizePointToPage(pos, page);
 
             // Type is the tool name in lower case, for example Arrow becomes "arrow". The delete
             // handler compares against these strings.
@@ -286,7 +288,7 @@ namespace PdfEditor
                 NormalizedEndPoint = normalizedEnd,
                 Color = _selectedBrush,
                 StrokeThickness = _annotStrokeThickness,
-                PageIndex = _currentPageIndex,
+                PageIndex = page,
                 UIElement = _annotDrawPreview
             };
 
@@ -295,7 +297,7 @@ namespace PdfEditor
                 // This is a copy because _freehandPoints is cleared when the next freehand stroke
                 // starts.
                 annot.FreehandPoints = new List<Point>(_freehandPoints);
-                annot.NormalizedFreehandPoints = _freehandPoints.Select(p => NormalizePointToPage(p, _currentPageIndex)).ToList();
+                annot.NormalizedFreehandPoints = _freehandPoints.Select(p => NormalizePointToPage(p, page)).ToList();
             }
 
             _annotations.Add(annot);
@@ -308,15 +310,15 @@ namespace PdfEditor
                 double minY = _freehandPoints.Min(p => p.Y);
                 double maxX = _freehandPoints.Max(p => p.X);
                 double maxY = _freehandPoints.Max(p => p.Y);
-                SetPageRelativeCoords(annot, minX, minY, maxX - minX, maxY - minY, _currentPageIndex);
+                SetPageRelativeCoords(annot, minX, minY, maxX - minX, maxY - minY, page);
             }
             else if (_currentAnnotationTool == AnnotationTool.Line || _currentAnnotationTool == AnnotationTool.Arrow || _currentAnnotationTool == AnnotationTool.Strikethrough)
             {
-                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), _currentPageIndex);
+                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), page);
             }
             else
             {
-                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), _currentPageIndex);
+                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), page);
             }
 
             // Save reference to arrow head element for persistence
