@@ -82,8 +82,10 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
         Panel.SetZIndex(_selectionBorder, 9998);
         AnnotationCanvas.Children.Add(_selectionBorder);
 
-        // Resize handle at bottom-right
-        bool canResize = !(annot.Type == "line" || annot.Type == "image" || annot.Type == "signature" ||
+        // Resize handle at bottom-right. Lines, arrows and strikethroughs are placed by their end
+        // points and get none.
+        bool canResize = !(annot.Type == "line" || annot.Type == "arrow" || annot.Type == "strikethrough" ||
+                         annot.Type == "image" || annot.Type == "signature" ||
                          annot.Type == "text" || annot.Type == "note" || annot.Type == "datestamp");
         if (canResize)
         {
@@ -163,9 +165,18 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
                         // and Height set during the drag are used instead.
                         double resW = fe.RenderSize.Width > 0 ? fe.RenderSize.Width : fe.Width;
                         double resH = fe.RenderSize.Height > 0 ? fe.RenderSize.Height : fe.Height;
+                        // A freehand stroke has no Canvas position, and its RenderSize runs from
+                        // the canvas origin, so its box is measured from its own points.
+                        if (fe is System.Windows.Shapes.Polyline resPl && resPl.Points.Count > 0)
+                        {
+                            resL = resPl.Points.Min(p => p.X); resT = resPl.Points.Min(p => p.Y);
+                            resW = resPl.Points.Max(p => p.X) - resL; resH = resPl.Points.Max(p => p.Y) - resT;
+                        }
                         annot.EndPoint = new Point(resL + resW, resT + resH);
                         annot.NormalizedStartPoint = NormalizePointToPage(annot.StartPoint, annot.PageIndex);
                         annot.NormalizedEndPoint   = NormalizePointToPage(annot.EndPoint,   annot.PageIndex);
+                        if (annot.FreehandPoints != null)
+                            annot.NormalizedFreehandPoints = annot.FreehandPoints.Select(p => NormalizePointToPage(p, annot.PageIndex)).ToList();
                         // Store new size ratio so re-render uses new dimensions
                         var resCR = GetPageRectInCanvas(annot.PageIndex);
                         // PageW and PageH are fractions of the page rectangle, for example 120 px
@@ -280,6 +291,8 @@ public partial class MainWindow : Window, System.Windows.Markup.IComponentConnec
 
     private void SelectAnnot_KeyDown(object sender, KeyEventArgs e)
     {
+        // Keys typed into a text box (a note's text, the search box, the AI box) stay with it.
+        if (Keyboard.FocusedElement is System.Windows.Controls.Primitives.TextBoxBase) return;
         // Ctrl+C = copy selected annotation
         if (e.Key == Key.C && Keyboard.Modifiers == ModifierKeys.Control && _selectedAnnotation != null)
         {

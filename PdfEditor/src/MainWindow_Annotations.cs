@@ -510,10 +510,10 @@ namespace PdfEditor
                         var pos = e.GetPosition(AnnotationCanvas);
                         double dx = pos.X - lastMousePos.X;
                         double dy = pos.Y - lastMousePos.Y;
-                        // lastMousePos is updated before the threshold check. A step under 0.5 px
-                        // on both axes is therefore discarded, not added to the next step.
-                        lastMousePos = pos;
+                        // lastMousePos is updated only when the mark moves, so steps under 0.5 px
+                        // on both axes add up until together they move it.
                         if (Math.Abs(dx) < 0.5 && Math.Abs(dy) < 0.5) return;
+                        lastMousePos = pos;
 
                         // The branches are checked in this order: the annotation's own Line (with
                         // its hit line and parts), then el as a Line, then a Polyline, and
