@@ -317,13 +317,15 @@ namespace PdfEditor
                                 // the element's current canvas position, so a moved box saves
                                 // where it now sits. Example: left 250, page rect X 50 and width
                                 // 800 gives PageX 0.25. Size is only refreshed once the element
-                                // has a measured size.
+                                // has a measured size, times the ScaleTransform a zoom gave it
+                                // (ActualWidth leaves that out).
                                 annotation.PageX = (cleft - pr.X) / pr.Width;
                                 annotation.PageY = (ctop - pr.Y) / pr.Height;
                                 if (visElemInner.ActualWidth > 0 && visElemInner.ActualHeight > 0)
                                 {
-                                    annotation.PageW = visElemInner.ActualWidth / pr.Width;
-                                    annotation.PageH = visElemInner.ActualHeight / pr.Height;
+                                    double zs = visElemInner.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
+                                    annotation.PageW = visElemInner.ActualWidth * zs / pr.Width;
+                                    annotation.PageH = visElemInner.ActualHeight * zs / pr.Height;
                                 }
                             }
                         }
@@ -425,8 +427,11 @@ namespace PdfEditor
                                     annotation.PageY = (nT - pr.Y) / pr.Height;
                                     if (noteElem.ActualWidth > 0 && noteElem.ActualHeight > 0)
                                     {
-                                        annotation.PageW = noteElem.ActualWidth / pr.Width;
-                                        annotation.PageH = noteElem.ActualHeight / pr.Height;
+                                        // A zoom scales the note with a ScaleTransform, which
+                                        // ActualWidth leaves out.
+                                        double zs = noteElem.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
+                                        annotation.PageW = noteElem.ActualWidth * zs / pr.Width;
+                                        annotation.PageH = noteElem.ActualHeight * zs / pr.Height;
                                     }
                                 }
                             }
@@ -508,13 +513,15 @@ namespace PdfEditor
                         if (annotation.UIElement is System.Windows.FrameworkElement stampElem)
                         {
                             // When the element has not been measured yet, 120 by 40 canvas units
-                            // is used.
+                            // is used. A zoom scales the stamp with a ScaleTransform, which
+                            // ActualWidth leaves out.
                             double stl = System.Windows.Controls.Canvas.GetLeft(stampElem),
                                    stt = System.Windows.Controls.Canvas.GetTop(stampElem);
+                            double zs = stampElem.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
                             if (!double.IsNaN(stl) && !double.IsNaN(stt))
                                 SetPageRelativeCoords(annotation, stl, stt,
-                                    stampElem.ActualWidth > 0 ? stampElem.ActualWidth : 120,
-                                    stampElem.ActualHeight > 0 ? stampElem.ActualHeight : 40,
+                                    (stampElem.ActualWidth > 0 ? stampElem.ActualWidth : 120) * zs,
+                                    (stampElem.ActualHeight > 0 ? stampElem.ActualHeight : 40) * zs,
                                     annotation.PageIndex);
                         }
 

@@ -112,9 +112,10 @@ namespace PdfEditor
                 BorderThickness = new Thickness(0), Cursor = System.Windows.Input.Cursors.Hand,
                 Margin = new Thickness(0, 0, 8, 0)
             };
-            // This clears only the strokes. An uploaded image stays as the background and stays in
-            // uploadedImagePath, so it is still what gets placed.
-            clearBtn.Click += (_, _) => drawCanvas.Strokes.Clear();
+            // Clear forgets an uploaded image along with the strokes, so what is drawn afterwards
+            // is what gets placed.
+            string? uploadedImagePath = null;
+            clearBtn.Click += (_, _) => { drawCanvas.Strokes.Clear(); uploadedImagePath = null; drawCanvas.Background = Brushes.White; };
             toolsPanel.Children.Add(clearBtn);
 
             // Color label
@@ -163,7 +164,6 @@ namespace PdfEditor
             }
 
             // Upload image option
-            string? uploadedImagePath = null;
             var uploadBtn = new Button
             {
                 Content = "Upload Image", Height = 30, FontSize = 12,

@@ -213,6 +213,10 @@ public partial class MainWindow
                             {
                                 var rightAligned = teBorder.Child as System.Windows.Controls.StackPanel;
                                 if (rightAligned == null) continue;
+                                // The editor places the text with the size, bold and italic of
+                                // its controls, so those take the annotation's style too: the
+                                // font combo its font, the size combo its size, B and I its
+                                // bold and italic.
                                 foreach (System.Windows.UIElement re in rightAligned.Children)
                                 {
                                     if (re is System.Windows.Controls.ComboBox cb && cb.Items.Count > 10)
@@ -220,10 +224,12 @@ public partial class MainWindow
                                         for (int fi = 0; fi < cb.Items.Count; fi++)
                                         {
                                             if (cb.Items[fi] is System.Windows.Controls.ComboBoxItem cbi &&
-                                                cbi.Content is string s && s == fontName)
+                                                cbi.Content is string s && (s == fontName || s == fontSize.ToString()))
                                             { cb.SelectedIndex = fi; break; }
                                         }
                                     }
+                                    else if (re is System.Windows.Controls.Primitives.ToggleButton toggle && toggle.Content is string mark)
+                                        toggle.IsChecked = mark == "B" ? isBold : isItalic;
                                 }
                             }
                         }
