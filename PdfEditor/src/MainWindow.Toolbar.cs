@@ -135,9 +135,11 @@ namespace PdfEditor
             // Deactivate drawing tool when leaving Annotate tab
             if (sender != TabAnnotate)
             {
-                // Leaving Annotate drops the active tool and detaches the drawing handlers.
+                // Leaving Annotate drops the active tool, unlights its button and detaches the
+                // drawing handlers.
                 // Removing a handler that is not attached does nothing, so this is safe to repeat.
                 _currentAnnotationTool = AnnotationTool.None;
+                UpdateAnnotToolButtons();
                 AnnotationCanvas.MouseLeftButtonDown -= AnnotCanvas_MouseLeftButtonDown;
                 AnnotationCanvas.MouseMove -= AnnotCanvas_MouseMove;
                 AnnotationCanvas.MouseLeftButtonUp -= AnnotCanvas_MouseLeftButtonUp;
@@ -222,6 +224,13 @@ namespace PdfEditor
                 AnnotationCanvas.MouseMove += AnnotCanvas_MouseMove;
                 AnnotationCanvas.MouseLeftButtonUp += AnnotCanvas_MouseLeftButtonUp;
                 AnnotationCanvas.Cursor = Cursors.Cross;
+            }
+            else
+            {
+                // No tool: the canvas lets clicks through again and shows the arrow, as in
+                // AnnotTool_Click.
+                AnnotationCanvas.Background = null;
+                AnnotationCanvas.Cursor = Cursors.Arrow;
             }
         }
 
@@ -599,14 +608,19 @@ namespace PdfEditor
             {
                 case System.Windows.Shapes.Line line:
                     line.Stroke = brush;
-                    if (line.Tag is System.Windows.Shapes.Line arrowHead)
-                        arrowHead.Stroke = Brushes.Transparent; // keep arrowhead invisible
+                    if (line.Tag is System.Windows.Shapes.Line hitLine)
+                        hitLine.Stroke = Brushes.Transparent; // keep the hit area invisible
+                    // An arrow's head is a polygon of its own, filled in the line's colour.
+                    if (annot.ArrowHeadElement is Polygon head) { head.Fill = brush; head.Stroke = brush; }
                     break;
                 case System.Windows.Shapes.Polyline polyline:
                     polyline.Stroke = brush;
                     break;
                 case System.Windows.Shapes.Rectangle rect:
                     rect.Stroke = brush;
+                    // A highlight shows only its fill, translucent as when it was drawn.
+                    if (annot.Type == "highlight" && brush is SolidColorBrush hb)
+                        rect.Fill = new SolidColorBrush(Color.FromArgb(45, hb.Color.R, hb.Color.G, hb.Color.B));
                     break;
                 case System.Windows.Shapes.Ellipse ellipse:
                     ellipse.Stroke = brush;

@@ -68,12 +68,13 @@ namespace PdfEditor
                         AnnotationCanvas.Children.Add(annot.UIElement);
                     }
 
-                    // Restore line hit-area elements
-                    if (annot.UIElement is Line line && line.Tag is Line hitLine)
-                    {
-                        if (!AnnotationCanvas.Children.Contains(hitLine))
-                            AnnotationCanvas.Children.Add(hitLine);
-                    }
+                    // The arrow head and the divider's handles go back with it. A line's old hit
+                    // area is not: AttachAnnotationInteraction below gives it a new one.
+                    if (annot.ArrowHeadElement != null && !AnnotationCanvas.Children.Contains(annot.ArrowHeadElement))
+                        AnnotationCanvas.Children.Add(annot.ArrowHeadElement);
+                    if (annot.Tag is UIElement[] parts)
+                        foreach (var part in parts)
+                            if (!AnnotationCanvas.Children.Contains(part)) AnnotationCanvas.Children.Add(part);
 
                     // Drop the old context menu so a fresh one is attached below
                     if (annot.UIElement is FrameworkElement restoredFe)
