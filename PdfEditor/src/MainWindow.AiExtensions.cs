@@ -45,8 +45,18 @@ namespace PdfEditor
                         imageSource.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
                         imageSource.EndInit();
                         imageSource.Freeze();
+                        // The Opacity slider scales each pixel's alpha, as it does the text
+                        // brush's; Bgra32 keeps the colour channels apart from the alpha.
+                        var bgra = new System.Windows.Media.Imaging.FormatConvertedBitmap(imageSource, System.Windows.Media.PixelFormats.Bgra32, null, 0);
+                        int stride = bgra.PixelWidth * 4;
+                        var pixels = new byte[stride * bgra.PixelHeight];
+                        bgra.CopyPixels(pixels, stride, 0);
+                        for (int i = 3; i < pixels.Length; i += 4)
+                            pixels[i] = (byte)(pixels[i] * dialog.WatermarkOpacity);
+                        var faded = System.Windows.Media.Imaging.BitmapSource.Create(bgra.PixelWidth, bgra.PixelHeight,
+                            imageSource.DpiX, imageSource.DpiY, System.Windows.Media.PixelFormats.Bgra32, null, pixels, stride);
                         var wmPngEncoder = new System.Windows.Media.Imaging.PngBitmapEncoder();
-                        wmPngEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(imageSource));
+                        wmPngEncoder.Frames.Add(System.Windows.Media.Imaging.BitmapFrame.Create(faded));
                         using var wmMs = new System.IO.MemoryStream();
                         wmPngEncoder.Save(wmMs);
                         wmPng = wmMs.ToArray();
