@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Security;
 using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Windows;
@@ -421,68 +420,11 @@ namespace PdfEditor
             }
         }
 
-        private void ExportAnnotationsAsXfdf(string outputPath)
-        {
-            var sb = new System.Text.StringBuilder();
-            sb.AppendLine("<?xml version=\"1.0\" encoding=\"UTF-8\"?>");
-            sb.AppendLine("<xfdf xmlns=\"http://ns.adobe.com/xfdf/\" xml:space=\"preserve\">");
-            sb.AppendLine("  <annots>");
-            foreach (var a in _annotations)
-            {
+        /// <summary>Writes the annotations as XFDF; returns how many were written.</summary>
+        private int ExportAnnotationsAsXfdf(string outputPath) =>
+            PdfEditor.Engine.XfdfExporter.Export(outputPath, _annotations, _pageBaseSizes.Select(p => (p.Width, p.Height)).ToList(),
                 // Red is used whenever the brush is not a SolidColorBrush.
-                string colorV = "FF0000";
-                if (a.Color is SolidColorBrush s)
-                    colorV = $"{s.Color.R:X2}{s.Color.G:X2}{s.Color.B:X2}";
-
-                // A null or unrecognised type matches no case and is left out of the file.
-                switch (a.Type?.ToLower())
-                {
-                    case "highlight":
-                        // The rect holds normalized page fractions, not PDF points.
-                        sb.AppendLine($"    <highlight page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedEndPoint.X)},{FormatInvariant(a.NormalizedEndPoint.Y)}\" " +
-                            $"date=\"{a.Created:yyyy-MM-ddTHH:mm:ss}\" />");
-                        break;
-                    case "rectangle":
-                    // Ellipses are written as square annotations.
-                    case "ellipse":
-                        sb.AppendLine($"    <square page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedEndPoint.X)},{FormatInvariant(a.NormalizedEndPoint.Y)}\" " +
-                            $"width=\"{a.StrokeThickness}\" date=\"{a.Created:yyyy-MM-ddTHH:mm:ss}\" />");
-                        break;
-                    case "freehand":
-                        // A freehand annotation with no points is skipped instead of writing an
-                        // empty ink list.
-                        if (a.NormalizedFreehandPoints != null && a.NormalizedFreehandPoints.Count > 0)
-                        {
-                            sb.Append($"    <ink page=\"{a.PageIndex}\" color=\"#{colorV}\" width=\"{a.StrokeThickness}\">");
-                            sb.Append("<inklist><gesture>");
-                            sb.Append(string.Join(";", a.NormalizedFreehandPoints.Select(p => $"{FormatInvariant(p.X)},{FormatInvariant(p.Y)}")));
-                            sb.Append("</gesture></inklist>");
-                            sb.AppendLine("</ink>");
-                        }
-                        break;
-                    case "note":
-                        // Notes get a fixed box of 0.02 by 0.02 from the start point.
-                        sb.AppendLine($"    <text page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X)},{FormatInvariant(a.NormalizedStartPoint.Y)},{FormatInvariant(a.NormalizedStartPoint.X + 0.02)},{FormatInvariant(a.NormalizedStartPoint.Y + 0.02)}\">");
-                        if (a.HasComment)
-                            sb.AppendLine($"      <contents>{SecurityElement.Escape(a.Comment ?? "")}</contents>");
-                        sb.AppendLine($"    </text>");
-                        break;
-                    case "stamp":
-                        // A stamp is centred on its start point with a box of 0.10 by 0.04.
-                        sb.AppendLine($"    <stamp page=\"{a.PageIndex}\" color=\"#{colorV}\" " +
-                            $"rect=\"{FormatInvariant(a.NormalizedStartPoint.X - 0.05)},{FormatInvariant(a.NormalizedStartPoint.Y - 0.02)},{FormatInvariant(a.NormalizedStartPoint.X + 0.05)},{FormatInvariant(a.NormalizedStartPoint.Y + 0.02)}\">");
-                        sb.AppendLine($"      <contents>{SecurityElement.Escape(a.Comment ?? "")}</contents>");
-                        sb.AppendLine($"    </stamp>");
-                        break;
-                }
-            }
-            sb.AppendLine("  </annots>");
-            sb.AppendLine("</xfdf>");
-            File.WriteAllText(outputPath, sb.ToString(), System.Text.Encoding.UTF8);
-        }
+                a => a.Color is SolidColorBrush s ? $"{s.Color.R:X2}{s.Color.G:X2}{s.Color.B:X2}" : "FF0000");
 
         private void SaveWithAnnotations_Click(object sender, RoutedEventArgs e)
         {
@@ -526,8 +468,8 @@ namespace PdfEditor
             };
             if (dlg.ShowDialog() == true)
             {
-                ExportAnnotationsAsXfdf(dlg.FileName);
-                DarkMessageBox.Show($"Exported {_annotations.Count} annotations to:\n{dlg.FileName}", "Export Complete",
+                int written = ExportAnnotationsAsXfdf(dlg.FileName);
+                DarkMessageBox.Show($"Exported {written} annotations to:\n{dlg.FileName}", "Export Complete",
                     MessageBoxButton.OK, MessageBoxImage.Information);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
@@ -127,12 +126,6 @@ namespace PdfEditor
             public int PageIndex { get; set; }
             public string PageLabel { get; set; } = "";
         }
-
-        /// <summary>
-        /// The invariant culture keeps '.' as the separator with four decimals, so 0.5 always
-        /// becomes "0.5000".
-        /// </summary>
-        internal static string FormatInvariant(double v) => v.ToString("F4", CultureInfo.InvariantCulture);
 
         /// <summary>Converts a document with an installed Microsoft Word through COM automation.</summary>
         private static bool TryConvertViaWordInterop(string inputPath, string outputPath)
