@@ -34,7 +34,8 @@ public partial class MainWindow
         System.Windows.Controls.Panel.SetZIndex(displayBlock, 1500);
         AnnotationCanvas.Children.Add(displayBlock);
 
-        var normalized = NormalizePointToPage(position, _currentPageIndex);
+        int page = PageIndexAt(position);
+        var normalized = NormalizePointToPage(position, page);
         var annotation = new Annotation
         {
             Type = "text",
@@ -44,7 +45,8 @@ public partial class MainWindow
             NormalizedEndPoint = normalized,
             Color = color,
             StrokeThickness = fontSize,
-            PageIndex = _currentPageIndex,
+            FontSize = fontSize,
+            PageIndex = page,
             Comment = text,
             FontFamilyName = fontName,
             IsBold = isBold,
@@ -53,7 +55,7 @@ public partial class MainWindow
         };
         _annotations.Add(annotation);
         // Set PdfX/PdfY for persistence
-        SetPageRelativeCoords(annotation, position.X, position.Y, displayBlock.ActualWidth > 0 ? displayBlock.ActualWidth : 100, displayBlock.ActualHeight > 0 ? displayBlock.ActualHeight : 20, _currentPageIndex);
+        SetPageRelativeCoords(annotation, position.X, position.Y, displayBlock.ActualWidth > 0 ? displayBlock.ActualWidth : 100, displayBlock.ActualHeight > 0 ? displayBlock.ActualHeight : 20, page);
 
         // Apply RTL if needed
         ApplyRtlIfNeeded(displayBlock, text);
@@ -211,6 +213,10 @@ public partial class MainWindow
                             {
                                 var rightAligned = teBorder.Child as System.Windows.Controls.StackPanel;
                                 if (rightAligned == null) continue;
+                                // The editor places the text with the size, bold and italic of
+                                // its controls, so those take the annotation's style too: the
+                                // font combo its font, the size combo its size, B and I its
+                                // bold and italic.
                                 foreach (System.Windows.UIElement re in rightAligned.Children)
                                 {
                                     if (re is System.Windows.Controls.ComboBox cb && cb.Items.Count > 10)
@@ -218,10 +224,12 @@ public partial class MainWindow
                                         for (int fi = 0; fi < cb.Items.Count; fi++)
                                         {
                                             if (cb.Items[fi] is System.Windows.Controls.ComboBoxItem cbi &&
-                                                cbi.Content is string s && s == fontName)
+                                                cbi.Content is string s && (s == fontName || s == fontSize.ToString()))
                                             { cb.SelectedIndex = fi; break; }
                                         }
                                     }
+                                    else if (re is System.Windows.Controls.Primitives.ToggleButton toggle && toggle.Content is string mark)
+                                        toggle.IsChecked = mark == "B" ? isBold : isItalic;
                                 }
                             }
                         }

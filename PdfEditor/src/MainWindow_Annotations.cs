@@ -68,12 +68,13 @@ namespace PdfEditor
                         AnnotationCanvas.Children.Add(annot.UIElement);
                     }
 
-                    // Restore line hit-area elements
-                    if (annot.UIElement is Line line && line.Tag is Line hitLine)
-                    {
-                        if (!AnnotationCanvas.Children.Contains(hitLine))
-                            AnnotationCanvas.Children.Add(hitLine);
-                    }
+                    // The arrow head and the divider's handles go back with it. A line's old hit
+                    // area is not: AttachAnnotationInteraction below gives it a new one.
+                    if (annot.ArrowHeadElement != null && !AnnotationCanvas.Children.Contains(annot.ArrowHeadElement))
+                        AnnotationCanvas.Children.Add(annot.ArrowHeadElement);
+                    if (annot.Tag is UIElement[] parts)
+                        foreach (var part in parts)
+                            if (!AnnotationCanvas.Children.Contains(part)) AnnotationCanvas.Children.Add(part);
 
                     // Drop the old context menu so a fresh one is attached below
                     if (annot.UIElement is FrameworkElement restoredFe)
@@ -271,9 +272,11 @@ namespace PdfEditor
             AnnotationCanvas.ReleaseMouseCapture();
 
             var pos = e.GetPosition(AnnotationCanvas);
-            // Normalize start and end points relative to the current page
-            var normalizedStart = NormalizePointToPage(_annotDrawStart, _currentPageIndex);
-            var normalizedEnd = NormalizePointToPage(pos, _currentPageIndex);
+            // The mark belongs to the page under the point where it was started, which need not
+            // be the topmost page in view.
+            int page = PageIndexAt(_annotDrawStart);
+            var normalizedStart = NormalizePointToPage(_annotDrawStart, page);
+            var normalizedEnd = NormalizePointToPage(pos, page);
 
             // Type is the tool name in lower case, for example Arrow becomes "arrow". The delete
             // handler compares against these strings.
@@ -286,7 +289,7 @@ namespace PdfEditor
                 NormalizedEndPoint = normalizedEnd,
                 Color = _selectedBrush,
                 StrokeThickness = _annotStrokeThickness,
-                PageIndex = _currentPageIndex,
+                PageIndex = page,
                 UIElement = _annotDrawPreview
             };
 
@@ -295,7 +298,7 @@ namespace PdfEditor
                 // This is a copy because _freehandPoints is cleared when the next freehand stroke
                 // starts.
                 annot.FreehandPoints = new List<Point>(_freehandPoints);
-                annot.NormalizedFreehandPoints = _freehandPoints.Select(p => NormalizePointToPage(p, _currentPageIndex)).ToList();
+                annot.NormalizedFreehandPoints = _freehandPoints.Select(p => NormalizePointToPage(p, page)).ToList();
             }
 
             _annotations.Add(annot);
@@ -308,15 +311,15 @@ namespace PdfEditor
                 double minY = _freehandPoints.Min(p => p.Y);
                 double maxX = _freehandPoints.Max(p => p.X);
                 double maxY = _freehandPoints.Max(p => p.Y);
-                SetPageRelativeCoords(annot, minX, minY, maxX - minX, maxY - minY, _currentPageIndex);
+                SetPageRelativeCoords(annot, minX, minY, maxX - minX, maxY - minY, page);
             }
             else if (_currentAnnotationTool == AnnotationTool.Line || _currentAnnotationTool == AnnotationTool.Arrow || _currentAnnotationTool == AnnotationTool.Strikethrough)
             {
-                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), _currentPageIndex);
+                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), page);
             }
             else
             {
-                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), _currentPageIndex);
+                SetPageRelativeCoords(annot, Math.Min(_annotDrawStart.X, pos.X), Math.Min(_annotDrawStart.Y, pos.Y), Math.Abs(pos.X - _annotDrawStart.X), Math.Abs(pos.Y - _annotDrawStart.Y), page);
             }
 
             // Save reference to arrow head element for persistence
@@ -508,10 +511,10 @@ namespace PdfEditor
                         var pos = e.GetPosition(AnnotationCanvas);
                         double dx = pos.X - lastMousePos.X;
                         double dy = pos.Y - lastMousePos.Y;
-                        // lastMousePos is updated before the threshold check. A step under 0.5 px
-                        // on both axes is therefore discarded, not added to the next step.
-                        lastMousePos = pos;
+                        // lastMousePos is updated only when the mark moves, so steps under 0.5 px
+                        // on both axes add up until together they move it.
                         if (Math.Abs(dx) < 0.5 && Math.Abs(dy) < 0.5) return;
+                        lastMousePos = pos;
 
                         // The branches are checked in this order: the annotation's own Line (with
                         // its hit line and parts), then el as a Line, then a Polyline, and
