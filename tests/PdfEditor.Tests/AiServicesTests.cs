@@ -112,6 +112,17 @@ public class AiServicesTests : IDisposable
         Assert.InRange(field.Ny, 80 / 842.0, 100 / 842.0);
     }
 
+    [Fact]
+    public async Task DetectFormFields_DateLinesAreDates_CheckboxCuesAreWholeWords()
+    {
+        var pdf = MakePdf(new[] { "Date: ____________", "Start date: ____________", "This letter is not a contract.", "I agree to the terms" });
+
+        var result = await new LocalTextExtractor(null).DetectFormFieldsAsync(pdf, CancellationToken.None);
+
+        Assert.Equal(new[] { ("Date", FormFieldType.Date), ("Start date", FormFieldType.Date), ("I agree to the terms", FormFieldType.Checkbox) },
+            result.Fields.Select(f => (f.Label, f.FieldType)));
+    }
+
     [Theory]
     [InlineData(ExportFormat.Docx)]
     [InlineData(ExportFormat.Html)]

@@ -206,5 +206,33 @@ namespace PdfEditor.Tests
             Assert.Equal(WatermarkRemoveResult.NotFound, none.Result);
             Assert.Contains("DRAFT", none.Message);
         }
+
+        [Fact]
+        public void WatermarkRemovalService_AutoDetect_CountsPagesNotOccurrences()
+        {
+            var src = MakePdf("heading.pdf", new[] { "The quarterly review of page 1" },
+                new[] { "The quarterly review of page 2" }, new[] { "The quarterly review of page 3" });
+            void Draw(string text, int pages, params double[] ys)
+            {
+                using var doc = PdfReader.Open(src, PdfDocumentOpenMode.Modify);
+                var font = new XFont("DejaVu Sans", 32, XFontStyle.Bold, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
+                foreach (var page in doc.Pages.Cast<PdfPage>().Take(pages))
+                {
+                    using var g = XGraphics.FromPdfPage(page, XGraphicsPdfPageOptions.Append);
+                    foreach (var y in ys)
+                        g.DrawString(text, font, XBrushes.Gray, new XPoint(72, y));
+                }
+                doc.Save(src);
+            }
+            // A heading shown twice on page 1 only is no watermark, and the body stays.
+            Draw("Quarterly", 1, 300, 500);
+            var service = new WatermarkRemovalService();
+
+            Assert.Equal(WatermarkRemoveResult.NotFound, service.AutoDetectAndRemove(src, Path.Combine(_dir, "h.pdf")).Result);
+
+            Draw("DRAFT", 3, 650);
+            var report = service.AutoDetectAndRemove(src, Path.Combine(_dir, "d.pdf"));
+            Assert.Equal(("DRAFT", WatermarkRemoveResult.Removed), (report.DetectedText, report.Result));
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -37,7 +38,7 @@ namespace PdfEditor.AI
             // Patterns that suggest form fields
             var fieldPatterns = new Dictionary<FormBuilderFieldType, string[]>
             {
-                [FormBuilderFieldType.TextField] = new[] { "name:", "address:", "city:", "state:", "zip:", "phone:", "email:", "date:", "company:", "title:", "description:", "comments:", "notes:" },
+                [FormBuilderFieldType.TextField] = new[] { "name:", "address:", "city:", "state:", "zip:", "phone:", "email:", "company:", "title:", "description:", "comments:", "notes:" },
                 [FormBuilderFieldType.Checkbox] = new[] { "agree", "accept", "confirm", "yes", "no", "check", "select", "opt-in", "subscribe" },
                 [FormBuilderFieldType.Signature] = new[] { "signature", "sign here", "signed", "authorized by", "approved by" },
                 [FormBuilderFieldType.Date] = new[] { "date:", "date of birth:", "dob:", "start date:", "end date:", "effective date:" }
@@ -62,7 +63,7 @@ namespace PdfEditor.AI
                             // The test also fires on any line ending in ':' or containing "____",
                             // whatever the pattern, so such a line is added once per field type;
                             // the break only stops further patterns of the same type.
-                            if (text.Contains(pattern) || text.EndsWith(":") || text.Contains("____"))
+                            if (Regex.IsMatch(text, Cue(type, pattern)) || text.EndsWith(":") || text.Contains("____"))
                             {
                                 // This might be a form field label
                                 var fieldName = ExtractFieldName(line.Text);
@@ -84,7 +85,7 @@ namespace PdfEditor.AI
                                         NormalizedWidth = line.Nw,
                                         NormalizedHeight = line.Nh
                                     },
-                                    Confidence = CalculateConfidence(text, patterns)
+                                    Confidence = CalculateConfidence(text, type, patterns)
                                 });
                                 // Leaves the pattern loop after one hit, so each type adds at most
                                 // one entry per line; the other types are still checked.
@@ -410,7 +411,14 @@ namespace PdfEditor.AI
             return string.IsNullOrEmpty(sanitized) ? "field" : sanitized;
         }
         
-        private double CalculateConfidence(string text, string[] patterns)
+        /// <summary>
+        /// The pattern as a regular expression: checkbox cues match whole words only, so "no" is
+        /// no cue in "not" nor "check" in "checked".
+        /// </summary>
+        private static string Cue(FormBuilderFieldType type, string pattern) =>
+            type == FormBuilderFieldType.Checkbox ? $@"\b{Regex.Escape(pattern)}\b" : Regex.Escape(pattern);
+
+        private double CalculateConfidence(string text, FormBuilderFieldType type, string[] patterns)
         {
             // Higher confidence if we have strong indicators
             foreach (var pattern in patterns)
@@ -418,9 +426,10 @@ namespace PdfEditor.AI
                 // The patterns are checked in order and the first hit decides. A match at the
                 // start or end scores higher than one in the middle, and an earlier pattern that
                 // matches in the middle hides a later pattern that matches at the edge.
-                if (text.StartsWith(pattern) || text.EndsWith(pattern))
+                var cue = Cue(type, pattern);
+                if (Regex.IsMatch(text, "^" + cue) || Regex.IsMatch(text, cue + "$"))
                     return 0.9;
-                if (text.Contains(pattern))
+                if (Regex.IsMatch(text, cue))
                     return 0.7;
             }
             

@@ -223,6 +223,7 @@ namespace PdfEditor.AI
                 {
                     var page = doc.GetPage(i);
                     var words = page.GetWords().ToList();
+                    var seenOnPage = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
                     // Look for large text that might be a watermark
                     foreach (var word in words)
@@ -236,12 +237,12 @@ namespace PdfEditor.AI
                         if (avgFontSize >= 24)
                         {
                             var text = word.Text.Trim();
-                            if (text.Length >= 2)
+                            // Each text counts once per page, so the count is the number of
+                            // pages it appears on.
+                            if (text.Length >= 2 && seenOnPage.Add(text))
                             {
                                 if (!textCounts.ContainsKey(text))
                                     textCounts[text] = 0;
-                                // This counts occurrences, not distinct pages. A word that appears
-                                // twice on one page reaches a count of 2.
                                 textCounts[text]++;
                             }
                         }
@@ -285,8 +286,9 @@ namespace PdfEditor.AI
                         // Extract all text from the content stream
                         var textsFound = new System.Collections.Generic.List<string>();
                         ExtractAllTextStrings(content, textsFound);
+                        var seenOnPage = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
-                        // Count occurrences - treat each unique text block as a potential watermark
+                        // Count the pages each text block is on - each is a potential watermark
                         foreach (var text in textsFound)
                         {
                             // Each string from a Tj operator, or each joined TJ array, counts as
@@ -298,6 +300,8 @@ namespace PdfEditor.AI
                             // numbers and figures such as "1,000" are not picked as watermarks.
                             if (trimmed.All(c => char.IsDigit(c) || c == '.' || c == ','))
                                 continue;
+                            // Counted once per page, as above.
+                            if (!seenOnPage.Add(trimmed)) continue;
 
                             if (!textCounts.ContainsKey(trimmed))
                                 textCounts[trimmed] = 0;
