@@ -86,6 +86,42 @@ namespace PdfEditor.Tests
         }
 
         [Fact]
+        public void CreationDate_KeepsItsInstant_InPropertiesAndInPdfAExport()
+        {
+            var src = MakePdf("dated.pdf", new[] { "Body" });
+            using (var doc = PdfReader.Open(src, PdfDocumentOpenMode.Modify))
+            {
+                doc.Info.Elements.SetString("/CreationDate", "D:20240131123045+01'00'");
+                doc.Save(src);
+            }
+            // Read in New York (where .NET takes the zone from TZ), so a lost offset shows.
+            var tz = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "America/New_York");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var created = new DateTimeOffset(2024, 1, 31, 12, 30, 45, TimeSpan.FromHours(1)).LocalDateTime;
+                var service = new MetadataService();
+                var meta = service.Read(src);
+                Assert.Equal(created, meta.CreationDate);
+                meta.Title = "Retitled";
+                var dst = Path.Combine(_dir, "dated-out.pdf");
+                Assert.True(service.Write(src, dst, meta));
+                Assert.Equal(created, service.Read(dst).CreationDate);
+
+                var pdfa = Path.Combine(_dir, "dated-a.pdf");
+                Assert.True(new PdfAExporter().ExportAsPdfA1b(src, pdfa).Success);
+                Assert.Contains("<xmp:CreateDate>" + created.ToString("yyyy-MM-ddTHH:mm:sszzz", System.Globalization.CultureInfo.InvariantCulture) + "</xmp:CreateDate>",
+                    File.ReadAllText(pdfa));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", tz);
+                TimeZoneInfo.ClearCachedData();
+            }
+        }
+
+        [Fact]
         public void PdfUaExporter_SetsLanguage_MarkInfo_StructureTree_AndPdfUaIdentifier()
         {
             var src = MakePdf("untagged.pdf", new[] { "Page one" }, new[] { "Page two" });
@@ -162,6 +198,32 @@ namespace PdfEditor.Tests
             Assert.Equal(("/Btn", "/Yes", "/Yes"), (box.Elements.GetName("/FT"), box.Elements.GetName("/V"), box.Elements.GetName("/AS")));
             var annots = (PdfArray)reread.Pages[0].Elements.GetObject("/Annots");
             Assert.Equal(2, annots.Elements.Count);
+        }
+
+        [Fact]
+        public void FormDesignerService_SsnFormatsAsSsn_CheckboxDefaultsAreOnInAnyCase()
+        {
+            var src = MakePdf("designed.pdf", new[] { "SSN:" });
+            var service = new FormDesignerService();
+            var defaults = new[] { "on", "True", "1" };
+
+            using var doc = PdfReader.Open(src, PdfDocumentOpenMode.Modify);
+            Assert.True(service.WriteField(doc, new FormDesignerService.FieldDefinition
+            {
+                X = 130, Y = 680, Width = 120, Height = 20, Name = "ssn",
+                Kind = FormDesignerService.FieldKind.Text, Format = FormDesignerService.TextFormat.Ssn
+            }));
+            for (int i = 0; i < defaults.Length; i++)
+                Assert.True(service.WriteField(doc, new FormDesignerService.FieldDefinition
+                {
+                    X = 72, Y = 640 - 20 * i, Width = 14, Height = 14, Name = "box" + i,
+                    Kind = FormDesignerService.FieldKind.Checkbox, DefaultValue = defaults[i]
+                }));
+
+            var fields = ((PdfArray)Deref(doc.Internals.Catalog.Elements["/AcroForm"]).Elements["/Fields"]).Elements.Select(Deref).ToList();
+            var format = Deref(Deref(fields[0].Elements["/AA"]).Elements["/F"]);
+            Assert.Equal("AFSpecial_Format(3);", format.Elements.GetString("/JS"));
+            Assert.All(fields.Skip(1), box => Assert.Equal("/Yes", box.Elements.GetName("/V")));
         }
 
         [Fact]

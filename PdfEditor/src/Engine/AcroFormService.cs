@@ -165,7 +165,7 @@ namespace PdfEditor.Engine
             return "/Yes";
         }
 
-        private static bool IsOn(string value, string onName)
+        internal static bool IsOn(string value, string onName)
         {
             var v = (value ?? "").Trim().TrimStart('/');
             return v.Equals("true", StringComparison.OrdinalIgnoreCase)

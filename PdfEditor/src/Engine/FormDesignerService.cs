@@ -81,13 +81,13 @@ namespace PdfEditor.Engine
         // Acrobat form JavaScript used as the text field's format action.
         //   AFNumber_Format(nDec, sepStyle, negStyle, currStyle, strCurrency, bCurrencyPrepend)
         //   AFDate_FormatEx(cFormat) — our "date" preset uses ISO.
-        //   AFSpecial_Format(iType) — 2 = SSN.
+        //   AFSpecial_Format(iType) — 3 = SSN (0 zip, 1 zip+4, 2 phone).
         private const string JsNumberFormat = "AFNumber_Format(2, 0, 0, 0, \"\", true);";
         /// <summary>
         /// Viewers that run form JavaScript call these as the text field's format action.
         /// </summary>
         private const string JsDateFormat   = "AFDate_FormatEx(\"yyyy-mm-dd\");";
-        private const string JsSsnFormat    = "AFSpecial_Format(2);";
+        private const string JsSsnFormat    = "AFSpecial_Format(3);";
 
         /// <summary>
         /// Writes a widget into <paramref name="doc"/> on page
@@ -196,12 +196,9 @@ namespace PdfEditor.Engine
 
                 case FieldKind.Checkbox:
                     d.Elements.SetName("/FT", "/Btn");
-                    // Only "Yes" matches case-insensitively; "On" and "true" must match exactly.
-                    // Anything else, null included, gives /Off.
-                    string state = (def.DefaultValue ?? "").Equals("Yes", System.StringComparison.OrdinalIgnoreCase)
-                                || (def.DefaultValue ?? "") == "On"
-                                || (def.DefaultValue ?? "") == "true"
-                        ? "/Yes" : "/Off";
+                    // The values AcroFormService takes as on ("Yes", "On", "true", "1", in any
+                    // case) check the box; anything else, null included, gives /Off.
+                    string state = AcroFormService.IsOn(def.DefaultValue ?? "", "/Yes") ? "/Yes" : "/Off";
                     // /V, /DV and /AS are kept equal, so the checkbox's value, reset value and
                     // shown state agree.
                     d.Elements.SetName("/V",  state);

@@ -127,14 +127,15 @@ namespace PdfEditor.Engine
             if (string.IsNullOrEmpty(raw)) return null;
             try
             {
-                // For example "D:20240131123045+01'00'" becomes "20240131123045": the prefix and
-                // offset are dropped, and the offset is not applied.
+                // For example "D:20240131123045+01'00'" becomes "20240131123045" and the offset
+                // "+0100", which is applied below.
                 string s = raw.StartsWith("D:") ? raw.Substring(2) : raw;
                 // Cut at the timezone marker.
                 int cut = s.IndexOfAny(new[] { '+', '-', 'Z' });
+                string tz = "";
                 // The cut is skipped at index 0, so a leading sign stays and the year parse then
                 // fails, giving null.
-                if (cut > 0) s = s.Substring(0, cut);
+                if (cut > 0) { tz = s.Substring(cut).Replace("'", ""); s = s.Substring(0, cut); }
                 int y = int.Parse(s.Substring(0,  Math.Min(4, s.Length)));
                 // Missing trailing parts default to month 1, day 1 and 00:00:00; "2024" gives
                 // January 1 at midnight.
@@ -144,7 +145,13 @@ namespace PdfEditor.Engine
                 int m = s.Length >= 12 ? int.Parse(s.Substring(10, 2)) : 0;
                 int sec = s.Length >= 14 ? int.Parse(s.Substring(12, 2)) : 0;
                 // Out-of-range parts throw here and the method returns null.
-                return new DateTime(y, M, d, h, m, sec);
+                var date = new DateTime(y, M, d, h, m, sec);
+                // Without an offset the time is taken as local; with one ("Z" is UTC) it is
+                // converted to local time.
+                if (tz.Length == 0) return date;
+                var offset = tz[0] == 'Z' ? TimeSpan.Zero
+                    : new TimeSpan(int.Parse(tz.Substring(1, 2)), tz.Length >= 5 ? int.Parse(tz.Substring(3, 2)) : 0, 0);
+                return new DateTimeOffset(date, tz[0] == '-' ? -offset : offset).LocalDateTime;
             }
             catch
             {

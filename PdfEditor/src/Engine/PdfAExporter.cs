@@ -318,9 +318,13 @@ namespace PdfEditor.Engine
             doc.Internals.Catalog.Elements["/Metadata"] = stream.Reference;
         }
 
-        /// <summary>Local time with its UTC offset, as the information dictionary holds it.</summary>
+        /// <summary>
+        /// Local time with its UTC offset, as the information dictionary holds it. PdfSharpCore
+        /// hands a date read from the file back in UTC, which is converted to local first.
+        /// </summary>
         private static string XmpDate(DateTime d)
         {
+            if (d.Kind == DateTimeKind.Utc) d = d.ToLocalTime();
             var offset = TimeZoneInfo.Local.GetUtcOffset(d);
             return d.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture)
                 + (offset < TimeSpan.Zero ? "-" : "+") + offset.ToString("hh\\:mm", CultureInfo.InvariantCulture);
