@@ -123,6 +123,16 @@ public class AiServicesTests : IDisposable
             result.Fields.Select(f => (f.Label, f.FieldType)));
     }
 
+    [Fact]
+    public void FontMapper_ReadsStyleSuffixesOnly_AndMapsLatinFamiliesToTheirFonts()
+    {
+        var names = new[] { "Avenir-Book", "Avenir-Black", "ABCDEF+Gotham-Identity-H", "Frutiger-BdIt", "Arial-BoldMT" };
+        Assert.Equal(new[] { (false, false), (false, false), (false, false), (true, true), (true, false) }, names.Select(FontMapper.DetectStyle));
+
+        var families = new[] { "CenturyGothic", "Century_Gothic-Bold", "DejaVuSansMono", "MS Gothic" };
+        Assert.Equal(new[] { "Century Gothic", "Century Gothic", "Courier New", "MS Gothic" }, families.Select(FontMapper.Map));
+    }
+
     [Theory]
     [InlineData(ExportFormat.Docx)]
     [InlineData(ExportFormat.Html)]

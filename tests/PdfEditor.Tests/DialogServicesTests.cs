@@ -221,6 +221,27 @@ public class DialogServicesTests : IDisposable
     }
 
     [Fact]
+    public void Optimize_CompressContentStreams_CompressesUnfilteredStreams()
+    {
+        string src = Path.Combine(_dir, "plain.pdf");
+        using (var doc = new PdfDocument())
+        {
+            var page = AddTextPage(doc, "");
+            SetContent(doc, page, string.Concat(Enumerable.Range(0, 300).Select(i => $"BT /F1 10 Tf 72 {700 - 2 * i} Td (Line {i} of the quarterly report) Tj ET\n")));
+            doc.Options.NoCompression = true;
+            doc.Options.CompressContentStreams = false;
+            doc.Save(src);
+        }
+        string dst = Path.Combine(_dir, "plain_optimized.pdf");
+
+        var result = new PdfOptimizerService().Optimize(src, dst, new PdfOptimizerService.OptimizeOptions { RecompressContentStreams = true });
+
+        Assert.True(result.Success, result.Error);
+        Assert.True(result.NewBytes < result.OriginalBytes / 2, $"{result.OriginalBytes} -> {result.NewBytes}");
+        Assert.Contains("Line 299 of the quarterly report", PageText(dst));
+    }
+
+    [Fact]
     public void Optimize_MissingSourceFailsWithoutWriting()
     {
         string dst = Path.Combine(_dir, "out.pdf");

@@ -150,6 +150,8 @@ namespace PdfEditor.AI
             ("Consolas",       "Consolas"),
             ("Lucida",         "Lucida Sans"),
             ("Segoe",          "Segoe UI"),
+            ("CenturyGothic",  "Century Gothic"),
+            ("Century_Gothic", "Century Gothic"),
             ("Gothic",         "MS Gothic"),
             ("Ming",           "MingLiU"),
             // Arabic script fallbacks — match by writing style
@@ -162,9 +164,10 @@ namespace PdfEditor.AI
             ("Nastaliq",       "Noto Naskh Arabic"),
 
             // Last-resort catch-all for serif/sans/mono family names hidden behind subset prefixes.
+            // "Mono" comes first, so "DejaVuSansMono" is monospaced.
+            ("Mono",           "Courier New"),
             ("Sans",           "Arial"),
             ("Serif",          "Times New Roman"),
-            ("Mono",           "Courier New"),
         };
 
         /// <summary>
@@ -211,12 +214,12 @@ namespace PdfEditor.AI
         {
             if (string.IsNullOrWhiteSpace(pdfFontName)) return (false, false);
             string n = pdfFontName.ToLowerInvariant();
-            // Tested against the raw name, so "-b" also matches "-Black" or "-Book", and a subset
-            // prefix or family name containing "bold" marks the style bold.
-            bool bold   = n.Contains("bold")   || n.Contains("-b") || n.EndsWith("bd");
-            // "-i" and a trailing "it" make loose matches; for example "Calibri-Light" ends in
-            // "it" and is reported italic.
-            bool italic = n.Contains("italic") || n.Contains("oblique") || n.Contains("-i") || n.EndsWith("it");
+            // Tested against the raw name for the style suffixes themselves ("-Bd", "-BdIt",
+            // "-It"), so "-Book", "-Black" or "-Identity-H" sets no style; a subset prefix or
+            // family name containing "bold" marks the style bold.
+            bool bold   = n.Contains("bold")   || n.Contains("-bd") || n.EndsWith("bd");
+            // A trailing "it" also counts, as in "MinionPro-SemiboldIt".
+            bool italic = n.Contains("italic") || n.Contains("oblique") || n.Contains("-it") || n.EndsWith("it");
             return (bold, italic);
         }
 

@@ -24,8 +24,8 @@ namespace PdfEditor.Engine
     ///      fine without but that scanners often leave behind.
     ///
     /// Text and vector content aren't touched — we want pixel-perfect
-    /// fidelity for those. Compression of those streams is already
-    /// done by the underlying library on save.
+    /// fidelity for those. Streams stored without a filter are
+    /// Flate-compressed (lossless) when RecompressContentStreams is set.
     ///
     /// Pure C# + existing PdfSharpCore + ImageSharp deps — no new
     /// third-party binaries to ship.
@@ -173,6 +173,11 @@ namespace PdfEditor.Engine
                         // Tell PdfSharpCore to compress its output streams.
                         doc.Options.CompressContentStreams = true;
                         doc.Options.NoCompression = false;
+                        // Those options reach only streams the library writes anew, so each
+                        // stream read without a filter is Flate-compressed here; Zip leaves a
+                        // stream that has a filter as it is.
+                        foreach (var obj in doc.Internals.GetAllObjects())
+                            (obj as PdfDictionary)?.Stream?.Zip();
                     }
 
                     doc.Save(dstPath);
