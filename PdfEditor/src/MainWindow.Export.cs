@@ -300,11 +300,8 @@ namespace PdfEditor
 			{
 				Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 				var exporter = new PdfEditor.Engine.PdfUaExporter();
-				// The invariant culture has an empty Name, so "en" stands in to make sure a
-				// language tag is always passed.
-				var lang = System.Globalization.CultureInfo.CurrentUICulture.Name;
-				if (string.IsNullOrEmpty(lang)) lang = "en";
-				var result = exporter.ExportAsPdfUa1(_currentPdfPath, dlg.FileName, lang);
+				// No language is passed, so the exporter keeps the source's /Lang and falls back to "en".
+				var result = exporter.ExportAsPdfUa1(_currentPdfPath, dlg.FileName);
 				Mouse.OverrideCursor = null;
 
 				if (!result.Success)

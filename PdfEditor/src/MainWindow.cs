@@ -564,12 +564,14 @@ namespace PdfEditor
                 var page = result.Pages[0];
                 if (page.Words != null && page.Words.Count > 0)
                 {
-                    // Words are grouped into rows by rounding Y divided by their own height, then
-                    // sorted left to right within a row. For example, Y=100 and Y=108 with height
-                    // 20 both round to row 5. Max(1, …) avoids dividing by a zero height.
-                    var lines = page.Words
-                        .Where(w => !string.IsNullOrWhiteSpace(w.Text))
-                        .OrderBy(w => Math.Round(w.Y / Math.Max(1, w.Height) * 1))
+                    // Words are grouped into rows by rounding Y divided by one row height for the
+                    // page (the median word height), then sorted left to right within a row. For
+                    // example, Y=100 and Y=108 with row height 20 both round to row 5. Max(1, …)
+                    // avoids dividing by a zero height.
+                    var words = page.Words.Where(w => !string.IsNullOrWhiteSpace(w.Text)).ToList();
+                    double rowHeight = Math.Max(1, words.Select(w => w.Height).OrderBy(h => h).ElementAtOrDefault(words.Count / 2));
+                    var lines = words
+                        .OrderBy(w => Math.Round(w.Y / rowHeight))
                         .ThenBy(w => w.X);
                     sb.AppendLine(string.Join(" ", lines.Select(w => w.Text)));
                 }

@@ -544,12 +544,12 @@ public partial class MainWindow : Window
 
             if (result.Fields.Count > 0)
             {
-                // An unmeasured canvas reports 0, so a nominal 800x1000 view is used instead.
-                var viewW = AnnotationCanvas.ActualWidth > 0 ? AnnotationCanvas.ActualWidth : 800;
-                var viewH = AnnotationCanvas.ActualHeight > 0 ? AnnotationCanvas.ActualHeight : 1000;
+                // The current page's rectangle on the canvas is already zoomed, so the inputs are
+                // placed at zoom 1 from its top-left corner, as PlaceAcroFormControls places controls.
+                var pageRect = GetPageRectInCanvas(_currentPageIndex);
 
-                _editableTextService.Initialize(AnnotationCanvas, viewW, viewH, _currentPageIndex);
-                _editableTextService.CreateFormFieldOverlays(result, _zoom);
+                _editableTextService.Initialize(AnnotationCanvas, pageRect.Width, pageRect.Height, _currentPageIndex);
+                _editableTextService.CreateFormFieldOverlays(result, 1.0, pageRect.TopLeft);
 
                 var sb = new StringBuilder();
                 sb.AppendLine($"Detected {result.Fields.Count} form fields:");

@@ -16,6 +16,7 @@ namespace PdfEditor.AI
     public class EditableTextService
     {
         private readonly List<EditableTextBlock> _editableBlocks = new();
+        private readonly List<FrameworkElement> _formFieldInputs = new();
         private Canvas? _overlayCanvas;
         private double _pageWidth;
         private double _pageHeight;
@@ -138,18 +139,21 @@ namespace PdfEditor.AI
         /// <summary>
         /// Creates input overlays for form fields.
         /// </summary>
-        public void CreateFormFieldOverlays(FormFieldResult formFields, double zoom = 1.0)
+        public void CreateFormFieldOverlays(FormFieldResult formFields, double zoom = 1.0, Point origin = default)
         {
             if (_overlayCanvas == null) return;
             
             _currentZoom = zoom;
-            // Unlike CreateEditableOverlays, this does not clear first, so calling it twice stacks
-            // duplicate inputs.
+            // The inputs of an earlier call are removed first (only those: other controls on the
+            // canvas stay), so calling it twice does not stack duplicates.
+            foreach (var input in _formFieldInputs)
+                _overlayCanvas.Children.Remove(input);
+            _formFieldInputs.Clear();
             IEnumerable<DetectedFormField> fieldsOnPage = formFields.Fields.Where(f => f.PageIndex == _currentPageIndex);
             
             foreach (var field in fieldsOnPage)
             {
-                CreateFormFieldInput(field, zoom);
+                CreateFormFieldInput(field, zoom, origin);
             }
         }
         
@@ -1082,13 +1086,13 @@ namespace PdfEditor.AI
         /// <summary>
         /// Creates an input control for a form field.
         /// </summary>
-        private void CreateFormFieldInput(DetectedFormField field, double zoom)
+        private void CreateFormFieldInput(DetectedFormField field, double zoom, Point origin)
         {
             if (_overlayCanvas == null) return;
             
-            // Calculate pixel position
-            double x = field.Nx * _pageWidth * zoom;
-            double y = field.Ny * _pageHeight * zoom;
+            // Calculate pixel position: origin is the page's top-left corner on the canvas
+            double x = origin.X + field.Nx * _pageWidth * zoom;
+            double y = origin.Y + field.Ny * _pageHeight * zoom;
             // Form inputs are at least 100 by 24 px whatever their detected size, so tiny fields
             // stay usable. Their zoom is never updated later, because they are not tracked in
             // _editableBlocks.
@@ -1158,6 +1162,7 @@ namespace PdfEditor.AI
             Canvas.SetTop(inputControl, y);
             
             _overlayCanvas.Children.Add(inputControl);
+            _formFieldInputs.Add(inputControl);
         }
         
         /// <summary>
