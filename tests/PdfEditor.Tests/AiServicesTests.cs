@@ -112,6 +112,27 @@ public class AiServicesTests : IDisposable
         Assert.InRange(field.Ny, 80 / 842.0, 100 / 842.0);
     }
 
+    [Fact]
+    public async Task DetectFormFields_DateLinesAreDates_CheckboxCuesAreWholeWords()
+    {
+        var pdf = MakePdf(new[] { "Date: ____________", "Start date: ____________", "This letter is not a contract.", "I agree to the terms" });
+
+        var result = await new LocalTextExtractor(null).DetectFormFieldsAsync(pdf, CancellationToken.None);
+
+        Assert.Equal(new[] { ("Date", FormFieldType.Date), ("Start date", FormFieldType.Date), ("I agree to the terms", FormFieldType.Checkbox) },
+            result.Fields.Select(f => (f.Label, f.FieldType)));
+    }
+
+    [Fact]
+    public void FontMapper_ReadsStyleSuffixesOnly_AndMapsLatinFamiliesToTheirFonts()
+    {
+        var names = new[] { "Avenir-Book", "Avenir-Black", "ABCDEF+Gotham-Identity-H", "Frutiger-BdIt", "Arial-BoldMT" };
+        Assert.Equal(new[] { (false, false), (false, false), (false, false), (true, true), (true, false) }, names.Select(FontMapper.DetectStyle));
+
+        var families = new[] { "CenturyGothic", "Century_Gothic-Bold", "DejaVuSansMono", "MS Gothic" };
+        Assert.Equal(new[] { "Century Gothic", "Century Gothic", "Courier New", "MS Gothic" }, families.Select(FontMapper.Map));
+    }
+
     [Theory]
     [InlineData(ExportFormat.Docx)]
     [InlineData(ExportFormat.Html)]
