@@ -455,13 +455,11 @@ public class PdfEditOverlay
                 // the drawn text.
                 if (path != null)
                     canvas.DrawPath(path, paint);
-                {
-                    float gw = origFont.GetGlyphWidth(code);
-                    if (gw <= 0f)
-                        gw = origFont.FontSize * 0.5f; // monospace-ish fallback
-                    canvas.Translate(gw, 0f);
-                    advance += gw;
-                }
+                float gw = origFont.GetGlyphWidth(code);
+                if (gw <= 0f)
+                    gw = origFont.FontSize * 0.5f; // monospace-ish fallback
+                canvas.Translate(gw, 0f);
+                advance += gw;
             }
             // Restore undoes the Translate, Scale and per-glyph translates so later drawing on the
             // canvas is not shifted.
