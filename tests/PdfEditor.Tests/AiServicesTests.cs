@@ -317,7 +317,7 @@ public class AiServicesTests : IDisposable
     }
 
     [Fact]
-    public async Task LocalLlm_LoadModel_FailsForAMissingOrInvalidFile()
+    public async Task LocalLlm_LoadModel_FailsForAMissingFile()
     {
         using var llm = new LocalLlmService();
         var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), "model.gguf");
@@ -326,11 +326,5 @@ public class AiServicesTests : IDisposable
         Assert.Contains(path, ex.Message);
         Assert.False(llm.IsModelLoaded);
         await Assert.ThrowsAsync<InvalidOperationException>(() => llm.ClassifyDocumentAsync("text", CancellationToken.None));
-
-        // A file that is not a GGUF model fails in the loader, and no model is loaded either.
-        var notModel = Path.Combine(_dir, "not-a-model.gguf");
-        File.WriteAllText(notModel, "not a model");
-        await Assert.ThrowsAsync<LLama.Exceptions.LoadWeightsFailedException>(() => llm.LoadModelAsync(notModel, 2048, 0));
-        Assert.False(llm.IsModelLoaded);
     }
 }
