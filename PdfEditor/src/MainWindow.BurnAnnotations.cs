@@ -27,6 +27,13 @@ namespace PdfEditor
     public partial class MainWindow : Window
     {
     /// <summary>
+    /// The scale a zoom gave an element as a ScaleTransform (RepositionAnnotationsAfterZoom),
+    /// which ActualWidth and ActualHeight leave out; 1 when it has none.
+    /// </summary>
+    private static double ZoomScaleOf(System.Windows.FrameworkElement fe) =>
+        fe.RenderTransform is ScaleTransform st ? st.ScaleX : 1;
+
+    /// <summary>
     /// Burn annotations into the document by drawing them directly onto PDF pages.
     /// This approach ensures accurate positioning and rotation handling.
     /// </summary>
@@ -317,13 +324,12 @@ namespace PdfEditor
                                 // the element's current canvas position, so a moved box saves
                                 // where it now sits. Example: left 250, page rect X 50 and width
                                 // 800 gives PageX 0.25. Size is only refreshed once the element
-                                // has a measured size, times the ScaleTransform a zoom gave it
-                                // (ActualWidth leaves that out).
+                                // has a measured size, times the scale a zoom gave it.
                                 annotation.PageX = (cleft - pr.X) / pr.Width;
                                 annotation.PageY = (ctop - pr.Y) / pr.Height;
                                 if (visElemInner.ActualWidth > 0 && visElemInner.ActualHeight > 0)
                                 {
-                                    double zs = visElemInner.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
+                                    double zs = ZoomScaleOf(visElemInner);
                                     annotation.PageW = visElemInner.ActualWidth * zs / pr.Width;
                                     annotation.PageH = visElemInner.ActualHeight * zs / pr.Height;
                                 }
@@ -427,9 +433,7 @@ namespace PdfEditor
                                     annotation.PageY = (nT - pr.Y) / pr.Height;
                                     if (noteElem.ActualWidth > 0 && noteElem.ActualHeight > 0)
                                     {
-                                        // A zoom scales the note with a ScaleTransform, which
-                                        // ActualWidth leaves out.
-                                        double zs = noteElem.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
+                                        double zs = ZoomScaleOf(noteElem);
                                         annotation.PageW = noteElem.ActualWidth * zs / pr.Width;
                                         annotation.PageH = noteElem.ActualHeight * zs / pr.Height;
                                     }
@@ -513,11 +517,10 @@ namespace PdfEditor
                         if (annotation.UIElement is System.Windows.FrameworkElement stampElem)
                         {
                             // When the element has not been measured yet, 120 by 40 canvas units
-                            // is used. A zoom scales the stamp with a ScaleTransform, which
-                            // ActualWidth leaves out.
+                            // is used, times the scale a zoom gave the stamp.
                             double stl = System.Windows.Controls.Canvas.GetLeft(stampElem),
                                    stt = System.Windows.Controls.Canvas.GetTop(stampElem);
-                            double zs = stampElem.RenderTransform is ScaleTransform zst ? zst.ScaleX : 1;
+                            double zs = ZoomScaleOf(stampElem);
                             if (!double.IsNaN(stl) && !double.IsNaN(stt))
                                 SetPageRelativeCoords(annotation, stl, stt,
                                     (stampElem.ActualWidth > 0 ? stampElem.ActualWidth : 120) * zs,
