@@ -466,6 +466,9 @@ namespace PdfEditor
                 // find the hit area through it.
                 line.Tag = hitLine; // link hit-area to visual element
                 el = hitLine;       // events go to the transparent hit-area
+                // A press on the visible line itself passes through to the hit area under it,
+                // rather than reaching the canvas and starting a new drawing.
+                line.IsHitTestVisible = false;
                 // Events go to the hit area, but moving and deleting act on annotation.UIElement,
                 // which stays the visible line.
                 annotation.UIElement = line; // keep rendering as the real line
