@@ -721,7 +721,7 @@ namespace PDFiumSharp.Native
         *  page index will always be `-1` as XFA form fields are XML elements which
         *  are all dynamically rendered and are unrelated to PDF pages.
         **/
-        public static unsafe bool FORM_GetFocusedAnnot(FpdfFormHandleT handle, ref int page_index, FpdfAnnotationT annot)
+        public static unsafe bool FORM_GetFocusedAnnot(FpdfFormHandleT handle, ref int page_index, ref FpdfAnnotationT annot)
         {
             var __arg0 = handle is null ? global::System.IntPtr.Zero : handle.__Instance;
             // page_index is pinned so the native side can write the focused page index straight
@@ -730,8 +730,9 @@ namespace PDFiumSharp.Native
             {
             var __arg2 = annot is null ? global::System.IntPtr.Zero : annot.__Instance;
             // The annotation argument is sent as the address of a local holding the handle
-            // pointer, so the native side writes through that local slot.
+            // pointer; the handle the native side writes there is handed back through annot.
             var __ret = __Internal.FORM_GetFocusedAnnot(__arg0, __arg1, new global::System.IntPtr(&__arg2));
+            annot = FpdfAnnotationT.__GetOrCreateInstance(__arg2, false, false);
             return __ret;
             }
         }

@@ -1,4 +1,5 @@
 using PdfEditor.Engine;
+using PDFiumSharp.Native;
 using PdfSharpCore.Drawing;
 using Xunit;
 
@@ -82,6 +83,42 @@ namespace PdfEditor.Tests
             var ex = Assert.Throws<InvalidOperationException>(() => engine.LoadDocument(path));
             Assert.StartsWith("Failed to open PDF", ex.Message);
             Assert.Equal(0, engine.PageCount);
+        }
+
+        // The bindings hand back the field that has the focus: its page and its annotation.
+        [Fact]
+        public void FormFill_GetFocusedAnnot_HandsBackTheFocusedField()
+        {
+            var path = Path.Combine(_dir, "form.pdf");
+            using (var doc = new PdfSharpCore.Pdf.PdfDocument())
+            {
+                doc.AddPage();
+                doc.AddPage();
+                Assert.True(new FormDesignerService().WriteField(doc, new FormDesignerService.FieldDefinition
+                    { PageIndex = 1, X = 72, Y = 600, Width = 120, Height = 20, Name = "name" }));
+                doc.Save(path);
+            }
+            fpdfview.FPDF_InitLibrary();
+            var pdf = fpdfview.FPDF_LoadDocument(path, null);
+            using var info = new FPDF_FORMFILLINFO();
+            System.Runtime.InteropServices.Marshal.WriteInt32(info.__Instance, 2); // the structure's version
+            var form = fpdf_formfill.FPDFDOC_InitFormFillEnvironment(pdf, info);
+            var page = fpdfview.FPDF_LoadPage(pdf, 1);
+            fpdf_formfill.FORM_OnAfterLoadPage(page, form);
+            var field = fpdf_annot.FPDFPageGetAnnot(page, 0);
+
+            Assert.True(fpdf_formfill.FORM_SetFocusedAnnot(form, field));
+            int pageIndex = -1;
+            FpdfAnnotationT focused = null!;
+            Assert.True(fpdf_formfill.FORM_GetFocusedAnnot(form, ref pageIndex, ref focused));
+            Assert.Equal((1, 0), (pageIndex, fpdf_annot.FPDFPageGetAnnotIndex(page, focused)));
+
+            fpdf_annot.FPDFPageCloseAnnot(focused);
+            fpdf_annot.FPDFPageCloseAnnot(field);
+            fpdf_formfill.FORM_OnBeforeClosePage(page, form);
+            fpdfview.FPDF_ClosePage(page);
+            fpdf_formfill.FPDFDOC_ExitFormFillEnvironment(form);
+            fpdfview.FPDF_CloseDocument(pdf);
         }
 
         [Fact]
