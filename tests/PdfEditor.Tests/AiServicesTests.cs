@@ -289,6 +289,13 @@ public class AiServicesTests : IDisposable
         using var pdf = UglyToad.PdfPig.PdfDocument.Open(edited);
         Assert.Equal(new[] { ("Howdy", 742.0), ("second", 580.0), ("third", 560.0) },
             pdf.GetPage(1).GetWords().Select(w => (w.Text, Math.Round(w.Letters[0].StartBaseLine.Y))));
+
+        // A character above 255 goes into the string as its two bytes, 4E 2D for '中', which this
+        // WinAnsi font shows as "N-".
+        var wide = new DirectPdfEditService().ApplyEditsToBytes(edited,
+            new[] { new TextEdit { PageIndex = 0, OriginalText = "Howdy", NewText = "中" } }, DirectPdfEditService.EditMode.Direct);
+        using var widePdf = UglyToad.PdfPig.PdfDocument.Open(wide);
+        Assert.Equal("N-", widePdf.GetPage(1).GetWords().First().Text);
     }
 
     [Fact]

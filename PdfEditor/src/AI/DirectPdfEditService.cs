@@ -422,9 +422,14 @@ public class DirectPdfEditService
                 default:
                     // Characters outside printable ASCII are written as a backslash and an octal
                     // code padded to three digits. For example, 'é' (233) becomes \351 and a
-                    // control char 7 becomes \007. A char above 511 gives more than three octal
-                    // digits.
-                    if (c < 32 || c > 126)
+                    // control char 7 becomes \007. An escape holds one byte, so a char above 255
+                    // is written as its two bytes, high byte first: '中' becomes \116\055.
+                    if (c > 255)
+                    {
+                        sb.Append("\\" + Convert.ToString(c >> 8, 8).PadLeft(3, '0'));
+                        sb.Append("\\" + Convert.ToString(c & 0xFF, 8).PadLeft(3, '0'));
+                    }
+                    else if (c < 32 || c > 126)
                     {
                         // 非ASCII字符，使用八进制转义
                         sb.Append("\\" + Convert.ToString((int)c, 8).PadLeft(3, '0'));
