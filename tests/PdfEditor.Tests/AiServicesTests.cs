@@ -217,6 +217,21 @@ public class AiServicesTests : IDisposable
         Assert.All(doc.Pages.Cast<PdfPage>(), p => Assert.Equal(90, p.Rotate));
     }
 
+    // The matched line's text is taken out of the page, not only painted over; other lines stay.
+    [Fact]
+    public async Task Batch_Redact_RemovesTheMatchedText()
+    {
+        var input = Path.Combine(_dir, "r.pdf");
+        File.WriteAllBytes(input, MakePdf(new[] { "Call 555-123-4567 today", "Nothing to hide here" }));
+
+        var result = await new BatchProcessingService().ProcessAsync(new List<string> { input }, BatchOperation.Redact,
+            new BatchOptions(), CancellationToken.None);
+
+        Assert.Equal(1, result.SuccessCount);
+        using var pdf = UglyToad.PdfPig.PdfDocument.Open(Path.Combine(_dir, "r_redacted.pdf"));
+        Assert.Equal(new[] { "Nothing", "to", "hide", "here" }, pdf.GetPage(1).GetWords().Select(w => w.Text));
+    }
+
     // Line starts count, not every word's left edge: plain running text (also with wide word
     // gaps) is one column, two blocks of lines side by side are two.
     [Fact]

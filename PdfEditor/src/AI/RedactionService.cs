@@ -7,6 +7,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using PdfSharpCore.Drawing;
 using PdfSharpCore.Pdf;
+using PdfSharpCore.Pdf.Content;
+using PdfSharpCore.Pdf.Content.Objects;
 using PdfSharpCore.Pdf.IO;
 
 namespace PdfEditor.AI
@@ -277,6 +279,10 @@ namespace PdfEditor.AI
                 if (pageIndex < 0 || pageIndex >= document.PageCount) continue;
                 
                 var page = document.Pages[pageIndex];
+                // The text under the boxes is taken out of the page content first, so the data is
+                // removed and not only painted over. A highlight leaves it readable, so it stays.
+                if (style != RedactionStyle.Highlight)
+                    RemoveTextUnder(page, pageGroup);
                 using var graphics = XGraphics.FromPdfPage(page);
                 
                 double pageWidth = page.Width.Point;
@@ -327,6 +333,64 @@ namespace PdfEditor.AI
                     }
                 }
             }
+        }
+        
+        /// <summary>
+        /// Empties the strings of every text operator that starts inside one of the areas, padded
+        /// as the boxes are. A string shown after another on the same line is taken at the line's
+        /// start, which lies inside a box drawn over the whole line.
+        /// </summary>
+        private static void RemoveTextUnder(PdfPage page, IEnumerable<RedactionArea> areas)
+        {
+            double pageWidth = page.Width.Point;
+            double pageHeight = page.Height.Point;
+            double padding = 2;
+            var rects = areas.Select(a => new XRect(a.NormalizedX * pageWidth - padding, a.NormalizedY * pageHeight - padding,
+                a.NormalizedWidth * pageWidth + padding * 2, a.NormalizedHeight * pageHeight + padding * 2)).ToList();
+
+            var content = ContentReader.ReadContent(page);
+            var ctm = XMatrix.Identity;
+            var lineMatrix = XMatrix.Identity;
+            var savedCtm = new Stack<XMatrix>();
+            double leading = 0;
+            bool removed = false;
+
+            foreach (var op in content.OfType<COperator>())
+            {
+                double Num(int i) => op.Operands[i] is CInteger n ? n.Value : op.Operands[i] is CReal r ? r.Value : 0;
+                switch (op.Name)
+                {
+                    case "q": savedCtm.Push(ctm); break;
+                    case "Q": if (savedCtm.Count > 0) ctm = savedCtm.Pop(); break;
+                    case "cm": ctm = new XMatrix(Num(0), Num(1), Num(2), Num(3), Num(4), Num(5)) * ctm; break;
+                    case "BT": lineMatrix = XMatrix.Identity; break;
+                    case "Tm": lineMatrix = new XMatrix(Num(0), Num(1), Num(2), Num(3), Num(4), Num(5)); break;
+                    case "TL": leading = Num(0); break;
+                    case "Td":
+                    case "TD":
+                        if (op.Name == "TD") leading = -Num(1);
+                        lineMatrix = new XMatrix(1, 0, 0, 1, Num(0), Num(1)) * lineMatrix;
+                        break;
+                }
+                if (op.Name is "T*" or "'" or "\"")
+                    lineMatrix = new XMatrix(1, 0, 0, 1, 0, -leading) * lineMatrix;
+                if (op.Name is not ("Tj" or "TJ" or "'" or "\""))
+                    continue;
+
+                var start = (lineMatrix * ctm).Transform(new XPoint(0, 0));
+                if (!rects.Any(r => r.Contains(start.X, pageHeight - start.Y)))
+                    continue;
+                foreach (var operand in op.Operands)
+                {
+                    if (operand is CString text) text.Value = "";
+                    else if (operand is CArray array)
+                        foreach (var item in array.OfType<CString>()) item.Value = "";
+                }
+                removed = true;
+            }
+
+            if (removed)
+                page.Contents.ReplaceContent(content);
         }
         
         /// <summary>
